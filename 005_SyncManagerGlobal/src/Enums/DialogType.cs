@@ -1,0 +1,13 @@
+namespace SyncManager.Global.Enums
+{
+    /// <summary>
+    /// Dialog kinds; Request and Request2 are distinct values, order fixes their integers.
+    /// </summary>
+    public enum DialogType
+    {
+        Info,
+        Success,
+        Error,
+        Request, Request2
+    }
+}

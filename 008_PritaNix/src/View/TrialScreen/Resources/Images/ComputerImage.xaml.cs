@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace PritaNix.View.TrialScreen.Resources.Images
+{
+    public partial class ComputerImage : UserControl
+    {
+        /// <summary>
+        /// Only loads the vector drawing from markup; the control has no state.
+        /// </summary>
+        public ComputerImage()
+        {
+            InitializeComponent();
+        }
+    }
+}

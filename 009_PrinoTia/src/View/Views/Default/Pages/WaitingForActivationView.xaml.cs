@@ -1,0 +1,39 @@
+using AlbeLix.Helper;
+using PrinoTia.ViewModel.Factories;
+using PrinoTia.ViewModel.Interfaces.Pages;
+using System.Windows.Controls;
+
+namespace PrinoTia.View.Views.Default.Pages
+{
+    /// <summary>
+    /// Interaktionslogik für WaitingForActivationView.xaml
+    /// </summary>
+    public partial class WaitingForActivationView : UserControl
+    {
+        public WaitingForActivationView()
+        {
+            InitializeComponent();
+
+            this.DataContext = PrinoTiaVMContainer.Get<IWaitingForActivationViewModel>();
+            // Registering for changes lets a later-added IWaitingForActivationViewModel replace
+            // the DataContext set just above.
+            PrinoTiaVMContainer.RegisterForChanges<IWaitingForActivationViewModel>(ViewModelChanged);
+        }
+
+        /// <summary>
+        /// Removed is ignored, so the last added view model stays bound.
+        /// </summary>
+        private void ViewModelChanged(ViewModelEventEnum arg1, object arg2)
+        {
+            switch (arg1)
+            {
+                case ViewModelEventEnum.Added:
+                    this.DataContext = arg2;
+                    break;
+
+                case ViewModelEventEnum.Removed:
+                    break;
+            }
+        }
+    }
+}

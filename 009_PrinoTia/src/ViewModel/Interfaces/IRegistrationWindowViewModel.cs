@@ -1,0 +1,7 @@
+namespace PrinoTia.ViewModel.Interfaces
+{
+  public interface IRegistrationWindowViewModel
+  {
+    void Close();
+  }
+}

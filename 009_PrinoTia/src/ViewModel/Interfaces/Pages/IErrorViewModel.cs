@@ -1,0 +1,7 @@
+namespace PrinoTia.ViewModel.Interfaces.Pages
+{
+  public interface IErrorViewModel
+  {
+    string CustomerErrorMessage { get; set; }
+  }
+}

@@ -1,0 +1,21 @@
+#region Using directives
+
+using System;
+using System.Reflection;
+
+#endregion
+
+namespace NordaZa.DynamicAssembly
+{
+  public class AssemblyLoader
+  {
+    #region Public methods
+
+    public Assembly LoadAssembly(string assemblyDirectory, string assemblyFilename)
+    {
+      return AppDomain.CurrentDomain.Load(assemblyFilename);
+    }
+
+    #endregion
+  }
+}

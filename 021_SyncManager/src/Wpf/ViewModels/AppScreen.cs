@@ -1,0 +1,21 @@
+namespace SyncManager.Wpf.ViewModels;
+
+// As 12 telas do menu lateral (spec §12.2).
+public enum AppScreen
+{
+    /// <summary>
+    /// Home is the default value of a new AppScreen.
+    /// </summary>
+    Home,
+    Comparison,
+    Plan,
+    Execution,
+    Profiles,
+    ProfileEditor,
+    Schedules,
+    History,
+    Logs,
+    Settings,
+    FtpConnections,
+    FtpTasks,
+}
