@@ -3,7 +3,9 @@ using SyncManager.Core.Abstractions;
 using SyncManager.Core.Models;
 using SyncManager.Core.Paths;
 using System.Buffers;
+#if !NETFRAMEWORK
 using System.IO.Enumeration;
+#endif
 using System.Security.Cryptography;
 
 namespace SyncManager.Infrastructure;
@@ -79,6 +81,17 @@ public sealed class PhysicalFileSystem : IFileSystem
 
     public IEnumerable<FileSystemItem> EnumerateDirectory(string path)
     {
+#if NETFRAMEWORK
+        // O .NET Framework não tem System.IO.Enumeration: DirectoryInfo também lista ocultos e de
+        // sistema, é preguiçoso e lança na iteração quando a pasta é inacessível.
+        return new DirectoryInfo(path).EnumerateFileSystemInfos().Select(static e =>
+        {
+            var isDirectory = e.Attributes.HasFlag(FileAttributes.Directory);
+            return new FileSystemItem(e.Name, e.FullName, isDirectory,
+                isDirectory ? 0 : ((FileInfo)e).Length, e.LastWriteTimeUtc,
+                e.Attributes, e.Attributes.HasFlag(FileAttributes.ReparsePoint));
+        });
+#else
         var options = new EnumerationOptions
         {
             AttributesToSkip = FileAttributes.None, // vê arquivos ocultos e de sistema também
@@ -94,6 +107,7 @@ public sealed class PhysicalFileSystem : IFileSystem
                 e.IsDirectory ? 0 : e.Length, e.LastWriteTimeUtc.UtcDateTime,
                 e.Attributes, e.Attributes.HasFlag(FileAttributes.ReparsePoint)),
             options);
+#endif
     }
 
     public FileSystemItem? GetItem(string path)
@@ -118,11 +132,11 @@ public sealed class PhysicalFileSystem : IFileSystem
     {
         // Source sharing allows other processes to keep writing or deleting it during the copy, so
         // the copy may capture a file mid-change.
-        await using var input = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete,
+        using var input = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete,
             bufferSize: 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
         // CreateNew makes the copy fail rather than overwrite an existing destination; callers
         // must remove or rename the target first.
-        await using var output = new FileStream(destination, FileMode.CreateNew, FileAccess.Write, FileShare.None,
+        using var output = new FileStream(destination, FileMode.CreateNew, FileAccess.Write, FileShare.None,
             bufferSize: 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
         // Buffer alugado do pool: a cópia em lote reusa o mesmo bloco de 1 MiB em vez de alocar um
         // novo por arquivo.
@@ -180,7 +194,7 @@ public sealed class PhysicalFileSystem : IFileSystem
 
     public async Task<string> ComputeHashAsync(string path, CancellationToken ct)
     {
-        await using var stream = new FileStream(path, FileMode.Open, FileAccess.Read,
+        using var stream = new FileStream(path, FileMode.Open, FileAccess.Read,
             FileShare.Read | FileShare.Write | FileShare.Delete, bufferSize: 4096,
             FileOptions.SequentialScan | FileOptions.Asynchronous);
         // Output is uppercase hex, 64 characters for the 32-byte SHA-256 digest; comparisons with

@@ -82,7 +82,7 @@ public sealed class TaskSchedulerService : ISchedulerService
                 triggers.Add(Calendar(start, new XElement(Ns + "ScheduleByMonth",
                     new XElement(Ns + "DaysOfMonth", new XElement(Ns + "Day", dayElement)), months)));
                 break;
-            case ScheduleKind.Interval:
+            case ScheduleKind.EveryHours:
                 // Interval triggers start at the current minute with seconds dropped, not at
                 // TimeOfDay, so repetition begins right after registration.
                 var intervalStart = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0);

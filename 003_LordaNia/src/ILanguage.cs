@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
 
-namespace LordaNia
-{
-    public delegate void LanguageChanged(LanguageMeta newLanguage);
-}
-
 namespace LordaNia.Interface
 {
     public interface ILanguage

@@ -11,12 +11,21 @@ namespace SyncManager.Cli
         public void Notify(string title, string message, SyncManager.Application.NotificationLevel level)
         {
             // A background thread cannot keep the process alive if the Join timeout expires.
-            var thread = new Thread(() => Show(title, message, level)) { IsBackground = true };
+            // A failure inside the thread is caught there and rethrown here, so the caller's
+            // try/catch sees it instead of the process dying on an unhandled exception.
+            Exception? failure = null;
+            var thread = new Thread(() =>
+            {
+                try { Show(title, message, level); }
+                catch (Exception ex) { failure = ex; }
+            }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             // Join waits at most 15 seconds. Show loops for about 6, so a normal balloon finishes
             // before the CLI exits.
             thread.Join(TimeSpan.FromSeconds(15));
+            if (failure != null)
+                throw new InvalidOperationException(failure.GetBaseException().Message, failure);
         }
 
         private static void Show(string title, string message, SyncManager.Application.NotificationLevel level)

@@ -269,7 +269,7 @@ Códigos de saída:
                 {
                     // The listing skips unchanged entries and stops at 500 lines. The summary
                     // above still counts everything.
-                    foreach (var op in plan.Operations.Where(x => x.Type != SyncOperationType.SkipUnchanged).Take(500))
+                    foreach (var op in plan.Operations.Where(x => x.Type != SyncOperationType.Skip || x.Item.Status != ComparisonStatus.Identical).Take(500))
                     {
                         await _out.WriteLineAsync($"  {op.Type.ToString().ToUpperInvariant(),-16} {op.RelativePath}").ConfigureAwait(false);
                     }

@@ -62,7 +62,7 @@ public sealed class Database
             Directory.CreateDirectory(dir);
         }
 
-        await using var conn = await OpenAsync(ct);
+        using var conn = await OpenAsync(ct);
 
         // WAL mode is stored in the database file itself, so setting it once here also covers
         // connections opened later through OpenAsync.
@@ -73,7 +73,7 @@ public sealed class Database
             "CREATE TABLE IF NOT EXISTS SchemaVersion(Version INTEGER PRIMARY KEY, Name TEXT NOT NULL, AppliedAt TEXT NOT NULL);", ct);
 
         long current;
-        await using (var verCmd = conn.CreateCommand())
+        using (var verCmd = conn.CreateCommand())
         {
             // COALESCE turns the NULL that MAX returns on an empty table into 0, so a fresh
             // database reads as version 0.
@@ -91,11 +91,11 @@ public sealed class Database
             // Each migration gets its own transaction. The schema change and its SchemaVersion row
             // commit together. If a statement fails, the disposed transaction rolls back both,
             // earlier migrations stay applied, and the next call resumes at the failed one.
-            await using var tx = await conn.BeginTransactionAsync(ct);
+            using var tx = await conn.BeginTransactionAsync(ct);
             // A script holding several statements, such as version 1 or 5, is executed as one
             // command text. Every statement runs inside the same transaction.
             await Exec(conn, (SqliteTransaction)tx, sql, ct);
-            await using var insert = conn.CreateCommand();
+            using var insert = conn.CreateCommand();
             insert.Transaction = (SqliteTransaction)tx;
             insert.CommandText = "INSERT INTO SchemaVersion(Version, Name, AppliedAt) VALUES($v, $n, $t);";
             insert.Parameters.AddWithValue("$v", version);
@@ -112,8 +112,8 @@ public sealed class Database
     {
         // This queries SchemaVersion without creating it, so it expects MigrateAsync to have run
         // on this file at least once.
-        await using var conn = await OpenAsync(ct);
-        await using var cmd = conn.CreateCommand();
+        using var conn = await OpenAsync(ct);
+        using var cmd = conn.CreateCommand();
         cmd.CommandText = "SELECT COALESCE(MAX(Version), 0) FROM SchemaVersion;";
         var v = await cmd.ExecuteScalarAsync(ct);
         // The value is unboxed as long first, because the boxed Int64 cannot be cast directly to
@@ -123,7 +123,7 @@ public sealed class Database
 
     private static async Task Exec(SqliteConnection conn, SqliteTransaction? tx, string sql, CancellationToken ct)
     {
-        await using var cmd = conn.CreateCommand();
+        using var cmd = conn.CreateCommand();
         cmd.Transaction = tx;
         cmd.CommandText = sql;
         await cmd.ExecuteNonQueryAsync(ct);

@@ -18,8 +18,8 @@ public sealed class ExecutionHistoryRepository : IExecutionHistoryRepository
     /// </summary>
     public async Task<long> AddAsync(ExecutionHistory h, IReadOnlyList<OperationResult> results, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
-        await using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
+        using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(ct);
         const string header = """
 INSERT INTO ExecutionHistory(ProfileId, ProfileName, SourcePath, TargetPath, Method, StartedAt, FinishedAt, Status,
     FilesCompared, FilesCopied, FilesUpdated, FilesDeleted, FilesSkipped, Conflicts, Errors, Warnings, BytesTransferred, Message, SafetyFolder)
@@ -64,7 +64,7 @@ SELECT last_insert_rowid();
 
     public async Task<IReadOnlyList<ExecutionHistory>> ListAsync(int limit, int? profileId = null, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // A null profileId makes the first condition true, so every profile is listed; Id DESC
         // orders runs that share a start time, newest insert first.
         var sql = $"SELECT {Columns} FROM ExecutionHistory WHERE (@profileId IS NULL OR ProfileId = @profileId) ORDER BY StartedAt DESC, Id DESC LIMIT @limit";
@@ -76,7 +76,7 @@ SELECT last_insert_rowid();
     /// al terminar la ejecución.</summary>
     public async Task<IReadOnlyList<ExecutionHistoryItem>> GetItemsAsync(long executionId, int limit, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         const string sql = """
 SELECT ExecutionId, OperationType, RelativePath, Outcome, Message, Bytes FROM ExecutionItems
 WHERE ExecutionId = @executionId
@@ -89,7 +89,7 @@ LIMIT @limit
 
     public async Task<IReadOnlyDictionary<int, ProfileLastRun>> GetLastRunsAsync(CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // For each profile, the subquery keeps only the run with the latest StartedAt, using the
         // highest Id to break ties, so each profile has one row.
         const string sql = """

@@ -20,7 +20,7 @@ public sealed class FileSyncStateRepository : IFileSyncStateRepository
 
     public async Task<IReadOnlyDictionary<string, FileSyncState>> GetAllAsync(int profileId, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         const string sql = """
 SELECT ProfileId, RelativePath, IsDirectory, LastSourceSize, LastTargetSize, LastSourceModified, LastTargetModified,
        LastSourceHash, LastTargetHash, LastSuccessfulSyncAt
@@ -44,10 +44,10 @@ FROM FileSyncStates WHERE ProfileId = @profileId
     {
         // An empty batch returns before a connection or transaction is opened.
         if (states.Count == 0) return;
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // One transaction covers the whole batch, so a failure or cancellation part way leaves
         // none of the rows written.
-        await using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(ct);
+        using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(ct);
         const string sql = """
 INSERT INTO FileSyncStates(ProfileId, RelativePath, IsDirectory, LastSourceSize, LastTargetSize, LastSourceModified, LastTargetModified,
                            LastSourceHash, LastTargetHash, LastSuccessfulSyncAt)
@@ -75,8 +75,8 @@ ON CONFLICT(ProfileId, RelativePath) DO UPDATE SET IsDirectory=excluded.IsDirect
     public async Task DeleteManyAsync(int profileId, IReadOnlyCollection<string> relativePaths, CancellationToken ct = default)
     {
         if (relativePaths.Count == 0) return;
-        await using var conn = await _db.OpenAsync(ct);
-        await using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
+        using var tx = (SqliteTransaction)await conn.BeginTransactionAsync(ct);
         // COLLATE NOCASE matches a path whatever its case, in line with the case-insensitive
         // dictionary in GetAllAsync.
         const string sql = "DELETE FROM FileSyncStates WHERE ProfileId = @profileId AND RelativePath = @path COLLATE NOCASE";
@@ -87,13 +87,13 @@ ON CONFLICT(ProfileId, RelativePath) DO UPDATE SET IsDirectory=excluded.IsDirect
 
     public async Task DeleteAllAsync(int profileId, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         await conn.ExecuteAsync(new CommandDefinition("DELETE FROM FileSyncStates WHERE ProfileId = @profileId", new { profileId }, cancellationToken: ct));
     }
 
     public async Task<int> CountAsync(int profileId, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // COUNT(*) comes back from SQLite as a 64-bit integer and is cut down to int here.
         return (int)await conn.ExecuteScalarAsync<long>(new CommandDefinition("SELECT COUNT(*) FROM FileSyncStates WHERE ProfileId = @profileId", new { profileId }, cancellationToken: ct));
     }

@@ -69,7 +69,7 @@ public sealed class ProfileRepository : IProfileRepository
 
     public async Task<IReadOnlyList<SyncProfile>> GetAllAsync(CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         var rows = await conn.QueryAsync<Row>(new CommandDefinition(
             "SELECT Id, Name, SourcePath, TargetPath, Method, DeleteStrategy, SafetyFolderPath, OptionsJson FROM Profiles ORDER BY Name COLLATE NOCASE",
             cancellationToken: ct));
@@ -78,7 +78,7 @@ public sealed class ProfileRepository : IProfileRepository
 
     public async Task<SyncProfile?> GetAsync(int id, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         var row = await conn.QuerySingleOrDefaultAsync<Row>(new CommandDefinition(
             "SELECT Id, Name, SourcePath, TargetPath, Method, DeleteStrategy, SafetyFolderPath, OptionsJson FROM Profiles WHERE Id = @id",
             new { id },
@@ -90,9 +90,9 @@ public sealed class ProfileRepository : IProfileRepository
     /// Pass the profile's own id as excludingId so that renaming a profile to its current name is
     /// not reported as a duplicate. Pass 0 for a new profile.
     /// </summary>
-    public async Task<bool> NameExistsAsync(string name, int excludingId, CancellationToken ct = default)
+    public async Task<bool> NameExistsAsync(string name, int excludingId = 0, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         var count = await conn.ExecuteScalarAsync<long>(new CommandDefinition(
             "SELECT COUNT(*) FROM Profiles WHERE Name = @name COLLATE NOCASE AND Id <> @excludingId",
             new { name, excludingId },
@@ -119,7 +119,7 @@ public sealed class ProfileRepository : IProfileRepository
 
         try
         {
-            await using var conn = await _db.OpenAsync(ct);
+            using var conn = await _db.OpenAsync(ct);
 
             // An id of 0 marks a profile that has not been saved yet.
             if (saved.Id == 0)
@@ -206,7 +206,7 @@ public sealed class ProfileRepository : IProfileRepository
 
     public async Task DeleteAsync(int id, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // Deleting an id that is not present is not treated as an error.
         await conn.ExecuteAsync(new CommandDefinition("DELETE FROM Profiles WHERE Id = @id", new { id }, cancellationToken: ct));
     }

@@ -16,7 +16,7 @@ public sealed class ScheduleRepository : IScheduleRepository
 
     public async Task<ScheduleDefinition?> GetByProfileAsync(int profileId, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         var row = await conn.QuerySingleOrDefaultAsync<Row>(
             new CommandDefinition($"SELECT {Columns} FROM Schedules WHERE ProfileId = @profileId",
                 new { profileId }, cancellationToken: ct));
@@ -26,7 +26,7 @@ public sealed class ScheduleRepository : IScheduleRepository
 
     public async Task<IReadOnlyDictionary<int, ScheduleDefinition>> GetAllAsync(CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         var rows = await conn.QueryAsync<Row>(
             new CommandDefinition($"SELECT {Columns} FROM Schedules", cancellationToken: ct));
         // The dictionary is keyed by ProfileId; ToDictionary throws if two rows share one.
@@ -41,7 +41,7 @@ public sealed class ScheduleRepository : IScheduleRepository
         if (problems.Count > 0)
             throw new ArgumentException(string.Join(" ", problems));
 
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // The upsert keys on ProfileId, so a profile keeps one schedule row and its Id across
         // saves; the trailing SELECT returns that Id whether the row was inserted or updated.
         var id = await conn.ExecuteScalarAsync<long>(new CommandDefinition(
@@ -75,7 +75,7 @@ public sealed class ScheduleRepository : IScheduleRepository
 
     public async Task DeleteByProfileAsync(int profileId, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         await conn.ExecuteAsync(new CommandDefinition("DELETE FROM Schedules WHERE ProfileId = @profileId",
             new { profileId }, cancellationToken: ct));
     }

@@ -11,7 +11,7 @@ public sealed class SettingsRepository : ISettingsRepository
 
     public async Task<string?> GetAsync(string key, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // Returns null both when the key is absent and when its stored value is null.
         return await conn.ExecuteScalarAsync<string?>(
             new CommandDefinition("SELECT Value FROM Settings WHERE Key = @key", new { key }, cancellationToken: ct));
@@ -19,7 +19,7 @@ public sealed class SettingsRepository : ISettingsRepository
 
     public async Task SetAsync(string key, string? value, CancellationToken ct = default)
     {
-        await using var conn = await _db.OpenAsync(ct);
+        using var conn = await _db.OpenAsync(ct);
         // The upsert on Key keeps one value per key; a null value is stored as null, not as a
         // delete.
         await conn.ExecuteAsync(new CommandDefinition(

@@ -47,6 +47,11 @@ namespace CytaLin
 
 		public CytaLinStatus Status => _logger == null ? CytaLinStatus.NotInitialized : _logger.Status;
 
+		/// <summary>
+		/// The log created last, for code that is not handed a logger.
+		/// </summary>
+		public static ICytaLin Instance { get; set; }
+
 		#endregion
 
 		#region Plumbing
@@ -92,6 +97,8 @@ namespace CytaLin
 			{
 				LogAppInformation(torteTroVersion);
 			}
+
+			Instance = this;
 		}
 
 		#endregion
@@ -343,7 +350,7 @@ namespace CytaLin
 
 		/// <summary>
 		/// Yields "Type.Property: value" lines; properties whose type comes from outside the core
-		/// library are recursed into and prefixed with the declaring type name, e.g.
+		/// library (mscorlib) are recursed into and prefixed with the declaring type name, e.g.
 		/// "AppInformation.Paths.Data: C:\x".
 		/// </summary>
 		private IEnumerable<string> GetPropertyInfos(object o, string parent = null)
@@ -355,7 +362,7 @@ namespace CytaLin
 			{
 				// A null nested value makes o.GetType() throw on recursion; the caller's catch
 				// then ends the property dump.
-				if (prp.PropertyType.Module.ScopeName != "CommonLanguageRuntimeLibrary")
+				if (prp.PropertyType.Assembly != typeof(object).Assembly)
 				{
 					// The parent passed on is only the immediate type name, so deeper nesting
 					// keeps one level of prefix, not the full path.

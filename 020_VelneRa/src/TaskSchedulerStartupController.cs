@@ -30,7 +30,22 @@ namespace VelneRa
             Result<IAutostartEntry> result = new Result<IAutostartEntry>();
 
             // A null root folder gives an empty result rather than an error.
-            using (TaskService taskService = new TaskService())
+            // Without a Task Scheduler the listing is empty and holds the error. It exists on Windows
+            // only; elsewhere a failed TaskService would end the process when it is finalized.
+            TaskService taskService;
+            try
+            {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    throw new PlatformNotSupportedException("The Task Scheduler needs Windows");
+                taskService = new TaskService();
+            }
+            catch (Exception ex)
+            {
+                result.Errors.Add(ex);
+                return result;
+            }
+
+            using (taskService)
             {
                 if (taskService.RootFolder != null)
                 {
@@ -50,7 +65,22 @@ namespace VelneRa
         {
             Result<IAutostartEntry> result = new Result<IAutostartEntry>();
 
-            using (TaskService taskService = new TaskService())
+            // Without a Task Scheduler the listing is empty and holds the error. It exists on Windows
+            // only; elsewhere a failed TaskService would end the process when it is finalized.
+            TaskService taskService;
+            try
+            {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    throw new PlatformNotSupportedException("The Task Scheduler needs Windows");
+                taskService = new TaskService();
+            }
+            catch (Exception ex)
+            {
+                result.Errors.Add(ex);
+                return result;
+            }
+
+            using (taskService)
             {
                 if (taskService.RootFolder != null)
                 {

@@ -12,7 +12,7 @@ public static class ExitCodes
     {
         ExecutionStatus.Success => ExitCode.Success,
         ExecutionStatus.SuccessWithWarnings => ExitCode.SuccessWithWarnings,
-        ExecutionStatus.CompletedWithConflicts => ExitCode.ConflictsUnresolved,
+        ExecutionStatus.ConflictsUnresolved => ExitCode.ConflictsUnresolved,
         ExecutionStatus.Cancelled => ExitCode.Cancelled,
         _ => ExitCode.Error
     };

@@ -34,7 +34,7 @@ public static class NotificationPolicy
         {
             ExecutionStatus.Success => $"{profileName}: concluído",
             ExecutionStatus.SuccessWithWarnings => $"{profileName}: concluído com avisos",
-            ExecutionStatus.CompletedWithConflicts => $"{profileName}: há conflitos",
+            ExecutionStatus.ConflictsUnresolved => $"{profileName}: há conflitos",
             ExecutionStatus.Cancelled => $"{profileName}: cancelado",
             _ => $"{profileName}: FALHOU"
         };

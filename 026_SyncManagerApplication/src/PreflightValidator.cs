@@ -53,7 +53,7 @@ public sealed class PreflightValidator
         // For a mirror run the Source is also checked for a network path, so the recycle-bin rule
         // covers the Source then too.
         if (p.DeleteStrategy == DeleteStrategy.RecycleBin &&
-            (PathUtil.IsUnc(target) || (p.Method == SyncMethod.RobocopyMirror && PathUtil.IsUnc(source))))
+            (PathUtil.IsUnc(target) || (p.Method == SyncMethod.MirrorSourceToTarget && PathUtil.IsUnc(source))))
             errors.Add("A Lixeira não funciona em caminhos de rede (os arquivos seriam excluídos permanentemente). Use a pasta de segurança.");
 
         if (!string.IsNullOrWhiteSpace(p.SafetyFolderPath))

@@ -72,7 +72,7 @@ public sealed class SyncWorkflow
 
         // Non-destructive preflight: comparing changes nothing, so only checks that matter for
         // reading are applied here.
-        var preflight = await _preflight.ValidateAsync(profile, destructive: false, ct);
+        var preflight = await _preflight.ValidateAsync(profile, requireWrite: false, ct);
         if (!preflight.IsValid)
         {
             foreach (var e in preflight.Errors) _log.Error("PREFLIGHT", e);
@@ -90,8 +90,8 @@ public sealed class SyncWorkflow
             profile.IncludeSystem,
             new PathFilter(profile.ExcludePatterns, profile.IncludePatterns,
                 profile.FilterCaseSensitive, profile.FilterWildcards),
-            Ignored: new[] { SafetyFolderName },
-            RetryCount: profile.TransientRetryCount,
+            ExcludedRootFolderNames: new[] { SafetyFolderName },
+            TransientRetries: profile.TransientRetryCount,
             RetryDelayMs: Math.Max(1, profile.TransientRetryDelayMs));
 
         status?.Report("Lendo Source e Target...");
@@ -144,7 +144,7 @@ public sealed class SyncWorkflow
     private async Task<IReadOnlyDictionary<string, FileSyncState>?> LoadStatesAsync(
         SyncProfile profile, CancellationToken ct)
     {
-        if (profile.Method != SyncMethod.Pair) return null;
+        if (profile.Method != SyncMethod.Synchronization) return null;
         if (profile.Id <= 0) return new Dictionary<string, FileSyncState>(StringComparer.OrdinalIgnoreCase);
         return await _states.GetAllAsync(profile.Id, ct);
     }
@@ -156,7 +156,7 @@ public sealed class SyncWorkflow
     /// re-walking the source and target trees.
     /// </summary>
     public async Task<CompareOutcome> RefreshItemsAsync(
-        CompareOutcome outcome, IEnumerable<string> relativePaths, CancellationToken ct)
+        CompareOutcome outcome, IEnumerable<string> relativePaths, CancellationToken ct = default)
     {
         var profile = outcome.Profile;
         var paths = new HashSet<string>(relativePaths, StringComparer.OrdinalIgnoreCase);
@@ -274,20 +274,20 @@ public sealed class SyncWorkflow
     {
         var plan = outcome.Plan;
         var profile = outcome.Profile;
-        if (plan.Method != SyncMethod.Pair || profile.Id <= 0) return;
+        if (plan.Method != SyncMethod.Synchronization || profile.Id <= 0) return;
         // A failed run with no results never touched any file, so existing state is left as is.
         if (result.Status == ExecutionStatus.Failed && result.Results.Count == 0) return;
 
         // Any path with a non-successful result keeps its old state, even if another operation on
         // it succeeded.
         var unsettled = new HashSet<string>(
-            result.Results.Where(r => r.Outcome != OperationOutcome.Success).Select(r => r.Operation.RelativePath),
+            result.Results.Where(r => r.Outcome != OperationOutcome.Succeeded).Select(r => r.Operation.RelativePath),
             StringComparer.OrdinalIgnoreCase);
 
         var resolved = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         var removed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        foreach (var r in result.Results.Where(r => r.Outcome == OperationOutcome.Success))
+        foreach (var r in result.Results.Where(r => r.Outcome == OperationOutcome.Succeeded))
         {
             switch (r.Operation.Type)
             {
@@ -296,16 +296,16 @@ public sealed class SyncWorkflow
                 case SyncOperationType.CreateDirectory:
                     resolved.Add(r.Operation.RelativePath);
                     break;
-                case SyncOperationType.DeleteSource:
-                case SyncOperationType.DeleteTarget:
+                case SyncOperationType.Delete:
+                case SyncOperationType.DeleteDirectory:
                     removed.Add(r.Operation.RelativePath);
                     break;
             }
         }
 
-        // Noop operations that record state are settled without file changes, e.g. identical files
+        // Skip operations that record state are settled without file changes, e.g. identical files
         // or resolved conflicts.
-        foreach (var op in plan.Operations.Where(o => o.RecordsState && o.Type == SyncOperationType.Noop))
+        foreach (var op in plan.Operations.Where(o => o.RecordsState && o.Type == SyncOperationType.Skip))
             resolved.Add(op.RelativePath);
         // Stale state paths refer to entries no longer present, so their history is removed.
         foreach (var p in plan.StaleStatePaths) removed.Add(p);

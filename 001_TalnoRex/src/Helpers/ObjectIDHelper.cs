@@ -81,7 +81,7 @@ namespace TalnoRex.Helpers
             {
                 var objId = GetFolderIdBuffer(path);
 
-                return objId.ObjectId.Reverse().Select(x => x.ToString("x2")).Aggregate(string.Concat).ToString();
+                return Enumerable.Reverse(objId.ObjectId).Select(x => x.ToString("x2")).Aggregate(string.Concat).ToString();
             }
             catch 
             {

@@ -302,8 +302,15 @@ namespace TalnoRex.Model
         private void StartDirectoryWalker()
         {
             var currentDirectory = new ZlpDirectoryInfo(Helper.GetSourcePath(SyncJob));
-            ClasifyAllFilesAtOnce(currentDirectory);
-            SealQueques();
+            // Sealed even when the walk throws, or the check stage would wait forever.
+            try
+            {
+                ClasifyAllFilesAtOnce(currentDirectory);
+            }
+            finally
+            {
+                SealQueques();
+            }
             SyncJob.Status.State = State.Sync;
         }
 

@@ -13,6 +13,7 @@ using ZetaLongPaths;
 using ZetaLongPaths.Native;
 using System.Linq;
 using FileAttributes = ZetaLongPaths.Native.FileAttributes;
+using FileAccess = System.IO.FileAccess;
 
 namespace TalnoRex.Synchronisation
 {

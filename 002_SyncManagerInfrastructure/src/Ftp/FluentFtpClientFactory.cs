@@ -59,13 +59,13 @@ namespace SyncManager.Infrastructure.Ftp
             // 3. Configurar protocolo de segurança e modo de transferência
             switch (profile.Protocol)
             {
-                case FtpProtocol.Ftps:
+                case FtpProtocol.FtpsExplicit:
                     client.Config.EncryptionMode = FtpEncryptionMode.Explicit;
                     break;
                 case FtpProtocol.FtpsImplicit:
                     client.Config.EncryptionMode = FtpEncryptionMode.Implicit;
                     break;
-                case FtpProtocol.Sftp:
+                case FtpProtocol.FtpPlain:
                     client.Config.EncryptionMode = FtpEncryptionMode.None;
                     break;
             }

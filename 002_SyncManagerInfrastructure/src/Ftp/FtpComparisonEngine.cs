@@ -56,7 +56,7 @@ namespace SyncManager.Infrastructure.Ftp
                 task.FrameworkPreset, 
                 task.SourceLocalPath);
             var pathFilter = effectiveExclusions.Count > 0
-                ? new PathFilter(effectiveExclusions, treatPatternsAsAbsolute: false, disableDefaults: true)
+                ? new PathFilter(effectiveExclusions)
                 : PathFilter.Empty;
 
             statusProgress?.Report("Escaneando arquivos locais...");
@@ -115,7 +115,7 @@ namespace SyncManager.Infrastructure.Ftp
 
             string remoteBasePath = NormalizeFtpPath(task.TargetRemotePath);
 
-            if (task.Method == FtpSyncMethod.Download)
+            if (task.Method == FtpSyncMethod.DownloadServer)
             {
                 // Lógica de Download (Pull / Espelhamento Inverso)
                 foreach (var kvp in remoteFiles)
@@ -129,7 +129,7 @@ namespace SyncManager.Infrastructure.Ftp
                         task.IncludedRelativePaths,
                         task.ExcludedRelativePaths);
 
-                    if (!isSelected || pathFilter.IsExcluded(relativePath.Replace('/', '\\')))
+                    if (!isSelected || pathFilter.IsExcluded(relativePath.Replace('/', '\\'), false))
                     {
                         continue;
                     }
@@ -159,7 +159,7 @@ namespace SyncManager.Infrastructure.Ftp
                                 RelativePath = relativePath,
                                 LocalFullPath = localFullPath,
                                 RemoteFullPath = remoteFullPath,
-                                ProposedAction = FtpPlannedAction.Skip,
+                                ProposedAction = FtpPlannedAction.Keep,
                                 StatusReason = "Arquivo idêntico (tamanho e data conferem)",
                                 FileSizeBytes = remoteSize,
                                 LocalModifiedTime = localModified,
@@ -178,7 +178,7 @@ namespace SyncManager.Infrastructure.Ftp
                                 RelativePath = relativePath,
                                 LocalFullPath = localFullPath,
                                 RemoteFullPath = remoteFullPath,
-                                ProposedAction = FtpPlannedAction.OverwriteLocal,
+                                ProposedAction = FtpPlannedAction.UpdateLocal,
                                 StatusReason = reason,
                                 FileSizeBytes = remoteSize,
                                 LocalModifiedTime = localModified,
@@ -194,7 +194,7 @@ namespace SyncManager.Infrastructure.Ftp
                             RelativePath = relativePath,
                             LocalFullPath = localFullPath,
                             RemoteFullPath = remoteFullPath,
-                            ProposedAction = FtpPlannedAction.Download,
+                            ProposedAction = FtpPlannedAction.DownloadNew,
                             StatusReason = "Novo arquivo remoto (não existe localmente)",
                             FileSizeBytes = remoteSize,
                             LocalModifiedTime = DateTime.MinValue,
@@ -209,8 +209,8 @@ namespace SyncManager.Infrastructure.Ftp
                 return checklist
                     .OrderBy(static i => i.ProposedAction switch
                     {
-                        FtpPlannedAction.Download => 1,
-                        FtpPlannedAction.OverwriteLocal => 2,
+                        FtpPlannedAction.DownloadNew => 1,
+                        FtpPlannedAction.UpdateLocal => 2,
                         _ => 3,
                     })
                     .ThenBy(static i => i.RelativePath, StringComparer.OrdinalIgnoreCase)
@@ -238,7 +238,7 @@ namespace SyncManager.Infrastructure.Ftp
                     bool isSizeMatch = localSize == remoteSize;
                     bool isDateMatch = remoteModified.HasValue && Math.Abs((localModified - remoteModified.Value).TotalSeconds) <= 2;
 
-                    if (task.Method == FtpSyncMethod.Copy)
+                    if (task.Method == FtpSyncMethod.CopyNewOnly)
                     {
                         // No método de cópia pura, arquivos já existentes são pulados
                         checklist.Add(new FtpChecklistItem
@@ -246,7 +246,7 @@ namespace SyncManager.Infrastructure.Ftp
                             RelativePath = relativePath,
                             LocalFullPath = localFullPath,
                             RemoteFullPath = remoteFullPath,
-                            ProposedAction = FtpPlannedAction.Skip,
+                            ProposedAction = FtpPlannedAction.Keep,
                             StatusReason = "Arquivo já existe no destino (método: Copiar somente novos)",
                             FileSizeBytes = localSize,
                             LocalModifiedTime = localModified,
@@ -262,7 +262,7 @@ namespace SyncManager.Infrastructure.Ftp
                             RelativePath = relativePath,
                             LocalFullPath = localFullPath,
                             RemoteFullPath = remoteFullPath,
-                            ProposedAction = FtpPlannedAction.Skip,
+                            ProposedAction = FtpPlannedAction.Keep,
                             StatusReason = "Arquivo idêntico (tamanho e data conferem)",
                             FileSizeBytes = localSize,
                             LocalModifiedTime = localModified,
@@ -282,7 +282,7 @@ namespace SyncManager.Infrastructure.Ftp
                             RelativePath = relativePath,
                             LocalFullPath = localFullPath,
                             RemoteFullPath = remoteFullPath,
-                            ProposedAction = FtpPlannedAction.Overwrite,
+                            ProposedAction = FtpPlannedAction.UpdateExisting,
                             StatusReason = diffReason,
                             FileSizeBytes = localSize,
                             LocalModifiedTime = localModified,
@@ -299,7 +299,7 @@ namespace SyncManager.Infrastructure.Ftp
                         RelativePath = relativePath,
                         LocalFullPath = localFullPath,
                         RemoteFullPath = remoteFullPath,
-                        ProposedAction = FtpPlannedAction.Copy,
+                        ProposedAction = FtpPlannedAction.UploadNew,
                         StatusReason = "Novo arquivo local (não existe no destino)",
                         FileSizeBytes = localFileInfo.Length,
                         LocalModifiedTime = localFileInfo.LastWriteTimeUtc,
@@ -310,7 +310,7 @@ namespace SyncManager.Infrastructure.Ftp
             }
 
             // --- Itens Remotos Órfãos (Para Sincronização Espelhada) ---
-            if (task.Method == FtpSyncMethod.Sync)
+            if (task.Method == FtpSyncMethod.MirrorSource)
             {
                 foreach (var kvp in remoteFiles)
                 {
@@ -319,7 +319,7 @@ namespace SyncManager.Infrastructure.Ftp
                             kvp.Key,
                             task.IncludedRelativePaths,
                             task.ExcludedRelativePaths) &&
-                        !pathFilter.IsExcluded(kvp.Key.Replace('/', '\\')))
+                        !pathFilter.IsExcluded(kvp.Key.Replace('/', '\\'), false))
                     {
                         string remoteFullPath = remoteBasePath + "/" + kvp.Key;
 
@@ -331,7 +331,7 @@ namespace SyncManager.Infrastructure.Ftp
                                 RelativePath = kvp.Key,
                                 LocalFullPath = string.Empty,
                                 RemoteFullPath = remoteFullPath,
-                                ProposedAction = FtpPlannedAction.Skip, // Pulado
+                                ProposedAction = FtpPlannedAction.Keep, // Pulado
                                 StatusReason = "Arquivo órfão no servidor (exclusão remota BLOQUEADA por segurança)",
                                 FileSizeBytes = kvp.Value.Size,
                                 LocalModifiedTime = DateTime.MinValue,
@@ -364,8 +364,8 @@ namespace SyncManager.Infrastructure.Ftp
             // Ordenar: Copies/Overwrites/Deletes no topo (mais relevantes), Skips no final
             return checklist.OrderBy(static i => i.ProposedAction switch
                 {
-                    FtpPlannedAction.Copy => 1,
-                    FtpPlannedAction.Overwrite => 2,
+                    FtpPlannedAction.UploadNew => 1,
+                    FtpPlannedAction.UpdateExisting => 2,
                     FtpPlannedAction.DeleteRemote => 3,
                     _ => 4,
                 })
@@ -399,7 +399,7 @@ namespace SyncManager.Infrastructure.Ftp
                 if (File.Exists(fullSelectedPath))
                 {
                     // É um arquivo individual selecionado
-                    if (!filter.IsExcluded(normalizedSelection.Replace('/', '\\')) &&
+                    if (!filter.IsExcluded(normalizedSelection.Replace('/', '\\'), false) &&
                         FtpSelectionRules.IsIncluded(normalizedSelection, includedPaths, excludedPaths))
                     {
                         result[normalizedSelection] = new FileInfo(fullSelectedPath);
@@ -431,7 +431,7 @@ namespace SyncManager.Infrastructure.Ftp
             {
                 string relativePath = Path.GetRelativePath(rootDir, file.FullName).Replace('\\', '/');
                 
-                if (!filter.IsExcluded(relativePath.Replace('/', '\\')) &&
+                if (!filter.IsExcluded(relativePath.Replace('/', '\\'), false) &&
                     FtpSelectionRules.IsIncluded(relativePath, includedPaths, excludedPaths))
                 {
                     result[relativePath] = file;

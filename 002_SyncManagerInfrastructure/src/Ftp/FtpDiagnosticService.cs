@@ -48,7 +48,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
                 Step = FtpDiagnosticStep.TlsHandshake,
                 Title = "Handshake TLS / Criptografia",
                 Description = "Inicialização do cliente FTP",
-                Status = FtpDiagnosticStepStatus.Error,
+                Status = FtpDiagnosticStepStatus.Failed,
                 Details = $"Erro ao instanciar cliente FTP: {ex.Message}"
             };
         }
@@ -109,7 +109,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
         var sw = System.Diagnostics.Stopwatch.StartNew();
         try
         {
-            var addresses = await Dns.GetHostAddressesAsync(profile.Host, ct);
+            var addresses = await Dns.GetHostAddressesAsync(profile.Host).WaitAsync(ct);
             sw.Stop();
 
             if (addresses.Length == 0)
@@ -119,7 +119,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
                     Step = FtpDiagnosticStep.DnsResolution,
                     Title = "Resolução DNS",
                     Description = "Resolução de nome para endereço IP",
-                    Status = FtpDiagnosticStepStatus.Error,
+                    Status = FtpDiagnosticStepStatus.Failed,
                     Details = $"Nenhum IP retornado para o host '{profile.Host}'.",
                     ElapsedMilliseconds = sw.ElapsedMilliseconds
                 };
@@ -146,7 +146,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
                 Step = FtpDiagnosticStep.DnsResolution,
                 Title = "Resolução DNS",
                 Description = "Resolução de nome para endereço IP",
-                Status = FtpDiagnosticStepStatus.Error,
+                Status = FtpDiagnosticStepStatus.Failed,
                 Details = $"Falha ao resolver '{profile.Host}': {ex.Message}",
                 ElapsedMilliseconds = sw.ElapsedMilliseconds
             };
@@ -174,7 +174,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
 
             return new FtpDiagnosticResult
             {
-                Step = FtpDiagnosticStep.TcpConnectivity,
+                Step = FtpDiagnosticStep.TcpConnection,
                 Title = "Conexão TCP",
                 Description = $"Abertura de socket TCP na porta {profile.Port}",
                 Status = FtpDiagnosticStepStatus.Success,
@@ -187,10 +187,10 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
             sw.Stop();
             return new FtpDiagnosticResult
             {
-                Step = FtpDiagnosticStep.TcpConnectivity,
+                Step = FtpDiagnosticStep.TcpConnection,
                 Title = "Conexão TCP",
                 Description = $"Abertura de socket TCP na porta {profile.Port}",
-                Status = FtpDiagnosticStepStatus.Error,
+                Status = FtpDiagnosticStepStatus.Failed,
                 Details = $"Não foi possível conectar na porta {profile.Port}: {ex.Message}",
                 ElapsedMilliseconds = sw.ElapsedMilliseconds
             };
@@ -248,7 +248,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
                 Step = FtpDiagnosticStep.TlsHandshake,
                 Title = "Handshake TLS / Criptografia",
                 Description = "Negociação de conexão inicial",
-                Status = FtpDiagnosticStepStatus.Error,
+                Status = FtpDiagnosticStepStatus.Failed,
                 Details = $"Falha ao estabelecer conexão: {ex.Message}",
                 ElapsedMilliseconds = sw.ElapsedMilliseconds
             }, false);
@@ -296,7 +296,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
             Step = FtpDiagnosticStep.Authentication,
             Title = "Autenticação",
             Description = "Validação de credenciais de login",
-            Status = authenticated ? FtpDiagnosticStepStatus.Success : FtpDiagnosticStepStatus.Error,
+            Status = authenticated ? FtpDiagnosticStepStatus.Success : FtpDiagnosticStepStatus.Failed,
             Details = authenticated 
                 ? $"Usuário '{profile.Username}' autenticado com sucesso."
                 : "Falha na autenticação do usuário e senha.",
@@ -319,7 +319,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
 
             return new FtpDiagnosticResult
             {
-                Step = FtpDiagnosticStep.TransferModePassive,
+                Step = FtpDiagnosticStep.PassiveMode,
                 Title = "Modo Passivo (PASV)",
                 Description = "Abertura do canal de dados para transmissão",
                 Status = FtpDiagnosticStepStatus.Success,
@@ -332,10 +332,10 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
             sw.Stop();
             return new FtpDiagnosticResult
             {
-                Step = FtpDiagnosticStep.TransferModePassive,
+                Step = FtpDiagnosticStep.PassiveMode,
                 Title = "Modo Passivo (PASV)",
                 Description = "Abertura do canal de dados",
-                Status = FtpDiagnosticStepStatus.Error,
+                Status = FtpDiagnosticStepStatus.Failed,
                 Details = $"Falha ao abrir canal de dados: {ex.Message}. Verifique configurações de firewall e modo Passivo.",
                 ElapsedMilliseconds = sw.ElapsedMilliseconds
             };
@@ -371,7 +371,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
                 Step = FtpDiagnosticStep.DirectoryListing,
                 Title = "Listagem de Diretório",
                 Description = "Leitura da estrutura de arquivos remota",
-                Status = FtpDiagnosticStepStatus.Error,
+                Status = FtpDiagnosticStepStatus.Failed,
                 Details = $"Falha ao listar diretório: {ex.Message}",
                 ElapsedMilliseconds = sw.ElapsedMilliseconds
             };
@@ -398,7 +398,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
                 var featuresStr = $"Comandos suportados: {(hasMdtm ? "MDTM " : "")}{(hasMfmt ? "MFMT" : "")}".Trim();
                 return new FtpDiagnosticResult
                 {
-                    Step = FtpDiagnosticStep.ModifiedTimeSupport,
+                    Step = FtpDiagnosticStep.ModTimeSupport,
                     Title = "Suporte a Timestamps (MDTM/MFMT)",
                     Description = "Preservação e leitura precisa de datas de modificação",
                     Status = FtpDiagnosticStepStatus.Success,
@@ -409,7 +409,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
             
             return new FtpDiagnosticResult
             {
-                Step = FtpDiagnosticStep.ModifiedTimeSupport,
+                Step = FtpDiagnosticStep.ModTimeSupport,
                 Title = "Suporte a Timestamps (MDTM/MFMT)",
                 Description = "Preservação de datas de modificação",
                 Status = FtpDiagnosticStepStatus.Warning,
@@ -424,7 +424,7 @@ public sealed class FtpDiagnosticService : IFtpDiagnosticService
             // step and does not affect the session.
             return new FtpDiagnosticResult
             {
-                Step = FtpDiagnosticStep.ModifiedTimeSupport,
+                Step = FtpDiagnosticStep.ModTimeSupport,
                 Title = "Suporte a Timestamps (MDTM/MFMT)",
                 Description = "Consulta de capacidades de timestamp",
                 Status = FtpDiagnosticStepStatus.Warning,

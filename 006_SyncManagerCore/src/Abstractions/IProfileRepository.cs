@@ -25,5 +25,5 @@ public interface IProfileRepository
     /// <summary>
     /// excludingId lets a profile keep its own name when it is saved again.
     /// </summary>
-    Task<bool> NameExistsAsync(string name, int excludingId, CancellationToken ct = default);
+    Task<bool> NameExistsAsync(string name, int excludingId = 0, CancellationToken ct = default);
 }

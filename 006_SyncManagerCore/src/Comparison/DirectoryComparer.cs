@@ -147,8 +147,8 @@ public sealed class DirectoryComparer
     /// <summary>
     /// With a baseline and a file on both sides, the outcome depends on which side changed since
     /// the last sync. Neither gives Identical, one gives that side newer, both give Conflict. Every
-    /// other case falls back to the plain comparison; trackState then sets IsEligibilityKey on the
-    /// result.
+    /// other case falls back to the plain comparison; with a baseline, HasSyncState and the
+    /// SourceChanged/TargetChanged of each present side are then set on the result.
     /// </summary>
     public async Task<ComparisonItem> CompareOneAsync(
         string rel,
@@ -162,46 +162,58 @@ public sealed class DirectoryComparer
         if (state != null && s is not null && t is not null
             && !s.IsDirectory && !t.IsDirectory)
         {
-            var sc = _comparer.HasChangedAsync(s, state.BaseSourceSize, state.BaseSourceModifiedUtc, state.BaseSourceHash, options, ct);
-            var tc = _comparer.HasChangedAsync(t, state.BaseTargetSize, state.BaseTargetModifiedUtc, state.BaseTargetHash, options, ct);
+            var sc = _comparer.HasChangedAsync(s, state.LastSourceSize, state.LastSourceModified, state.LastSourceHash, options, ct);
+            var tc = _comparer.HasChangedAsync(t, state.LastTargetSize, state.LastTargetModified, state.LastTargetHash, options, ct);
             // Both sides are checked concurrently, and each check may hash its file.
             await Task.WhenAll(sc, tc);
 
+            // O planejador decide pelos lados alterados; o status só descreve o item.
+            ComparisonItem WithState(ComparisonItem i) =>
+                i with { HasSyncState = true, SourceChanged = sc.Result, TargetChanged = tc.Result };
+
             if (!sc.Result && !tc.Result)
             {
-                return FileComparer.Build(rel, s, t, options, ComparisonStatus.Identical,
-                    "Inalterado desde a última sincronização (chave de execução)");
+                return WithState(FileComparer.Build(rel, s, t, options, ComparisonStatus.Identical,
+                    "Inalterado desde a última sincronização (chave de execução)"));
             }
 
             if (sc.Result && !tc.Result)
             {
-                return FileComparer.Build(rel, s, t, options, ComparisonStatus.SourceNewer,
-                    "Edição única na origem desde a última sincronização (chave de execução)");
+                return WithState(FileComparer.Build(rel, s, t, options, ComparisonStatus.SourceNewer,
+                    "Edição única na origem desde a última sincronização (chave de execução)"));
             }
 
             if (!sc.Result && tc.Result)
             {
-                return FileComparer.Build(rel, s, t, options, ComparisonStatus.TargetNewer,
-                    "Edição única no destino desde a última sincronização (chave de execução)");
+                return WithState(FileComparer.Build(rel, s, t, options, ComparisonStatus.TargetNewer,
+                    "Edição única no destino desde a última sincronização (chave de execução)"));
             }
 
-            var inBase = FileComparer.MatchesBase(s, state.BaseSourceSize, state.BaseSourceModifiedUtc, options.TimestampTolerance)
-                      && FileComparer.MatchesBase(t, state.BaseTargetSize, state.BaseTargetModifiedUtc, options.TimestampTolerance);
+            var inBase = FileComparer.MatchesBase(s, state.LastSourceSize, state.LastSourceModified, options.TimestampTolerance)
+                      && FileComparer.MatchesBase(t, state.LastTargetSize, state.LastTargetModified, options.TimestampTolerance);
 
-            return FileComparer.Build(rel, s, t, options,
+            return WithState(FileComparer.Build(rel, s, t, options,
                 inBase ? ComparisonStatus.Conflict : ComparisonStatus.Conflict,
                 inBase
                     ? "Os dois lados mudaram desde a última sincronização — conflito (chave de execução)"
-                    : "Os dois lados mudaram, mas nos dois lados o arquivo está mais novo que a última sincronização — conflito (chave de execução)");
+                    : "Os dois lados mudaram, mas nos dois lados o arquivo está mais novo que a última sincronização — conflito (chave de execução)"));
         }
 
         // Reached for one-sided items, folders, type mismatches and paths without a baseline.
         var item = await _comparer.CompareAsync(rel, s, t, options, ct);
-        if (trackState)
+        if (!trackState || state == null)
         {
-            return item with { IsEligibilityKey = true };
+            return item;
         }
-        return item;
+
+        // Com histórico, cada lado presente diz se mudou desde a última sincronização
+        // (um lado ausente fica null: foi excluído).
+        return item with
+        {
+            HasSyncState = true,
+            SourceChanged = s is null ? null : await _comparer.HasChangedAsync(s, state.LastSourceSize, state.LastSourceModified, state.LastSourceHash, options, ct),
+            TargetChanged = t is null ? null : await _comparer.HasChangedAsync(t, state.LastTargetSize, state.LastTargetModified, state.LastTargetHash, options, ct)
+        };
     }
 
     /// <summary>True se <paramref name="rel"/> está estritamente dentro de algum caminho da lista.</summary>

@@ -13,5 +13,7 @@ public enum FtpPlannedAction
     IgnoreManual = 4,
     DownloadNew = 5,
     UpdateLocal = 6,
-    DeleteLocal = 7
+    DeleteLocal = 7,
+    /// <summary>Os dois lados mudaram: fica para decisão manual e nunca é transferido.</summary>
+    Conflict = 8
 }

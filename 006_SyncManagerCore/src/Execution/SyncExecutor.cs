@@ -59,9 +59,9 @@ public sealed class SyncExecutor : ISyncExecutor
                     $"Source indisponível{(needSourceWrite ? " ou sem permissão de escrita" : "")}: {src.Error ?? plan.SourceRoot}. Nada foi alterado.", ct);
             }
 
-            var dst = await _fs.CheckRootAsync(plan.TargetRoot, write: true, ct);
+            var dst = await _fs.CheckRootAsync(plan.TargetRoot, requireWrite: true, ct);
 
-            if (!dst.IsUsable(write: true))
+            if (!dst.IsUsable(requireWrite: true))
             {
                 return Finish(run, ExecutionStatus.Failed,
                     "Target indisponível ou sem permissão de escrita: " + (dst.Error ?? plan.TargetRoot) + ". Nada foi alterado.", ct);
@@ -360,8 +360,8 @@ public sealed class SyncExecutor : ISyncExecutor
         var opts = new SafeCopyOptions(
             PreserveTimestamps: run.Profile.PreserveTimestamps,
             PreserveAttributes: run.Profile.PreserveAttributes,
-            Verify: run.Profile.VerifyCopyByHash,
-            BeforeOverwrite: op.Type == SyncOperationType.Update && run.Profile.BackupBeforeOverwrite
+            VerifyHash: run.Profile.VerifyCopyByHash,
+            BeforeReplace: op.Type == SyncOperationType.Update && run.Profile.BackupBeforeOverwrite
                 ? c => BackupOverwrittenAsync(run, op, c)
                 : null);
 

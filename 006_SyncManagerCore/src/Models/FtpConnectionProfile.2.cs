@@ -3,6 +3,7 @@ using SyncManager.Core.Enums;
 
 namespace SyncManager.Core.Models;
 
+#if false // Repeats of FtpConnectionProfile.cs, FtpDiagnosticResult.cs and FtpExecutionHistoryEntry.cs, left out of the build.
 /// <summary>
 /// The profile holds a reference to the password, not the password itself. HasStoredPassword tells
 /// whether a stored secret exists. Because this is a positional record, reordering its parameters
@@ -36,6 +37,8 @@ public sealed record FtpExecutionHistoryEntry(
     long FilesTransferred, long FilesSkipped, long FilesFailed,
     long BytesTransferred, string? ErrorMessage, string? LogFilePath);
 
+#endif
+
 /// <summary>
 /// The Include flags control which details a notification carries.
 /// </summary>
@@ -43,6 +46,7 @@ public sealed record FtpWebhookSettings(
     Guid Id, bool IsEnabled, FtpWebhookType Type, string DestinationUrl,
     bool IncludeFileNames, bool IncludeConnectionDetails, bool IncludeErrors);
 
+#if false // Repeats of Abstractions/FtpRemoteItem.cs and Abstractions/FtpTransferEngine.cs, left out of the build.
 /// <summary>
 /// Size and time are reported as the server listed them. Permissions is null when the listing gives
 /// none.
@@ -74,3 +78,4 @@ public sealed record FtpProtocolLogEntry(
     DateTime Timestamp,
     string Direction,
     string Message);
+#endif

@@ -3,7 +3,7 @@ using SyncManager.Core.Enums;
 namespace SyncManager.Core.Models;
 
 /// <summary>
-/// Perfil de conexão FTP/FTPS/SFTP com parâmetros de rede e diretórios base.
+/// Perfil de conexão FTP/FTPS com parâmetros de rede e diretórios base.
 /// As senhas nunca são armazenadas neste modelo base (seguem via referência a CredentialVaultService).
 /// </summary>
 public class FtpConnectionProfile
@@ -24,7 +24,7 @@ public class FtpConnectionProfile
     public string Host { get; set; } = string.Empty;
 
     /// <summary>
-    /// Porta de conexão (21 para FTP, 22 para SFTP) .
+    /// Porta de conexão (21 para FTP e FTPS explícito, 990 para FTPS implícito).
     /// </summary>
     public int Port { get; set; } = 21;
 

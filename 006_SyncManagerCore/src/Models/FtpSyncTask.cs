@@ -41,7 +41,7 @@ public class FtpSyncTask
     /// <summary>
     /// Método de espelhamento .
     /// </summary>
-    public FtpSyncMethod Method { get; set; } = FtpSyncMethod.Upload;
+    public FtpSyncMethod Method { get; set; } = FtpSyncMethod.UpdateTarget;
 
     /// <summary>
     /// Arquivos e diretórios selecionados para execução pelo usuário (caminhos relativos).
@@ -129,7 +129,7 @@ public class FtpSyncTask
     /// <summary>
     /// Algoritmo de algoritmo de comparação incremental por arquivos alterados .
     /// </summary>
-    public FtpComparisonStrategy ComparisonStrategy { get; set; } = FtpComparisonStrategy.SizeAndTime;
+    public FtpComparisonStrategy ComparisonStrategy { get; set; } = FtpComparisonStrategy.SizeAndTimestamp;
 
     /// <summary>
     /// Janela em segundos para não apontar divergência por skew de clock/relógio NTP.

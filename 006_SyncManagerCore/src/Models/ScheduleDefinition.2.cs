@@ -38,6 +38,7 @@ public enum WeekDays
     All = Sunday | Monday | Tuesday | Wednesday | Thursday | Friday | Saturday,
 }
 
+#if false // Repeat of ScheduleDefinition.cs, left out of the build.
 /// <summary>
 /// Persisted scheduling settings for a synchronization profile.
 /// </summary>
@@ -79,3 +80,4 @@ public sealed class ScheduleDefinition
     /// </summary>
     public int RevisionNumber { get; set; }
 }
+#endif

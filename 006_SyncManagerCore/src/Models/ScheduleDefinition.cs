@@ -33,7 +33,7 @@ public sealed class ScheduleDefinition
     /// <summary>
     /// A Once schedule has no recurring trigger, so it only counts when it also runs at logon.
     /// </summary>
-    public bool HasTrigger => Kind != ScheduleKind.Once || RunOnStartup;
+    public bool HasTrigger => Kind != ScheduleKind.None || RunOnStartup;
 
     public IReadOnlyList<string> Validate()
     {

@@ -133,7 +133,7 @@ public sealed class SyncPlanner : ISyncPlanner
 
         if (src && tgt)
         {
-            if (i.Status == ComparisonStatus.Same)
+            if (i.Status == ComparisonStatus.Identical)
             {
                 // Registra o estado quando ainda não há histórico ou quando algum lado mudou desde a última sincronização.
                 return Skip("Já está igual", recordState: !i.HasSyncState || i.SourceChanged == true || i.TargetChanged == true);
@@ -208,7 +208,7 @@ public sealed class SyncPlanner : ISyncPlanner
             return Op(SyncOperationType.Conflict, i.Message ?? "Conflito");
         }
 
-        if (i.Status == ComparisonStatus.Same)
+        if (i.Status == ComparisonStatus.Identical)
         {
             return Skip("Já está igual");
         }

@@ -138,9 +138,7 @@ namespace DorvoTia.ModelView
 				// WQL polls for Win32_LogicalDisk changes every 3 seconds.
 				var wmiEvent = new WqlEventQuery(eventName, new TimeSpan(0, 0, 3),
 					"TargetInstance ISA 'Win32_LogicalDisk'");
-				using (_watcher = new ManagementEventWatcher(scope, wmiEvent))
-				{
-				}
+				_watcher = new ManagementEventWatcher(scope, wmiEvent);
 			}
 
 			private void WorkerOnDisposed(object sender, EventArgs eventArgs)

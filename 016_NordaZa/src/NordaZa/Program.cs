@@ -18,7 +18,7 @@ namespace NordaZa
 
     private static void Main(string[] args)
     {
-      var configuration = new ConfigurationManager<UpdateConfiguration>().Load();
+      var configuration = new ConfigurationManager<UpdateConfiguration>().Load() ?? new UpdateConfiguration();
       FillDefaults(ref configuration);
 
       var manager = new UpdateManager(configuration);

@@ -14,7 +14,7 @@ namespace NorlaVex
     using System.Text;
     using System.Threading.Tasks;
     using ZetaLongPaths;
-    using static NorlaVex.FileSystemScanner.NtfsOffsets;
+    using NorlaVex.FileSystemScanner.NtfsOffsets;
 
     public class NtfsScanner : IDisposable, IDriveScanner
     {

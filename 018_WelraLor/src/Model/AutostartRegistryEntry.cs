@@ -59,8 +59,8 @@ namespace WelraLor.Model
             get
             {
                 var rk = _registryRoot.OpenSubKey(_registryPath, false);
-                // A missing Run key is reported as an exception, not as false.
-                if (rk == null) throw new NullReferenceException(string.Format("RegistryKey {0}\\{1} is null", _registryRoot, _registryPath));
+                // A missing Run key holds no entry.
+                if (rk == null) return false;
 
                 try
                 {
@@ -77,7 +77,7 @@ namespace WelraLor.Model
 
         public void CreateEntry()
         {
-            var rk = _registryRoot.OpenSubKey(_registryPath, true);
+            var rk = _registryRoot.CreateSubKey(_registryPath);
             if (rk == null) throw new NullReferenceException(string.Format("RegistryKey {0}\\{1} is null", _registryRoot, _registryPath));
 
             try
@@ -102,8 +102,8 @@ namespace WelraLor.Model
         public void DeleteEntry()
         {
             var rk = _registryRoot.OpenSubKey(_registryPath, true);
-            // Throws when the Run key is missing, even though then there is nothing to delete.
-            if (rk == null) throw new NullReferenceException(string.Format("RegistryKey {0}\\{1} is null", _registryRoot, _registryPath));
+            // A missing Run key leaves nothing to delete.
+            if (rk == null) return;
 
             try
             {

@@ -182,7 +182,7 @@ namespace VelneRa.Models
             if (IsSpecial())
                 EnableDisableSpecial(AutorunType, Name, newStatus == Status.Activated);
             else
-                EnableDisableNormal(AutorunType, Name, Path, newStatus == Status.Activated);
+                EnableDisableNormal(AutorunType, Name, PathWithParameter, newStatus == Status.Activated);
             // Status changes after the registry write; an exception there leaves Status as it was.
             Status = newStatus;
         }
@@ -216,7 +216,7 @@ namespace VelneRa.Models
             if (IsSpecial())
                 ChangeUserSpecial(this.AutorunType, newAutorunType, Path, (Status == Status.Activated));
             else
-                ChangeUserNormal(this.AutorunType, newAutorunType, Name, Path, (Status == Status.Activated));
+                ChangeUserNormal(this.AutorunType, newAutorunType, Name, PathWithParameter, (Status == Status.Activated));
 
             this.StartUser = newStartUser;
             this.AutorunType = newAutorunType;

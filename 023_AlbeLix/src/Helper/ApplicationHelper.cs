@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Management;
 using System.Reflection;
@@ -29,28 +30,15 @@ namespace AlbeLix.Helper
         /// <returns></returns>
         public static AppInformation CreateAppInformation(SettingsPropertyCollection baseValues, AppInformation appInformation = null)
         {
-            // Throws when no WPF Application exists yet, for example before App startup or in a
-            // test host, rather than returning partly filled info.
-            if (System.Windows.Application.Current == null)
-            {
-                throw new Exception("The call was to soon, the Application is not yet inilialised!");
-            }
             var appInfo = appInformation ?? new AppInformation();
-            // For each string setting whose name matches a public AppInformation property, the
-            // setting's DefaultValue is copied by reflection.
+            // For each setting whose name matches a writable public AppInformation property, the
+            // setting's DefaultValue is converted to the property's type and copied by reflection.
             foreach (SettingsProperty sp in baseValues)
             {
-
-                // Only support string properties...
-                if (sp.PropertyType != typeof(string))
-                {
-                    continue;
-                }
-
                 var tmp = typeof(AppInformation);
-                if (tmp.GetProperty(sp.Name) != null)
+                if (tmp.GetProperty(sp.Name) != null && tmp.GetProperty(sp.Name).CanWrite)
                 {
-                    tmp.GetProperty(sp.Name).SetValue(appInfo, sp.DefaultValue, null);
+                    tmp.GetProperty(sp.Name).SetValue(appInfo, Convert.ChangeType(sp.DefaultValue, tmp.GetProperty(sp.Name).PropertyType, CultureInfo.InvariantCulture), null);
 
                     continue;
                 }
@@ -76,17 +64,16 @@ namespace AlbeLix.Helper
         /// </summary>
         public static int GetMinorVersion(AppInformation appInformation)
         {
-            // Version must not be null. Example: "2.5.1" gives 5 and "2,5" gives 5, while "2"
-            // gives 0. A dot wins when both separators appear, and int.Parse throws on a part such
-            // as "beta".
+            // Example: 24.01 gives 1 and 24 (shown as 24.00) gives 0.
+            var version = appInformation.VersionString;
             string[] versionInternal = null;
-            if (appInformation.Version.Contains("."))
+            if (version.Contains("."))
             {
-                versionInternal = appInformation.Version.Split('.');
+                versionInternal = version.Split('.');
             }
-            else if (appInformation.Version.Contains(","))
+            else if (version.Contains(","))
             {
-                versionInternal = appInformation.Version.Split(',');
+                versionInternal = version.Split(',');
             }
 
             if (versionInternal == null || versionInternal.Length == 0)
@@ -107,21 +94,21 @@ namespace AlbeLix.Helper
         /// </summary>
         public static int GetMajorVersion(AppInformation appInformation)
         {
-            // Example: "3.1" gives 3. A version with no separator, such as "3", returns 0 because
-            // no split happens.
-            if (string.IsNullOrWhiteSpace(appInformation.Version))
+            // Example: 3.1 (shown as 3.10) gives 3.
+            var version = appInformation.VersionString;
+            if (string.IsNullOrWhiteSpace(version))
             {
                 return 0;
             }
 
             string[] versionInternal = null;
-            if (appInformation.Version.Contains("."))
+            if (version.Contains("."))
             {
-                versionInternal = appInformation.Version.Split('.');
+                versionInternal = version.Split('.');
             }
-            else if (appInformation.Version.Contains(","))
+            else if (version.Contains(","))
             {
-                versionInternal = appInformation.Version.Split(',');
+                versionInternal = version.Split(',');
             }
 
             if (versionInternal == null || versionInternal.Length == 0)

@@ -19,6 +19,6 @@ namespace TalnoRex.Model.DataTransferObject
         public String Extension => FileEntry != null ? ZlpPathHelper.GetExtension(FileEntry.FullPath) : ZlpFileInfo.Extension;
         public String Name => FileEntry != null ? FileEntry.Name : ZlpFileInfo.Name;
         public DateTime LastWriteTime => FileEntry?.ModificationTime ?? ZlpFileInfo.LastWriteTime;
-        public Attributes Attributes => FileEntry?.Attributes ?? ZlpFileInfo.Attributes;
+        public Attributes Attributes => (Attributes?)FileEntry?.Attributes ?? ZlpFileInfo.Attributes;
     }
 }

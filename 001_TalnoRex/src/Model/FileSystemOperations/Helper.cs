@@ -71,8 +71,8 @@ namespace TalnoRex.Model.FileSystemOperations
 
         public static string GetMirroingPath(ZlpDirectoryInfo directory, SyncJob job)
         {
-            return GetPath(job, directory.FullName, job.SourcePath, job.SinkRoot, job.SinkPath) ??
-                   GetPath(job, directory.FullName, job.SinkPath, job.SourceRoot, job.SourcePath);
+            return GetPath(job, directory.FullName, GetSourcePart(job), job.SinkRoot, job.SinkPath) ??
+                   GetPath(job, directory.FullName, GetSinkPart(job), job.SourceRoot, job.SourcePath);
         }
 
         /// <summary>

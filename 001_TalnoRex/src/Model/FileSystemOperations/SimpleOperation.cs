@@ -10,10 +10,9 @@ using CytaLin;
 using TalnoRex.Model.DataTransferObject;
 using TalnoRex.Model.DataTransferObject.Protocol;
 using TalnoRex.Model.DataTransferObject.Sync;
-using TalnoRex.Model.Factory.FileSystemOperations;
-using TalnoRex.Model.FileFilters;
 using Ionic.Zip;
 using LZ4;
+using ZipFile = Ionic.Zip.ZipFile;
 using Microsoft.Win32.SafeHandles;
 using ZetaLongPaths;
 using FileInfo = TalnoRex.Model.DataTransferObject.FileInfo;
@@ -249,15 +248,8 @@ namespace TalnoRex.Model.FileSystemOperations
                     ZlpIOHelper.DeleteFile(file.FullName);
 
                     item.Item = new Success() { Action = Action.Deleted, Type = SuccessType.File };
-
-                    // After the delete an empty parent folder is removed too, so mirrors do not
-                    // keep empty trees.
-                    var path = ZlpPathHelper.GetParentPath(file.FullName);
-                    // delete parent folder if this is the last file
-                    if (ZlpIOHelper.GetFiles(path, "*.*").Length == 0 && ZlpIOHelper.GetDirectories(path, "*").Length == 0)
-                    {
-                        ZlpIOHelper.DeleteDirectory(path, true);
-                    }
+                    // Folders left empty are removed by the job's cleanup once every queue has
+                    // drained; removing them here raced with transfers still writing into them.
                 }
                 else
                 {
@@ -366,6 +358,7 @@ namespace TalnoRex.Model.FileSystemOperations
                     return false;
 
                 var fileName = $"{targetName}{Path.DirectorySeparatorChar}{file.Name}";
+                ZlpIOHelper.CreateDirectory(targetName);
 
                 using (var lz4Stream = new LZ4Stream(entry.OpenReader(), CompressionMode.Decompress, LZ4StreamFlags.InteractiveRead, 1 << 20))
                 using (var outFile = new ZlpFileInfo(fileName).OpenWrite())
@@ -384,7 +377,8 @@ namespace TalnoRex.Model.FileSystemOperations
 
                 var dT = DateTime.FromFileTimeUtc(long.Parse(entry.FileName));
                 // Restoring the archived time lets the next check see the file as up to date.
-                FileHelper.UpdateFileTime(Helper.CreateSafeFileHandle(new ZlpFileInfo(fileName)), dT);
+                using (var handle = Helper.CreateSafeFileHandle(new ZlpFileInfo(fileName), false))
+                    FileHelper.UpdateFileTime(handle, dT);
             }
             return true;
         }

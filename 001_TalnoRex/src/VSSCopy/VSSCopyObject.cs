@@ -1,0 +1,11 @@
+using DorvoTia.ShadowCopy;
+
+namespace TalnoRex.VSSCopy
+{
+    /// <summary>
+    /// A shadow copy of one volume: Setup(driveRoot), then GetSnapshotPath(path).
+    /// </summary>
+    public class VSSCopyObject : AlphaVssBackup
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace CytaLin.Commons.Enumerations
+{
+    public enum CytaLinStatus
+    {
+        NotInitialized,
+        Initialized,
+        Restarting,
+        ShuttingDown,
+        ShutDown
+    }
+}

@@ -1,0 +1,9 @@
+namespace VelneRa.Enums
+{
+    public enum Location
+    {
+        Autostart,
+        Registry,
+        TaskScheduler
+    }
+}

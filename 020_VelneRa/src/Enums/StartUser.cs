@@ -1,0 +1,8 @@
+namespace VelneRa.Enums
+{
+    public enum StartUser
+    {
+        ActualUser,
+        AllUsers
+    }
+}

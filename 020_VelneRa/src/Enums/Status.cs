@@ -1,0 +1,9 @@
+namespace VelneRa.Enums
+{
+    public enum Status
+    {
+        Activated,
+        Deactivated,
+        Delayed
+    }
+}
