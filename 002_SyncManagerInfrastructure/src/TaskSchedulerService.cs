@@ -273,9 +273,10 @@ public sealed class TaskSchedulerService : ISchedulerService
 
     private static object Connect()
     {
-        var type = Type.GetTypeFromProgID("Schedule.Service")
-            ?? throw new PlatformNotSupportedException("O Agendador de Tarefas do Windows não está disponível.");
-        var service = Activator.CreateInstance(type)!;
+        // CreateObject cria o COM pelo ProgID no Windows; no Mono, a classe com esse [ProgId] ao lado do programa.
+        object service;
+        try { service = Microsoft.VisualBasic.Interaction.CreateObject("Schedule.Service"); }
+        catch (Exception ex) { throw new PlatformNotSupportedException("O Agendador de Tarefas do Windows não está disponível.", ex); }
         ((dynamic)service).Connect();
         return service;
     }

@@ -72,10 +72,7 @@ namespace ZetaLongPaths
         {
             var ioAccess = (access & FileAccess.GenericWrite) == 0 ? System.IO.FileAccess.Read
                 : (access & FileAccess.GenericRead) == 0 ? System.IO.FileAccess.Write : System.IO.FileAccess.ReadWrite;
-            // Mono's FileStream(SafeFileHandle) never closes the handle it wraps, so there the handle
-            // lives until it is collected and must not lock others out meanwhile.
-            var ioShare = Type.GetType("Mono.Runtime") != null ? System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete : (System.IO.FileShare)share;
-            var stream = new FileStream(ZlpPathHelper.Plain(path), (FileMode)disposition, ioAccess, ioShare);
+            var stream = new FileStream(ZlpPathHelper.Plain(path), (FileMode)disposition, ioAccess, (System.IO.FileShare)share);
             // The handle outlives the stream it came from; it is closed by whoever wraps it.
             GC.SuppressFinalize(stream);
             return stream.SafeFileHandle;

@@ -46,6 +46,7 @@ namespace TalnoRex.Tests
             var engine = new SyncEngine(null);
             Exception error = null;
             engine.UnexpectedError += (m, e) => { error = e; Console.Error.WriteLine(e); };
+            engine.OnFileError += e => Console.Error.WriteLine("FILEERR " + e.BaseFile?.FullName + " " + e.Error + " " + e.Exception);
             engine.InitDatabase(job);
             engine.SyncFolders(job);
             Assert.Null(error);

@@ -76,29 +76,23 @@ namespace TalnoRex.Helpers
         /// </summary>
         public static FileStream GetFileStream(ZlpFileInfo baseFile, System.IO.FileAccess filemode)
         {
-            SafeFileHandle fileHandle = null;
+            // Opened by path: a stream around a handle leaves the handle open on Mono after Close.
             if (filemode == System.IO.FileAccess.Read)
             {
 
                 // OpenAlways creates the file if it is missing. Read access shares only reading,
                 // so another writer holding the file causes a sharing violation.
-                fileHandle = ZlpIOHelper.CreateFileHandle(baseFile.FullName, ZetaLongPaths.Native.CreationDisposition.OpenAlways, (ZetaLongPaths.Native.FileAccess.GenericRead), ZetaLongPaths.Native.FileShare.Read);
+                return new FileStream(baseFile.FullName, FileMode.OpenOrCreate, filemode, FileShare.Read);
 
             }
             else if (filemode == System.IO.FileAccess.Write)
             {
                 // CreateAlways truncates an existing file to zero length.
-                fileHandle = ZlpIOHelper.CreateFileHandle(baseFile.FullName, ZetaLongPaths.Native.CreationDisposition.CreateAlways, ZetaLongPaths.Native.FileAccess.GenericWrite, ZetaLongPaths.Native.FileShare.Write);
+                return new FileStream(baseFile.FullName, FileMode.Create, filemode, FileShare.Write);
 
             }
-            else if (filemode == System.IO.FileAccess.ReadWrite)
-            {
-                // Shares nothing, so no other handle can open the file while this stream is open.
-                fileHandle = ZlpIOHelper.CreateFileHandle(baseFile.FullName, ZetaLongPaths.Native.CreationDisposition.OpenAlways, ZetaLongPaths.Native.FileAccess.GenericRead | ZetaLongPaths.Native.FileAccess.GenericWrite, ZetaLongPaths.Native.FileShare.None);
-            }
-
-            return new System.IO.FileStream(fileHandle, filemode);
-
+            // Shares nothing, so no other handle can open the file while this stream is open.
+            return new FileStream(baseFile.FullName, FileMode.OpenOrCreate, filemode, FileShare.None);
         }
     }
 }

@@ -595,8 +595,8 @@ namespace TalnoRex.Synchronisation
                         // If either root disappears partway through, the method returns at once
                         // instead of deleting against a missing source.
                         if (!IOHelper.DirExists(leftFolder) || !IOHelper.DirExists(rightFolder)) return;
-                        if (!leftFolder.EndsWith("\\")) leftFolder += "\\";
-                        if (!rightFolder.EndsWith("\\")) rightFolder += "\\";
+                        if (!leftFolder.EndsWith(Path.DirectorySeparatorChar.ToString())) leftFolder += Path.DirectorySeparatorChar;
+                        if (!rightFolder.EndsWith(Path.DirectorySeparatorChar.ToString())) rightFolder += Path.DirectorySeparatorChar;
 
                         // This maps a target path to its source path by plain text replacement.
                         // Example: R:\T\a\b.txt with roots R:\T\ and L:\S\ becomes L:\S\a\b.txt.
@@ -637,14 +637,14 @@ namespace TalnoRex.Synchronisation
                     if (!IOHelper.DirExists(leftFolder) || !IOHelper.DirExists(rightFolder)) return;
                     try
                     {
-                        if (!leftFolder.EndsWith("\\"))
+                        if (!leftFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                         {
-                            leftFolder += "\\";
+                            leftFolder += Path.DirectorySeparatorChar;
                         }
 
-                        if (!rightFolder.EndsWith("\\"))
+                        if (!rightFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                         {
-                            rightFolder += "\\";
+                            rightFolder += Path.DirectorySeparatorChar;
                         }
 						var di = new ZlpDirectoryInfo(directory.GetFullPath().ToString().Replace(rightFolder, leftFolder));
 						// Blacklisted names are compared in lower case and are never deleted.

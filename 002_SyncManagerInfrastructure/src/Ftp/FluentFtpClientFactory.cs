@@ -81,6 +81,8 @@ namespace SyncManager.Infrastructure.Ftp
             client.Config.ReadTimeout = timeoutMs;
             client.Config.DataConnectionConnectTimeout = timeoutMs;
             client.Config.DataConnectionReadTimeout = timeoutMs;
+            // KeepAlive: NOOP na conexão de controle quando ociosa.
+            client.Config.Noop = profile.SendKeepAlive;
 
             // 6. Configurar SSL/TLS (TLS 1.2 / TLS 1.3) e Validação de Certificados
             if (profile.RequireTls12OrHigher)

@@ -14,7 +14,8 @@ namespace SyncManager.Infrastructure.Ftp
 {
     /// <summary>
     /// Serviço de comparação de arquivos locais e remotos no FTP.
-    /// Compara tamanho e data de modificação (com tolerância de 2 segundos) em background,
+    /// Compara pela estratégia da tarefa (tamanho e data com a tolerância da tarefa, só tamanho, ou checksum
+    /// quando o servidor suporta) em background,
     /// popula os itens selecionados (Checkboxes) e sugere ações (Copiar, Sobrescrever, Download).
     /// </summary>
     public sealed class FtpComparisonEngine : IFtpComparisonEngine
@@ -69,6 +70,7 @@ namespace SyncManager.Infrastructure.Ftp
             // === FETCH REMOTE FILES ===
             statusProgress?.Report($"Conectando ao servidor FTP {profile.Host}:{profile.Port}...");
             var remoteFiles = new Dictionary<string, FtpListItem>(StringComparer.OrdinalIgnoreCase);
+            var sameContent = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
             var client = await _clientFactory.CreateClientAsync(profile, null, null, ct);
             try
@@ -91,6 +93,18 @@ namespace SyncManager.Infrastructure.Ftp
                             {
                                 remoteFiles[relative] = item;
                             }
+                        }
+                    }
+
+                    // Checksum só quando a tarefa pede e o servidor suporta; sem suporte vale tamanho e data.
+                    if (task.ComparisonStrategy == FtpComparisonStrategy.ChecksumIfSupported)
+                    {
+                        foreach (var kvp in localFiles)
+                        {
+                            if (!remoteFiles.TryGetValue(kvp.Key, out var remote)) continue;
+                            var result = await client.CompareFile(kvp.Value.FullName, remote.FullName, FtpCompareOption.Checksum, ct);
+                            if (result == FtpCompareResult.ChecksumNotSupported) break;
+                            if (result is FtpCompareResult.Equal or FtpCompareResult.NotEqual) sameContent[kvp.Key] = result == FtpCompareResult.Equal;
                         }
                     }
                 }
@@ -136,7 +150,7 @@ namespace SyncManager.Infrastructure.Ftp
 
                     processedRemoteRelativePaths.Add(relativePath);
                     string remoteFullPath = remoteBasePath + "/" + relativePath;
-                    string localFullPath = Path.Combine(task.SourceLocalPath, relativePath.Replace('/', '\\'));
+                    string localFullPath = Path.Combine(task.SourceLocalPath, relativePath.Replace('/', Path.DirectorySeparatorChar));
 
                     long remoteSize = remoteItem.Size;
                     DateTime? remoteModified = remoteItem.Modified != DateTime.MinValue 
@@ -149,10 +163,10 @@ namespace SyncManager.Infrastructure.Ftp
                         DateTime localModified = localFileInfo.LastWriteTimeUtc;
 
                         bool sizeMatch = localSize == remoteSize;
-                        bool dateMatch = remoteModified.HasValue &&
-                                          Math.Abs((localModified - remoteModified.Value).TotalSeconds) <= 2;
+                        bool dateMatch = task.ComparisonStrategy == FtpComparisonStrategy.SizeOnly || remoteModified.HasValue &&
+                                          Math.Abs((localModified - remoteModified.Value).TotalSeconds) <= task.TimestampToleranceSeconds;
 
-                        if (sizeMatch && dateMatch)
+                        if (sameContent.TryGetValue(relativePath, out var same) ? same : sizeMatch && dateMatch)
                         {
                             checklist.Add(new FtpChecklistItem
                             {
@@ -169,7 +183,8 @@ namespace SyncManager.Infrastructure.Ftp
                         }
                         else
                         {
-                            string reason = !sizeMatch && dateMatch ? $"Tamanho diferente (Local: {FormatBytes(localSize)}, Remoto: {FormatBytes(remoteSize)})" :
+                            string reason = sameContent.ContainsKey(relativePath) ? "Conteúdo diferente (checksum)" :
+                                            !sizeMatch && dateMatch ? $"Tamanho diferente (Local: {FormatBytes(localSize)}, Remoto: {FormatBytes(remoteSize)})" :
                                             sizeMatch && !dateMatch ? $"Data diferente (Local: {localModified:g}, Remoto: {remoteModified:g})" :
                                             "Tamanho e data diferentes";
 
@@ -236,7 +251,8 @@ namespace SyncManager.Infrastructure.Ftp
                     DateTime? remoteModified = remoteItem.Modified != DateTime.MinValue ? remoteItem.Modified.ToUniversalTime() : null;
 
                     bool isSizeMatch = localSize == remoteSize;
-                    bool isDateMatch = remoteModified.HasValue && Math.Abs((localModified - remoteModified.Value).TotalSeconds) <= 2;
+                    bool isDateMatch = task.ComparisonStrategy == FtpComparisonStrategy.SizeOnly ||
+                                       remoteModified.HasValue && Math.Abs((localModified - remoteModified.Value).TotalSeconds) <= task.TimestampToleranceSeconds;
 
                     if (task.Method == FtpSyncMethod.CopyNewOnly)
                     {
@@ -254,7 +270,7 @@ namespace SyncManager.Infrastructure.Ftp
                             IsSelected = false
                         });
                     }
-                    else if (isSizeMatch && isDateMatch)
+                    else if (sameContent.TryGetValue(relativePath, out var same) ? same : isSizeMatch && isDateMatch)
                     {
                         // Arquivos idênticos! Por padrão, NÃO devem ser selecionados para evitar tráfego e sobrescrita redundante
                         checklist.Add(new FtpChecklistItem
@@ -273,7 +289,8 @@ namespace SyncManager.Infrastructure.Ftp
                     else
                     {
                         // Arquivos diferentes (precisa de Overwrite / Sobrescrever!)
-                        string diffReason = !isSizeMatch && isDateMatch ? $"Tamanho diferente (Local: {FormatBytes(localSize)}, Remoto: {FormatBytes(remoteSize)})" :
+                        string diffReason = sameContent.ContainsKey(relativePath) ? "Conteúdo diferente (checksum)" :
+                                           !isSizeMatch && isDateMatch ? $"Tamanho diferente (Local: {FormatBytes(localSize)}, Remoto: {FormatBytes(remoteSize)})" :
                                            isSizeMatch && !isDateMatch ? $"Data diferente (Local: {localModified:g}, Remoto: {remoteModified:g})" :
                                            "Tamanho e data diferentes";
 
@@ -357,6 +374,17 @@ namespace SyncManager.Infrastructure.Ftp
                         }
                     }
                 }
+
+                // Acima da fração máxima de arquivos remotos, nenhuma exclusão é proposta.
+                var deletions = checklist.Where(static i => i.ProposedAction == FtpPlannedAction.DeleteRemote).ToList();
+                if (task.MaxRemoteDeletePercentage > 0 && deletions.Count > task.MaxRemoteDeletePercentage * remoteFiles.Count)
+                {
+                    foreach (var item in deletions)
+                    {
+                        item.ProposedAction = FtpPlannedAction.Keep;
+                        item.StatusReason = $"Arquivo órfão no servidor (exclusão remota BLOQUEADA: {deletions.Count} de {remoteFiles.Count} arquivos excede o limite de {task.MaxRemoteDeletePercentage:P0})";
+                    }
+                }
             }
 
             statusProgress?.Report($"Comparação concluída: {checklist.Count} itens analisados.");
@@ -390,8 +418,8 @@ namespace SyncManager.Infrastructure.Ftp
                 var normalizedSelection = FtpSelectionRules.Normalize(includedPath);
                 if (normalizedSelection.Length == 0) continue;
 
-                string fullSelectedPath = Path.GetFullPath(Path.Combine(rootDir, normalizedSelection.Replace('/', '\\')));
-                if (!fullSelectedPath.StartsWith(Path.GetFullPath(rootDir).TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase))
+                string fullSelectedPath = Path.GetFullPath(Path.Combine(rootDir, normalizedSelection.Replace('/', Path.DirectorySeparatorChar)));
+                if (!fullSelectedPath.StartsWith(Path.GetFullPath(rootDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }

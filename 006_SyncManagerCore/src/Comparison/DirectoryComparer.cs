@@ -225,12 +225,12 @@ public sealed class DirectoryComparer
         }
 
         // Only ancestors are probed, never the path itself, so the conflicting item is still
-        // compared. For example, "a\\b\\c" probes "a\\b" and then "a". Only '\\' is treated as a
-        // separator.
+        // compared. For example, "a\\b\\c" probes "a\\b" and then "a". The separator is the
+        // platform's, as in the scanner's relative paths (PathUtil).
         var probe = rel;
         while (true)
         {
-            var i = probe.LastIndexOf('\\');
+            var i = probe.LastIndexOf(Path.DirectorySeparatorChar);
             if (i < 0)
             {
                 return false;
@@ -261,7 +261,7 @@ public sealed class DirectoryComparer
                 return u;
             }
 
-            var i = probe.LastIndexOf('\\');
+            var i = probe.LastIndexOf(Path.DirectorySeparatorChar);
             if (i < 0)
             {
                 return null;
