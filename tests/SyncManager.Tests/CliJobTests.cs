@@ -135,7 +135,7 @@ public class CliJobTests
         env.Write(env.Target, "c.txt", "other");
 
         Assert.Equal((3, "", ""), env.Run("run", "--profile", "p", "--silent"));
-        Assert.Equal(new[] { NotificationLevel.Warning }, env.Notified);
+        Assert.Equal(NotificationLevel.Warning, Assert.Single(env.Notified));
         Assert.Equal(3, env.Run("run", "--profile", "p", "--silent", "--no-notify").Code);
         Assert.Single(env.Notified);
 

@@ -8,6 +8,13 @@ namespace SyncManager.Global.Enums
         Info,
         Success,
         Error,
-        Request, Request2
+        Request, Request2,
+        Dialog_Input_OK_Cancel,
+        Dialog_Message_Accept_Cancel,
+        AccentToNeutral,
+        AccentToNeutralForeitem,
+        Neutral,
+        Destructive,
+        DestructiveForeitem
     }
 }

@@ -1,14 +1,14 @@
 namespace SyncManager.Global.Enums
 {
     /// <summary>
-    /// Per-file actions; Undefined is last, so default(SyncAction) is Copy.
+    /// Per-file actions, named as the database stores them; None is first, so default(SyncAction) is None.
     /// </summary>
     public enum SyncAction
     {
-        Copy,
-        Rename,
-        Delete,
-        Error,
-        Undefined
+        None,
+        DeleteFromLeftSource,
+        DeleteFromRightSource,
+        OverwriteInLeftSource,
+        OverwriteInRightSource
     }
 }

@@ -1,11 +1,11 @@
 namespace SyncManager.Global.Enums
 {
     /// <summary>
-    /// NotSet is first, so a default SyncDirection means no direction chosen.
+    /// None is first, so a default SyncDirection means no direction chosen.
     /// </summary>
     public enum SyncDirection
     {
-        NotSet,
+        None,
         LeftToRight,
         RightToLeft,
         Bidirectional,

@@ -1,11 +1,11 @@
 namespace SyncManager.Global.Enums
 {
 	/// <summary>
-	/// Storage kinds; Folder is default, appending keeps existing integer values stable.
+	/// Storage kinds; Local (a folder) is default, appending keeps existing integer values stable.
 	/// </summary>
 	public enum SyncSourceType
 	{
-        Folder,
+        Local,
         OneDrive,
         GoogleDrive,
         DropBox

@@ -13,6 +13,7 @@ namespace SyncManager.Global.Enums
         Cancelled,
         Done,
         Aborted,
-        Error
+        Error,
+        Enabled
     }
 }

@@ -14,16 +14,19 @@ public enum DeleteChoice
     DeleteBoth,
 }
 
+// Dados mostrados pelo diálogo de exclusão.
+public sealed record DeleteChoiceRequest(int SelectedCount, bool HasSourceItems, bool HasTargetItems, string StrategyText, string FirstPath);
+
 // Diálogos do aplicativo (spec §12.4).
 public interface IDialogService
 {
     // Retorna o caminho escolhido, ou null se cancelou.
     string? BrowseFolder(string? initialPath, string title);
     /// <summary>
-    /// isWarning only changes how the dialog is presented; the result is true only when the user
-    /// confirms.
+    /// defaultYes only chooses the button that starts focused; the result is true only when the
+    /// user confirms.
     /// </summary>
-    bool Confirm(string title, string message, bool isWarning);
+    bool Confirm(string title, string message, bool defaultYes = false);
     void ShowError(string title, string message);
     void ShowInfo(string title, string message);
 

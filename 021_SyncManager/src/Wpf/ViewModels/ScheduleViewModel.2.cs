@@ -290,7 +290,7 @@ public sealed class ScheduleViewModel : ObservableObject
         var confirm = _dialogs.Confirm(
             "Remover agendamento",
             "Remover o agendamento do perfil \"" + _profile.Name + "\"?\nO perfil e o histórico são mantidos.",
-            destructive: true);
+            defaultYes: true);
         if (!confirm) return;
 
         try

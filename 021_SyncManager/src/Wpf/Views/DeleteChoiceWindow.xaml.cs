@@ -15,17 +15,17 @@ public partial class DeleteChoiceWindow : Window
     {
         InitializeComponent();
 
-        Heading.Text = request.Count == 1
+        Heading.Text = request.SelectedCount == 1
             ? "O que fazer com o item selecionado?"
-            : $"O que fazer com os {request.Count:N0} itens selecionados?";
-        Sample.Text = request.Count == 1
-            ? request.Sample
-            : $"{request.Sample}  e mais {request.Count - 1:N0}";
+            : $"O que fazer com os {request.SelectedCount:N0} itens selecionados?";
+        Sample.Text = request.SelectedCount == 1
+            ? request.FirstPath
+            : $"{request.FirstPath}  e mais {request.SelectedCount - 1:N0}";
 
-        DelSource.IsEnabled = request.AnySource;
-        DelTarget.IsEnabled = request.AnyTarget;
+        DelSource.IsEnabled = request.HasSourceItems;
+        DelTarget.IsEnabled = request.HasTargetItems;
         // Deleting both only makes sense when the selection has items on each side.
-        DelBoth.IsEnabled = request.AnySource && request.AnyTarget;
+        DelBoth.IsEnabled = request.HasSourceItems && request.HasTargetItems;
 
         StrategyNote.Text =
             "A exclusão física é feita pelo plano (com confirmação): os arquivos " +
@@ -36,9 +36,9 @@ public partial class DeleteChoiceWindow : Window
     {
         // RemoveOnly starts checked, so the final fallback to DeleteBoth is reached only when that
         // radio is picked.
-        Choice = RemoveOnly.IsChecked == true ? DeleteChoice.RemoveOnly
-               : DelSource.IsChecked == true ? DeleteChoice.DeleteOriginal
-               : DelTarget.IsChecked == true ? DeleteChoice.DeleteReplica
+        Choice = RemoveOnly.IsChecked == true ? DeleteChoice.RemoveFromList
+               : DelSource.IsChecked == true ? DeleteChoice.DeleteSource
+               : DelTarget.IsChecked == true ? DeleteChoice.DeleteTarget
                : DeleteChoice.DeleteBoth;
         Close();
     }
