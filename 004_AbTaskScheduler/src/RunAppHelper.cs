@@ -119,9 +119,9 @@ namespace AbTaskScheduler
 	            throw new ArgumentException("executablePath null or whitespace");
 	        }
 
-	        using (var service = new TaskService())
+	        try
 	        {
-	            try
+	            using (var service = new TaskService())
 	            {
 	                var scheduler = service.NewTask();
 	                scheduler.RegistrationInfo.Author = appInformation.Title;
@@ -157,11 +157,11 @@ namespace AbTaskScheduler
 	                // null, which the public methods report as false.
 	                return scheduler;
 	            }
-	            catch (Exception)
-	            {
-	                // Task creation failed
-	                return null;
-	            }
+	        }
+	        catch (Exception)
+	        {
+	            // Task creation failed, or no Task Scheduler here
+	            return null;
 	        }
 	    }
     }

@@ -88,7 +88,7 @@ namespace SyncManager.Database
 			{
 				try
 				{
-					_dbManager.ClearLogsOlderThan3Month(log, _dbManager.Connect());
+					using (var conn = _dbManager.Connect()) _dbManager.ClearLogsOlderThan3Month(log, conn);
 				}
 				catch (Exception ex)
 				{
@@ -104,7 +104,7 @@ namespace SyncManager.Database
 			{
 				try
 				{
-					_dbManager.AddUpdateSyncJob(syncJob, _dbManager.Connect());
+					using (var conn = _dbManager.Connect()) _dbManager.AddUpdateSyncJob(syncJob, conn);
 				}
 				catch (Exception ex)
 				{
@@ -122,7 +122,7 @@ namespace SyncManager.Database
 				{
 					// This calls the same add-or-update routine as AddOrUpdateSyncJob, so a job
 					// not yet stored is inserted here too.
-					_dbManager.AddUpdateSyncJob(syncJob, _dbManager.Connect());
+					using (var conn = _dbManager.Connect()) _dbManager.AddUpdateSyncJob(syncJob, conn);
 				}
 				catch (Exception ex)
 				{
@@ -138,7 +138,7 @@ namespace SyncManager.Database
 			{
 				try
 				{
-					_dbManager.DeleteSyncJob(syncJob, _dbManager.Connect());
+					using (var conn = _dbManager.Connect()) _dbManager.DeleteSyncJob(syncJob, conn);
 				}
 				catch (Exception ex)
 				{
@@ -154,7 +154,7 @@ namespace SyncManager.Database
 			{
 				try
 				{
-					return _dbManager.GetLogs(syncLog, count, page, _dbManager.Connect());
+					using (var conn = _dbManager.Connect()) return _dbManager.GetLogs(syncLog, count, page, conn);
 				}
 				catch (Exception ex)
 				{
@@ -172,7 +172,7 @@ namespace SyncManager.Database
 			{
 				try
 				{
-					return _dbManager.GetSyncLog(syncLog.Id, _dbManager.Connect());
+					using (var conn = _dbManager.Connect()) return _dbManager.GetSyncLog(syncLog.Id, conn);
 				}
 				catch (Exception ex)
 				{
@@ -188,13 +188,13 @@ namespace SyncManager.Database
 			// LastSync is set to local time before saving, so the stored value is the moment of
 			// this save.
 			syncJob.SyncLog.LastSync = DateTime.Now;
-			_dbManager.AddUpdateSyncLog(syncJob, _dbManager.Connect());
+			using (var conn = _dbManager.Connect()) _dbManager.AddUpdateSyncLog(syncJob, conn);
 		}
 
 		/// <inheritdoc />
 		public void RemoveLogItem(long logId)
 		{
-			_dbManager.RemoveLogItem(logId, _dbManager.Connect());
+			using (var conn = _dbManager.Connect()) _dbManager.RemoveLogItem(logId, conn);
 		}
 	}
 }

@@ -2,8 +2,10 @@
 // here. Only the members this product calls, over System.IO: the \\?\ prefix is dropped and, off
 // Windows, '\' separators become the platform's separator.
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using ZetaLongPaths.Native;
 using FileAccess = ZetaLongPaths.Native.FileAccess;
@@ -68,8 +70,23 @@ namespace ZetaLongPaths
         public static void MoveFileToRecycleBin(string path) => throw new PlatformNotSupportedException("No recycle bin: " + path);
         public static void MoveDirectoryToRecycleBin(string path) => throw new PlatformNotSupportedException("No recycle bin: " + path);
 
+        [DllImport("libc", SetLastError = true)]
+        private static extern int open(string path, int flags, int mode);
+
         public static SafeFileHandle CreateFileHandle(string path, CreationDisposition disposition, FileAccess access, FileShare share)
         {
+            // On Mono a handle taken out of a FileStream keeps its sharing lock after it is closed,
+            // so there the file is opened with open(2); Mono's handle is the descriptor. Mono does
+            // not close such a descriptor when the handle is disposed: it stays open until exit.
+            if (Type.GetType("Mono.Runtime") != null && Path.DirectorySeparatorChar == '/')
+            {
+                var flags = ((access & FileAccess.GenericWrite) == 0 ? 0 : (access & FileAccess.GenericRead) == 0 ? 1 : 2)
+                            | new[] { 0, 0xC0, 0x240, 0, 0x40, 0x200 }[(int)disposition];
+                var fd = open(ZlpPathHelper.Plain(path), flags, Convert.ToInt32("666", 8));
+                if (fd < 0) throw new Win32Exception(Marshal.GetLastWin32Error());
+                return new SafeFileHandle((IntPtr)fd, true);
+            }
+
             var ioAccess = (access & FileAccess.GenericWrite) == 0 ? System.IO.FileAccess.Read
                 : (access & FileAccess.GenericRead) == 0 ? System.IO.FileAccess.Write : System.IO.FileAccess.ReadWrite;
             var stream = new FileStream(ZlpPathHelper.Plain(path), (FileMode)disposition, ioAccess, (System.IO.FileShare)share);

@@ -43,7 +43,7 @@ public sealed class SchedulerTests : IDisposable
     [InlineData(ScheduleKind.Weekly, false, 0, "CalendarTrigger:StartBoundary=2026-12-14T02:30:00,Enabled=true,Monday=,Friday=,WeeksInterval=1")]
     [InlineData(ScheduleKind.EveryHours, false, 0, "TimeTrigger:Interval=PT1H30M,StopAtDurationEnd=false,StartBoundary=2026-12-14T10:17:00,Enabled=true")]
     [InlineData(ScheduleKind.Monthly, true, 0, "CalendarTrigger:StartBoundary=2026-12-14T02:30:00,Enabled=true,Day=Last,January=,February=,March=,April=,May=,June=,July=,August=,September=,October=,November=,December=|LogonTrigger:Enabled=true,UserId=user")]
-    [InlineData(ScheduleKind.None, true, 1500, "LogonTrigger:Enabled=true,UserId=user,Delay=P1DT1H")]
+    [InlineData(ScheduleKind.None, true, 1440, "LogonTrigger:Enabled=true,UserId=user,Delay=P1D")]
     public void BuildTaskXml_WritesTheTriggersOfEachKind(ScheduleKind kind, bool logon, int delay, string expected)
     {
         var triggers = TaskXml(Schedule(kind, logon, delay)).Elements().Single(e => e.Name.LocalName == "Triggers");

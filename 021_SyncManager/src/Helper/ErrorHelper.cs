@@ -13,7 +13,7 @@ namespace SyncManager.Helper
     {
         /// <summary>
         /// Callers must pass at least one path for the folder, USB and network types and two paths
-        /// for BothFoldersNoFolder, or indexing throws. stopJobOnError only matters in the default
+        /// for SOURCE_AND_TARGET, or indexing throws. stopJobOnError only matters in the default
         /// branch. A missing resource key gives null text.
         /// </summary>
         public SyncJobError GetJobErrorMessage(SyncJobErrorTypes type, string[] paths, bool stopJobOnError = true)
@@ -22,48 +22,48 @@ namespace SyncManager.Helper
 
             switch (type)
             {
-                case SyncJobErrorTypes.FolderSourceNoFolder:
+                case SyncJobErrorTypes.FOLDER_NOT_FOUND_SOURCE:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Folder.Source.Title"];
                     // The path fills placeholder {0} of the resource string.
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Folder.Source.Description"], paths[0]);
                     errorMsg.ErrorCode = "1";
                     return errorMsg;
 
-                case SyncJobErrorTypes.FolderTargetNoFolder:
+                case SyncJobErrorTypes.FOLDER_NOT_FOUND_TARGET:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Folder.Target.Title"];
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Folder.Target.Description"], paths[0]);
                     errorMsg.ErrorCode = "2";
                     return errorMsg;
 
-                case SyncJobErrorTypes.USBSourceNoUSB:
+                case SyncJobErrorTypes.USB_NOT_FOUND_SOURCE:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.USB.Source.Title"];
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.USB.Source.Description"], paths[0]);
                     errorMsg.ErrorCode = "3";
                     return errorMsg;
 
-                case SyncJobErrorTypes.USBTargetNoUSB:
+                case SyncJobErrorTypes.USB_NOT_FOUND_TARGET:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.USB.Target.Title"];
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.USB.Target.Description"], paths[0]);
                     errorMsg.ErrorCode = "4";
                     return errorMsg;
 
-                case SyncJobErrorTypes.NetworkSourceNoNetwork:
+                case SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_SOURCE:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Network.Source.Title"];
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Network.Source.Description"], paths[0]);
                     errorMsg.ErrorCode = "5";
                     return errorMsg;
 
-                case SyncJobErrorTypes.NetworkTargetNoNetwork:
+                case SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_TARGET:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Network.Target.Title"];
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Network.Target.Description"], paths[0]);
                     errorMsg.ErrorCode = "6";
                     return errorMsg;
                     
-                case SyncJobErrorTypes.BothFoldersNoFolder:
+                case SyncJobErrorTypes.SOURCE_AND_TARGET:
                     errorMsg.Title = (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.SourceAndTarget.Title"];
                     // Fills {0} with the first path and {1} with the second.
                     errorMsg.Description = string.Format((string)Application.Current.Resources["SyncManager.SyncJobView.Errors.SourceAndTarget.Description"], paths[0], paths[1]);
-                    // This is the same code "3" as USBSourceNoUSB, so the code alone cannot tell
+                    // This is the same code "3" as USB_NOT_FOUND_SOURCE, so the code alone cannot tell
                     // the two apart.
                     errorMsg.ErrorCode = "3";
                     return errorMsg;
@@ -80,116 +80,116 @@ namespace SyncManager.Helper
 
         /// <summary>
         /// Picks a left-side error by sync direction and drive type. The left side is the source
-        /// only for FirstToSecond; for SecondToFirst and BothDirections it is reported as the
-        /// target. Any drive type other than Network, Removable or Fixed falls back to OtherError.
+        /// only for LeftToRight; for RightToLeft and Bidirectional it is reported as the
+        /// target. Any drive type other than Network, Removable or Fixed falls back to UNKNOWN_ERROR.
         /// sourceConnection and LeftSyncSource must not be null.
         /// </summary>
         public SyncJobError GetJobErrorMessageLeftSource(SyncSourceConnection sourceConnection, bool stopJobOnError = true)
         {
-            if (sourceConnection.SyncDirection == SyncDirection.FirstToSecond)
+            if (sourceConnection.SyncDirection == SyncDirection.LeftToRight)
             {
                 switch (sourceConnection.LeftSyncSource.DriveType)
                 {
                     case DriveType.Network:
                         // The drive-type branches do not pass stopJobOnError, because
                         // GetJobErrorMessage only reads it in its default branch.
-                        return GetJobErrorMessage(SyncJobErrorTypes.NetworkSourceNoNetwork, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_SOURCE, new string[] { sourceConnection.LeftSyncSource.Location });
                     case DriveType.Removable:
-                        return GetJobErrorMessage(SyncJobErrorTypes.USBSourceNoUSB, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.USB_NOT_FOUND_SOURCE, new string[] { sourceConnection.LeftSyncSource.Location });
                     case DriveType.Fixed:
-                        return GetJobErrorMessage(SyncJobErrorTypes.FolderSourceNoFolder, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.FOLDER_NOT_FOUND_SOURCE, new string[] { sourceConnection.LeftSyncSource.Location });
                     default:
-                        return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+                        return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
                 }
             }
 
-            if (sourceConnection.SyncDirection == SyncDirection.SecondToFirst)
+            if (sourceConnection.SyncDirection == SyncDirection.RightToLeft)
             {
                 switch (sourceConnection.LeftSyncSource.DriveType)
                 {
                     case DriveType.Network:
-                        return GetJobErrorMessage(SyncJobErrorTypes.NetworkTargetNoNetwork, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_TARGET, new string[] { sourceConnection.LeftSyncSource.Location });
                     case DriveType.Removable:
-                        return GetJobErrorMessage(SyncJobErrorTypes.USBTargetNoUSB, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.USB_NOT_FOUND_TARGET, new string[] { sourceConnection.LeftSyncSource.Location });
                     case DriveType.Fixed:
-                        return GetJobErrorMessage(SyncJobErrorTypes.FolderTargetNoFolder, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.FOLDER_NOT_FOUND_TARGET, new string[] { sourceConnection.LeftSyncSource.Location });
                     default:
-                        return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+                        return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
                 }
             }
 
-            if (sourceConnection.SyncDirection == SyncDirection.BothDirections)
+            if (sourceConnection.SyncDirection == SyncDirection.Bidirectional)
             {
                 switch (sourceConnection.LeftSyncSource.DriveType)
                 {
                     case DriveType.Network:
-                        return GetJobErrorMessage(SyncJobErrorTypes.NetworkTargetNoNetwork, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_TARGET, new string[] { sourceConnection.LeftSyncSource.Location });
                     case DriveType.Removable:
-                        return GetJobErrorMessage(SyncJobErrorTypes.USBTargetNoUSB, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.USB_NOT_FOUND_TARGET, new string[] { sourceConnection.LeftSyncSource.Location });
                     case DriveType.Fixed:
-                        return GetJobErrorMessage(SyncJobErrorTypes.FolderTargetNoFolder, new string[] { sourceConnection.LeftSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.FOLDER_NOT_FOUND_TARGET, new string[] { sourceConnection.LeftSyncSource.Location });
                     default:
-                        return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+                        return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
                 }
             }
 
             // Reached only when the direction is none of the three values handled above.
-            return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+            return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
         }
 
         /// <summary>
-        /// Mirrors the left-side method: the right side is the source only for SecondToFirst and is
-        /// treated as the target for FirstToSecond and BothDirections. RightSyncSource must not be
+        /// Mirrors the left-side method: the right side is the source only for RightToLeft and is
+        /// treated as the target for LeftToRight and Bidirectional. RightSyncSource must not be
         /// null.
         /// </summary>
         public SyncJobError GetJobErrorMessageRightSource(SyncSourceConnection sourceConnection, bool stopJobOnError = true)
         {
-            if (sourceConnection.SyncDirection == SyncDirection.FirstToSecond)
+            if (sourceConnection.SyncDirection == SyncDirection.LeftToRight)
             {
                 switch (sourceConnection.RightSyncSource.DriveType)
                 {
                     case DriveType.Network:
-                        return GetJobErrorMessage(SyncJobErrorTypes.NetworkTargetNoNetwork, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_TARGET, new string[] { sourceConnection.RightSyncSource.Location });
                     case DriveType.Removable:
-                        return GetJobErrorMessage(SyncJobErrorTypes.USBTargetNoUSB, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.USB_NOT_FOUND_TARGET, new string[] { sourceConnection.RightSyncSource.Location });
                     case DriveType.Fixed:
-                        return GetJobErrorMessage(SyncJobErrorTypes.FolderTargetNoFolder, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.FOLDER_NOT_FOUND_TARGET, new string[] { sourceConnection.RightSyncSource.Location });
                     default:
-                        return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+                        return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
                 }
             }
 
-            if (sourceConnection.SyncDirection == SyncDirection.SecondToFirst)
+            if (sourceConnection.SyncDirection == SyncDirection.RightToLeft)
             {
                 switch (sourceConnection.RightSyncSource.DriveType)
                 {
                     case DriveType.Network:
-                        return GetJobErrorMessage(SyncJobErrorTypes.NetworkSourceNoNetwork, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_SOURCE, new string[] { sourceConnection.RightSyncSource.Location });
                     case DriveType.Removable:
-                        return GetJobErrorMessage(SyncJobErrorTypes.USBSourceNoUSB, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.USB_NOT_FOUND_SOURCE, new string[] { sourceConnection.RightSyncSource.Location });
                     case DriveType.Fixed:
-                        return GetJobErrorMessage(SyncJobErrorTypes.FolderSourceNoFolder, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.FOLDER_NOT_FOUND_SOURCE, new string[] { sourceConnection.RightSyncSource.Location });
                     default:
-                        return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+                        return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
                 }
             }
 
-            if (sourceConnection.SyncDirection == SyncDirection.BothDirections)
+            if (sourceConnection.SyncDirection == SyncDirection.Bidirectional)
             {
                 switch (sourceConnection.RightSyncSource.DriveType)
                 {
                     case DriveType.Network:
-                        return GetJobErrorMessage(SyncJobErrorTypes.NetworkTargetNoNetwork, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.NETWORK_DRIVE_NOT_FOUND_TARGET, new string[] { sourceConnection.RightSyncSource.Location });
                     case DriveType.Removable:
-                        return GetJobErrorMessage(SyncJobErrorTypes.USBTargetNoUSB, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.USB_NOT_FOUND_TARGET, new string[] { sourceConnection.RightSyncSource.Location });
                     case DriveType.Fixed:
-                        return GetJobErrorMessage(SyncJobErrorTypes.FolderTargetNoFolder, new string[] { sourceConnection.RightSyncSource.Location });
+                        return GetJobErrorMessage(SyncJobErrorTypes.FOLDER_NOT_FOUND_TARGET, new string[] { sourceConnection.RightSyncSource.Location });
                     default:
-                        return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+                        return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
                 }
             }
 
-            return GetJobErrorMessage(SyncJobErrorTypes.OtherError, new string[] { }, stopJobOnError);
+            return GetJobErrorMessage(SyncJobErrorTypes.UNKNOWN_ERROR, new string[] { }, stopJobOnError);
         }
 
         /// <summary>

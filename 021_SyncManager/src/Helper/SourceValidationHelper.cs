@@ -27,8 +27,8 @@ namespace SyncManager.Helper
 
         /// <summary>
         /// Collects jobs whose folders clash with this job's left folder in a way the user may
-        /// accept after a confirmation. Only other jobs running ToLeft or ToRight are checked;
-        /// BiDirectional or Unknown jobs fall through the switch and never land here. A null or
+        /// accept after a confirmation. Only other jobs running RightToLeft or LeftToRight are checked;
+        /// Bidirectional or None jobs fall through the switch and never land here. A null or
         /// empty list gives an empty result.
         /// </summary>
         private static List<SyncJob> GetConflictsLeftSource(SyncJob syncJob, List<SyncJob> jobList)
@@ -45,10 +45,10 @@ namespace SyncManager.Helper
                     {
                         switch (job.SyncSourceConnection.SyncDirection)
                         {
-                            case SyncDirection.ToLeft:
+                            case SyncDirection.RightToLeft:
                                 // Both jobs write into their left folder here, so this job's left
                                 // folder matching either side of the other job is flagged.
-                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToLeft)
+                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
                                 {
                                     if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
                                         job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase))
@@ -56,7 +56,7 @@ namespace SyncManager.Helper
                                         returnValue.Add(job);
                                     }
                                 }
-                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     // This job reads from its left folder while the other job
                                     // writes into its right folder; only that pairing is flagged,
@@ -69,11 +69,11 @@ namespace SyncManager.Helper
 
                             break;
 
-                            case SyncDirection.ToRight:
+                            case SyncDirection.LeftToRight:
                                 // This job writes into its left folder and the other job reads
                                 // from its left, so a match on either side of the other job is
                                 // flagged.
-                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToLeft)
+                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
                                 {
                                     if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
                                         job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase))
@@ -81,9 +81,9 @@ namespace SyncManager.Helper
                                         returnValue.Add(job);
                                     }
                                 }
-                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
-                                    // Two ToRight jobs reading the same left folder are flagged
+                                    // Two LeftToRight jobs reading the same left folder are flagged
                                     // here as a soft conflict only.
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                     {
@@ -102,7 +102,7 @@ namespace SyncManager.Helper
 
         /// <summary>
         /// Collects jobs whose clash with this job's left folder is serious enough to refuse the
-        /// change. Any job that is BiDirectional and shares the left folder on either side is
+        /// change. Any job that is Bidirectional and shares the left folder on either side is
         /// always listed, whatever this job's direction is.
         /// </summary>
         private static List<SyncJob> GetForbiddenLeftSource(SyncJob syncJob, List<SyncJob> jobList)
@@ -117,13 +117,13 @@ namespace SyncManager.Helper
                     {
                         switch (job.SyncSourceConnection.SyncDirection)
                         {
-                            case SyncDirection.ToLeft:
+                            case SyncDirection.RightToLeft:
                                 // The first half of this condition adds nothing; only syncJob
-                                // being ToRight passes.
-                                if (syncJob.SyncSourceConnection.SyncDirection != SyncDirection.ToLeft &&
-                                    syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                // being LeftToRight passes.
+                                if (syncJob.SyncSourceConnection.SyncDirection != SyncDirection.RightToLeft &&
+                                    syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
-                                    // With this job ToRight and the other ToLeft, the same pairing
+                                    // With this job LeftToRight and the other RightToLeft, the same pairing
                                     // as in GetConflictsLeftSource is matched, so a job can land
                                     // in both lists.
                                     if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
@@ -135,9 +135,9 @@ namespace SyncManager.Helper
 
                             break;
 
-                            case SyncDirection.ToRight:
-                                if (syncJob.SyncSourceConnection.SyncDirection != SyncDirection.ToLeft &&
-                                    syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                            case SyncDirection.LeftToRight:
+                                if (syncJob.SyncSourceConnection.SyncDirection != SyncDirection.RightToLeft &&
+                                    syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
                                         StringComparison.OrdinalIgnoreCase))
@@ -150,7 +150,7 @@ namespace SyncManager.Helper
 
                             // A bidirectional job writes on both sides, so sharing this left
                             // folder with either of its folders is refused.
-                            case SyncDirection.BiDirectional:
+                            case SyncDirection.Bidirectional:
                                 if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
                                     StringComparison.OrdinalIgnoreCase) ||
                                     job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
@@ -170,7 +170,7 @@ namespace SyncManager.Helper
 
         /// <summary>
         /// Mirror of GetConflictsLeftSource for this job's right folder. Only other jobs running
-        /// ToLeft or ToRight are checked, and a null or empty list gives an empty result.
+        /// RightToLeft or LeftToRight are checked, and a null or empty list gives an empty result.
         /// </summary>
         private static List<SyncJob> GetConflictsRightSource(SyncJob syncJob, List<SyncJob> jobList)
         {
@@ -184,20 +184,20 @@ namespace SyncManager.Helper
                     {
                         switch (job.SyncSourceConnection.SyncDirection)
                         {
-                            case SyncDirection.ToLeft:
+                            case SyncDirection.RightToLeft:
                                 // Here this job reads its right folder, which the other job only
                                 // reads as its left folder; only that match is flagged.
-                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToLeft)
+                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
                                 {
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                     {
                                         returnValue.Add(job);
                                     }
                                 }
-                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     // This job writes into its right folder, so a match with
-                                    // either side of the ToLeft job is flagged.
+                                    // either side of the RightToLeft job is flagged.
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
                                         job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                     {
@@ -207,17 +207,17 @@ namespace SyncManager.Helper
 
                             break;
 
-                            case SyncDirection.ToRight:
-                                // This job reads its right folder, and the other ToRight job
+                            case SyncDirection.LeftToRight:
+                                // This job reads its right folder, and the other LeftToRight job
                                 // writes into its right folder.
-                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToLeft)
+                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
                                 {
                                     if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                     {
                                         returnValue.Add(job);
                                     }
                                 }
-                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
                                         job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
@@ -251,44 +251,44 @@ namespace SyncManager.Helper
                     {
                         switch (job.SyncSourceConnection.SyncDirection)
                         {
-                            case SyncDirection.ToLeft:
-                                // Two ToLeft jobs reading the same right folder are refused here,
+                            case SyncDirection.RightToLeft:
+                                // Two RightToLeft jobs reading the same right folder are refused here,
                                 // although the left-side mirror only asks for confirmation.
-                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToLeft)
+                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
                                 {
                                     if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                     {
                                         returnValue.Add(job);
                                     }
                                 }
-                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     // nix rein; ist kein hindernis
                                 }
 
                             break;
 
-                            case SyncDirection.ToRight:
+                            case SyncDirection.LeftToRight:
                                 // This job reads its right folder while the other job reads its
                                 // left folder from that same path, so the change is refused.
-                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToLeft)
+                                if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
                                 {
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                     {
                                         returnValue.Add(job);
                                     }
                                 }
-                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.ToRight)
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     // nix rein; ist kein hindernis
                                 }
 
                             break;
 
-                            // Despite the name, the BiDirectional branch compares against this
+                            // Despite the name, the Bidirectional branch compares against this
                             // job's left folder, not its right folder, so the result overlaps
                             // GetForbiddenLeftSource.
-                            case SyncDirection.BiDirectional:
+                            case SyncDirection.Bidirectional:
                                 if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
                                     job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                 {
@@ -327,7 +327,7 @@ namespace SyncManager.Helper
                 var tcs = new TaskCompletionSource<bool>();
 
                 messageHub.Publish<IShowDialogMessage>(new ShowDialogMessage(
-                    DialogType.Confirmation,
+                    DialogType.Request,
                     Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Conflict.Title") as string,
                     string.Format(Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Conflict.Message") as string,
                         syncJob.SyncSourceConnection.LeftSyncSource.Location, conflicts.Count),
@@ -401,7 +401,7 @@ namespace SyncManager.Helper
                 var tcs = new TaskCompletionSource<bool>();
 
                 messageHub.Publish<IShowDialogMessage>(new ShowDialogMessage(
-                    DialogType.Confirmation,
+                    DialogType.Request,
                     Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Conflict.Title") as string,
                     string.Format(Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Conflict.Message") as string,
                         syncJob.SyncSourceConnection.RightSyncSource.Location, conflicts.Count),
@@ -457,28 +457,28 @@ namespace SyncManager.Helper
         }
 
         /// <summary>
-        /// Dispatches by the target direction. ToLeft and ToRight share one check. Any other value,
-        /// such as Unknown, is accepted without a check or dialog.
+        /// Dispatches by the target direction. RightToLeft and LeftToRight share one check. Any other value,
+        /// such as None, is accepted without a check or dialog.
         /// </summary>
         public static async Task<bool> IsSyncDirectionChangeValidAsync(IMessageHub messageHub, ICytaLin log, SyncJob syncJob, List<SyncJob> syncJobList, SyncDirection direction)
         {
             switch (direction)
             {
-                case SyncDirection.ToLeft:
+                case SyncDirection.RightToLeft:
                     {
                         var result = await IsChangeToUnidirectionalValidAsync(messageHub, log, syncJob, syncJobList);
 
                         return result;
                     }
 
-                case SyncDirection.ToRight:
+                case SyncDirection.LeftToRight:
                     {
                         var result = await IsChangeToUnidirectionalValidAsync(messageHub, log, syncJob, syncJobList);
 
                         return result;
                     }
 
-                case SyncDirection.BiDirectional:
+                case SyncDirection.Bidirectional:
                     {
                         var result = await IsChangeToBiDirectionalValidAsync(messageHub, log, syncJob, syncJobList);
 
@@ -518,8 +518,8 @@ namespace SyncManager.Helper
 
                 messageHub.Publish<IShowDialogMessage>(new ShowDialogMessage(
                     DialogType.Error,
-                    Application.Current.FindResource("SyncManager.Dialog.Error.SyncJob.Validation.Direction.BiDirectional.Title") as string,
-                    Application.Current.FindResource("SyncManager.Dialog.Error.SyncJob.Validation.Direction.BiDirectional.Message") as string,
+                    Application.Current.FindResource("SyncManager.Dialog.Error.SyncJob.Validation.Direction.Bidirectional.Title") as string,
+                    Application.Current.FindResource("SyncManager.Dialog.Error.SyncJob.Validation.Direction.Bidirectional.Message") as string,
                     new DialogConfirmAction(() => { tcs.SetResult(true); }),
                     new DialogDeclineAction(() => { tcs.SetResult(false); }),
                     null,
@@ -531,9 +531,9 @@ namespace SyncManager.Helper
 
                 log.Info("User canceled job creation, because of duplicate sources with a bidirectional sync direction!");
 
-                // On refusal the direction is reset to Unknown instead of the former value,
+                // On refusal the direction is reset to None instead of the former value,
                 // leaving the job without a usable direction.
-                syncJob.SyncSourceConnection.SyncDirection = SyncDirection.Unknown;
+                syncJob.SyncSourceConnection.SyncDirection = SyncDirection.None;
 
                 return false;
             }
@@ -543,9 +543,9 @@ namespace SyncManager.Helper
                 var tcs = new TaskCompletionSource<bool>();
 
                 messageHub.Publish<IShowDialogMessage>(new ShowDialogMessage(
-                    DialogType.Confirmation,
-                    Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Direction.BiDirectional.Title") as string,
-                    Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Direction.BiDirectional.Message") as string,
+                    DialogType.Request,
+                    Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Direction.Bidirectional.Title") as string,
+                    Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Direction.Bidirectional.Message") as string,
                     new DialogConfirmAction(() => { tcs.SetResult(true); }),
                     new DialogDeclineAction(() => { tcs.SetResult(false); }),
                     null,
@@ -567,7 +567,7 @@ namespace SyncManager.Helper
                 {
                     log.Info("User canceled job creation, because of duplicate sources with an unidirectional sync direction!");
 
-                    syncJob.SyncSourceConnection.SyncDirection = SyncDirection.Unknown;
+                    syncJob.SyncSourceConnection.SyncDirection = SyncDirection.None;
 
                     return false;
                 }
@@ -580,7 +580,7 @@ namespace SyncManager.Helper
         }
 
         /// <summary>
-        /// Asks before changing the direction of a job that is Enabled or Syncing, and stops it on
+        /// Asks before changing the direction of a job that is Enabled or Ongoing, and stops it on
         /// confirmation by publishing StopSyncJobMessage. The stop is only published, not awaited.
         /// A job in any other state returns true without a dialog. A declined change keeps the new
         /// direction on the job; only the return value says false.
@@ -590,12 +590,12 @@ namespace SyncManager.Helper
             //
             // only possible when syncjobs are in use at the moment
             //
-            if (syncJob.SyncStatus == SyncStatus.Enabled || syncJob.SyncStatus == SyncStatus.Syncing)
+            if (syncJob.SyncStatus == SyncStatus.Enabled || syncJob.SyncStatus == SyncStatus.Ongoing)
             {
                 var tcs = new TaskCompletionSource<bool>();
 
                 messageHub.Publish<IShowDialogMessage>(new ShowDialogMessage(
-                    DialogType.Confirmation,
+                    DialogType.Request,
                     Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.DirectionChange.Title") as string,
                     Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.DirectionChange.Description") as string,
                     new DialogConfirmAction(() => { tcs.SetResult(true); }),
@@ -658,7 +658,7 @@ namespace SyncManager.Helper
 
                 log.Info("User canceled job creation, because of serious conflicts of sources with an unidirectional sync direction change!");
 
-                syncJob.SyncSourceConnection.SyncDirection = SyncDirection.Unknown;
+                syncJob.SyncSourceConnection.SyncDirection = SyncDirection.None;
 
                 return false;
             }
@@ -668,7 +668,7 @@ namespace SyncManager.Helper
                 var tcs = new TaskCompletionSource<bool>();
 
                 messageHub.Publish<IShowDialogMessage>(new ShowDialogMessage(
-                    DialogType.Confirmation,
+                    DialogType.Request,
                     Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Direction.UniDirectional.Title") as string,
                     Application.Current.FindResource("SyncManager.Dialog.Request.SyncJob.Validation.Direction.UniDirectional.Message") as string,
                     new DialogConfirmAction(() => { tcs.SetResult(true); }),
@@ -690,7 +690,7 @@ namespace SyncManager.Helper
                 {
                     log.Info("User canceled job creation, because of duplicate sources with an unidirectional sync direction!");
 
-                    syncJob.SyncSourceConnection.SyncDirection = SyncDirection.Unknown;
+                    syncJob.SyncSourceConnection.SyncDirection = SyncDirection.None;
 
                     return false;
                 }

@@ -4,5 +4,7 @@ namespace PrinoTia.Model.Enums
   {
     Default = 0,
     MelvaLio = 1,
+    LiteRegistration = 2,
+    OptionalRegistration = 3,
   }
 }

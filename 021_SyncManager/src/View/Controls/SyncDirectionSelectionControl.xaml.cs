@@ -70,7 +70,7 @@ namespace SyncManager.View.Controls
         private void ActivateLeftSync(object sender, RoutedEventArgs e)
         {
             SyncDirection oldDirection = SyncJob.SyncSourceConnection.SyncDirection;
-            SyncJob.SyncSourceConnection.SyncDirection = SyncDirection.Left;
+            SyncJob.SyncSourceConnection.SyncDirection = SyncDirection.RightToLeft;
             SyncDirectionControl.IsChecked = false;
 
             NotifySyncJobDirectionChange(oldDirection, SyncJob.SyncSourceConnection.SyncDirection);
@@ -96,7 +96,7 @@ namespace SyncManager.View.Controls
         private void ActivateBothSync(object sender, RoutedEventArgs e)
         {
             SyncDirection oldDirection = SyncJob.SyncSourceConnection.SyncDirection;
-            SyncJob.SyncSourceConnection.SyncDirection = SyncDirection.Both;
+            SyncJob.SyncSourceConnection.SyncDirection = SyncDirection.Bidirectional;
             SyncDirectionControl.IsChecked = false;
 
             NotifySyncJobDirectionChange(oldDirection, SyncJob.SyncSourceConnection.SyncDirection);
@@ -105,7 +105,7 @@ namespace SyncManager.View.Controls
         private void ActivateRightSync(object sender, RoutedEventArgs e)
         {
             SyncDirection oldDirection = SyncJob.SyncSourceConnection.SyncDirection;
-            SyncJob.SyncSourceConnection.SyncDirection = SyncDirection.Right;
+            SyncJob.SyncSourceConnection.SyncDirection = SyncDirection.LeftToRight;
             SyncDirectionControl.IsChecked = false;
 
             NotifySyncJobDirectionChange(oldDirection, SyncJob.SyncSourceConnection.SyncDirection);

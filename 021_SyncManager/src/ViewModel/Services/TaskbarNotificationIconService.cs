@@ -97,7 +97,7 @@ namespace SyncManager.ViewModel.Services
 
             // Starts as completed with the idle image. The timer is created disarmed and runs only
             // after StartTrayAnimation.
-            _syncStatus = SyncStatus.Completed;
+            _syncStatus = SyncStatus.Done;
             _trayIcon.IconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/icon-idle.ico"));
             _taskbarAnimationTimer = new System.Threading.Timer(InvokeAnimation, null, Timeout.Infinite, Timeout.Infinite);
             // Called once directly, so the headers are set even if the language finished
@@ -120,7 +120,7 @@ namespace SyncManager.ViewModel.Services
         {
             try
             {
-                if (_syncStatus == SyncStatus.Failure)
+                if (_syncStatus == SyncStatus.Error)
                 {
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
@@ -136,7 +136,7 @@ namespace SyncManager.ViewModel.Services
                         }
                     });
                 }
-                else if (_syncStatus == SyncStatus.Syncing)
+                else if (_syncStatus == SyncStatus.Ongoing)
                 {
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
@@ -218,7 +218,7 @@ namespace SyncManager.ViewModel.Services
             // An error takes precedence over IsRunning.
             if (update.HasError)
             {
-                _syncStatus = SyncStatus.Failure;
+                _syncStatus = SyncStatus.Error;
                 StartTrayAnimation();
 
                 // BeginInvoke queues the check, so the publishing thread does not wait for the UI
@@ -235,12 +235,12 @@ namespace SyncManager.ViewModel.Services
 
             if (update.IsRunning)
             {
-                _syncStatus = SyncStatus.Syncing;
+                _syncStatus = SyncStatus.Ongoing;
                 StartTrayAnimation();
                 return;
             }
 
-            _syncStatus = SyncStatus.Completed;
+            _syncStatus = SyncStatus.Done;
             StopTrayAnimation();
         }
 

@@ -666,15 +666,15 @@ namespace SyncManager.ViewModel.ViewModels
                 }
             }
 
-            // One_way checks whether the right folder has content, and MoveLeftToRight checks
+            // LeftToRight checks whether the right folder has content, and RightToLeft checks
             // whether the left folder has content. Either one asks before saving, because the
             // description warns that files will be deleted.
-            if (SyncJob.SyncSourceConnection.SyncDirection == SyncDirection.One_way ||
-                SyncJob.SyncSourceConnection.SyncDirection == SyncDirection.MoveLeftToRight)
+            if (SyncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight ||
+                SyncJob.SyncSourceConnection.SyncDirection == SyncDirection.RightToLeft)
             {
                 switch (SyncJob.SyncSourceConnection.SyncDirection)
                 {
-                    case SyncDirection.One_way:
+                    case SyncDirection.LeftToRight:
                         // Any subfolder or file counts as content. Count() enumerates everything,
                         // though the first item would be enough.
                         if (Directory.EnumerateDirectories(SyncJob.SyncSourceConnection.RightSyncSource.Location)
@@ -711,7 +711,7 @@ namespace SyncManager.ViewModel.ViewModels
                         _dbService.AddOrUpdateSyncJob(SyncJob);
                         ResetSyncJobCreation();
                         return;
-                    case SyncDirection.MoveLeftToRight:
+                    case SyncDirection.RightToLeft:
                         if (Directory.EnumerateDirectories(SyncJob.SyncSourceConnection.LeftSyncSource.Location)
                                 .Count() > 0 || Directory
                                 .EnumerateFiles(SyncJob.SyncSourceConnection.LeftSyncSource.Location)

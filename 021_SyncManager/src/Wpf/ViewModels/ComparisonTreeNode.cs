@@ -78,7 +78,7 @@ public sealed class ComparisonTreeNode : INotifyPropertyChanged
             // then delete, then any executable change.
             RowKind = IsConflict ? "conflict"
                 : item.Status == ComparisonStatus.Error ? "error"
-                : Operations.Any(o => o.Type is SyncOperationType.DeleteSource or SyncOperationType.DeleteTarget) ? "delete"
+                : Operations.Any(o => o.Type is SyncOperationType.Delete or SyncOperationType.DeleteDirectory) ? "delete"
                 : Operations.Any(o => o.IsExecutable) ? "change"
                 : "none";
             StatusSymbol = ComputeStatusSymbol(item.Status, Operations);
@@ -115,17 +115,17 @@ public sealed class ComparisonTreeNode : INotifyPropertyChanged
     private static string ComputeStatusSymbol(ComparisonStatus status, IReadOnlyList<SyncOperation> ops)
         => ops.Any(o => o.Type == SyncOperationType.Conflict) ? "⚠" :
            status == ComparisonStatus.Error ? "✖" :
-           ops.Any(o => o.Type is SyncOperationType.DeleteSource or SyncOperationType.DeleteTarget) ? "✖" :
-           ops.FirstOrDefault(o => o.Type is SyncOperationType.CopySourceToTarget or SyncOperationType.CopyTargetToSource or SyncOperationType.CreateDirectory) is { } copy
+           ops.Any(o => o.Type is SyncOperationType.Delete or SyncOperationType.DeleteDirectory) ? "✖" :
+           ops.FirstOrDefault(o => o.Type is SyncOperationType.Copy or SyncOperationType.CreateDirectory) is { } copy
                ? (copy.To != FileSide.Source ? "→" : "←") :
            status switch
            {
                ComparisonStatus.Identical => "=",
-               ComparisonStatus.OnlyInSource => "→",
-               ComparisonStatus.OnlyInTarget => "←",
+               ComparisonStatus.SourceOnly => "→",
+               ComparisonStatus.TargetOnly => "←",
                ComparisonStatus.SourceNewer => "→",
                ComparisonStatus.TargetNewer => "←",
-               ComparisonStatus.SizeDifferent or ComparisonStatus.SameTimestampDifferentSize => "≠",
+               ComparisonStatus.DifferentSize or ComparisonStatus.DifferentContent => "≠",
                ComparisonStatus.Conflict => "⚠",
                ComparisonStatus.Error => "✖",
                _ => "="

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using SyncManager.Core.Contracts;
 using SyncManager.Core.Enums;
 using SyncManager.Core.Models;
 using SyncManager.Wpf.Mvvm;

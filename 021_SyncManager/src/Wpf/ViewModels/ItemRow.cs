@@ -39,7 +39,7 @@ public sealed class ItemRow : INotifyPropertyChanged
         // conflito/exclusão/erro sempre levem a cor.
         RowKind = ops.Any(o => o.Type == SyncOperationType.Conflict) ? "conflict"
             : item.Status == ComparisonStatus.Error ? "error"
-            : ops.Any(o => o.Type is SyncOperationType.DeleteSource or SyncOperationType.DeleteTarget) ? "delete"
+            : ops.Any(o => o.Type is SyncOperationType.Delete or SyncOperationType.DeleteDirectory) ? "delete"
             : ops.Any(o => o.IsExecutable) ? "change"
             : "none";
         StatusText = text;

@@ -137,12 +137,12 @@ public sealed class MainViewModel : ObservableObject
         StatusFilters = new[]
         {
             new StatusFilter("Todos", _ => true),
-            new StatusFilter("Iguais", r => r.Item.Status == ComparisonStatus.Equal),
-            new StatusFilter("Diferentes", r => r.Item.Status != ComparisonStatus.Equal),
+            new StatusFilter("Iguais", r => r.Item.Status == ComparisonStatus.Identical),
+            new StatusFilter("Diferentes", r => r.Item.Status != ComparisonStatus.Identical),
             new StatusFilter("Somente Source", r => r.Item.Status == ComparisonStatus.SourceOnly),
             new StatusFilter("Somente Target", r => r.Item.Status == ComparisonStatus.TargetOnly),
-            new StatusFilter("Source mais novo", r => r.Item.Status == ComparisonStatus.DifferentSourceNewer),
-            new StatusFilter("Target mais novo", r => r.Item.Status == ComparisonStatus.DifferentTargetNewer),
+            new StatusFilter("Source mais novo", r => r.Item.Status == ComparisonStatus.SourceNewer),
+            new StatusFilter("Target mais novo", r => r.Item.Status == ComparisonStatus.TargetNewer),
             new StatusFilter("Conflitos", r => (r.IsConflict || r.Item.Status == ComparisonStatus.Conflict)),
             new StatusFilter("Erros", r => r.Item.Status == ComparisonStatus.Error)
         };
@@ -1551,18 +1551,18 @@ public sealed class MainViewModel : ObservableObject
             ComparisonSummary.Add(new SummaryEntry(label, n.ToString("N0"), brush, icon, select));
         // Everything that is not Equal counts as a difference, including conflicts, errors and
         // one-sided items.
-        int differentTotal = _rows.Count - N(ComparisonStatus.Equal);
+        int differentTotal = _rows.Count - N(ComparisonStatus.Identical);
 
         // Panel after a comparison: analyzed, identical, only-source/only-target,
         // newer-source/newer-target, different, conflicts, errors.
         Add("Analisados", _rows.Count, Presentation.Dark, "IconDocument", _ => true);
-        Add("Iguais", N(ComparisonStatus.Equal), Presentation.Green, "IconCheck", Has(ComparisonStatus.Equal));
+        Add("Iguais", N(ComparisonStatus.Identical), Presentation.Green, "IconCheck", Has(ComparisonStatus.Identical));
         Add("Só na origem", N(ComparisonStatus.SourceOnly), Presentation.Blue, "IconArrowRight", Has(ComparisonStatus.SourceOnly));
         Add("Só no destino", N(ComparisonStatus.TargetOnly), Presentation.Orange, "IconArrowLeft", Has(ComparisonStatus.TargetOnly));
-        Add("Origem + nova", N(ComparisonStatus.DifferentSourceNewer), Presentation.Blue, "IconArrowUp", Has(ComparisonStatus.DifferentSourceNewer));
-        Add("Destino + novo", N(ComparisonStatus.DifferentTargetNewer), Presentation.Purple, "IconArrowDown", Has(ComparisonStatus.DifferentTargetNewer));
-        Add("Diferentes", N(ComparisonStatus.DifferentContent) + N(ComparisonStatus.DifferentAttributes), Presentation.Orange, "IconCompare",
-            Has(ComparisonStatus.DifferentContent, ComparisonStatus.DifferentAttributes));
+        Add("Origem + nova", N(ComparisonStatus.SourceNewer), Presentation.Blue, "IconArrowUp", Has(ComparisonStatus.SourceNewer));
+        Add("Destino + novo", N(ComparisonStatus.TargetNewer), Presentation.Purple, "IconArrowDown", Has(ComparisonStatus.TargetNewer));
+        Add("Diferentes", N(ComparisonStatus.DifferentContent) + N(ComparisonStatus.DifferentSize), Presentation.Orange, "IconCompare",
+            Has(ComparisonStatus.DifferentContent, ComparisonStatus.DifferentSize));
         // The conflict count comes from the plan rather than from the row tally, while the
         // selector matches rows flagged as conflicts. The two can therefore differ when several
         // operations share one path.
@@ -1634,7 +1634,7 @@ public sealed class MainViewModel : ObservableObject
         // ancestor path stay in the plan.
         foreach (var op in plan.Operations)
         {
-            if (op.Type == SyncOperationType.DeleteFolder && parents.Contains(op.RelativePath))
+            if (op.Type == SyncOperationType.DeleteDirectory && parents.Contains(op.RelativePath))
                 excluded.Add(op.RelativePath);
         }
         return PlanEditor.RemoveFromPlan(plan, excluded, "Desmarcado por você (nada será feito)");
@@ -1706,14 +1706,14 @@ public sealed class MainViewModel : ObservableObject
         var plan = EffectivePlan();
         PlanSummary.Add(new SummaryEntry("Copiar", plan.CopyCount.ToString("N0"),
             Presentation.Green, "IconCopy",
-            r => r.Operations.Any(o => o.Type == SyncOperationType.CopySourceToTarget)));
+            r => r.Operations.Any(o => o.Type == SyncOperationType.Copy)));
 
         PlanSummary.Add(new SummaryEntry("Atualizar", plan.UpdateCount.ToString("N0"),
             Presentation.Blue, "IconSync",
-            r => r.Operations.Any(o => o.Type == SyncOperationType.UpdateSourceToTarget)));
+            r => r.Operations.Any(o => o.Type == SyncOperationType.Update)));
         PlanSummary.Add(new SummaryEntry("Excluir", plan.DeleteCount.ToString("N0"),
             Presentation.Red, "IconDelete",
-            r => r.Operations.Any(o => o.Type is SyncOperationType.DeleteFile or SyncOperationType.DeleteFolder)));
+            r => r.Operations.Any(o => o.Type is SyncOperationType.Delete or SyncOperationType.DeleteDirectory)));
         PlanSummary.Add(new SummaryEntry("Ignorar", plan.SkipCount.ToString("N0"),
             Presentation.Gray, "IconBlock",
             r => !r.CanInclude && !r.IsConflict && r.Item.Status != ComparisonStatus.Error));
@@ -1825,7 +1825,7 @@ public sealed class MainViewModel : ObservableObject
         _selectedProfileItem = null;
         SourcePath = "";
         TargetPath = "";
-        SelectedMethod = Methods.FirstOrDefault(m => m.Method == SyncMethod.CopyOnly) ?? Methods[0];
+        SelectedMethod = Methods.FirstOrDefault(m => m.Method == SyncMethod.ReplicationAugment) ?? Methods[0];
         ClearResults();
         IsDirty = false;
         OnPropertyChanged(nameof(ProfileName));
@@ -1868,9 +1868,9 @@ public sealed class MainViewModel : ObservableObject
         RaiseOutcomeChanged();
 
         var pathSet = new HashSet<string>(paths, StringComparer.OrdinalIgnoreCase);
-        // Resolutions that produced Block operations are counted separately, so they are not
+        // File × folder conflicts stay conflicts whatever is chosen; they are counted separately, so they are not
         // reported as resolved.
-        var blocked = _outcome.Plan.Operations.Count(o => o.Type == SyncOperationType.Block && pathSet.Contains(o.RelativePath));
+        var blocked = _outcome.Plan.Operations.Count(o => o.Type == SyncOperationType.Conflict && pathSet.Contains(o.RelativePath));
 
         var descr = resolution switch
         {
@@ -2021,7 +2021,7 @@ public sealed class MainViewModel : ObservableObject
             ExecutionSummary = BuildExecutionSummary(result);
             BottomExpanded = true;
             StatusMessage = title + ": " + Presentation.StatusName(result.Status) + ".";
-            if (result.Status == ExecutionStatus.Error)
+            if (result.Status == ExecutionStatus.Failed)
                 _dialogs.ShowError(title + " interrompida(o)", result.Message ?? "A operação falhou.");
 
             // Re-reads ONLY the affected paths: unchanged items keep their status
@@ -2193,7 +2193,7 @@ public sealed class MainViewModel : ObservableObject
             ProgressValue = result.Status == ExecutionStatus.Success ? 100 : ProgressValue;
             StatusMessage = Presentation.StatusName(result.Status) + ". Clique em Comparar para atualizar a lista.";
 
-            if (result.Status == ExecutionStatus.Error)
+            if (result.Status == ExecutionStatus.Failed)
                 _dialogs.ShowError("Execução interrompida", result.Message ?? "A execução falhou.");
 
             // The plan was executed: clear it so it cannot be executed again; the user
@@ -2254,14 +2254,14 @@ public sealed class MainViewModel : ObservableObject
             sb.AppendLine($"Pasta de segurança: {r.SafetyFolder}");
 
         // The summary lists at most 30 problems, and the remainder is reported only as a count.
-        var problems = r.Results.Where(x => x.Outcome is OperationOutcome.Warning or OperationOutcome.Error).Take(30).ToList();
+        var problems = r.Results.Where(x => x.Outcome is OperationOutcome.Warning or OperationOutcome.Failed).Take(30).ToList();
         if (problems.Count > 0)
         {
             sb.AppendLine();
             sb.AppendLine("Problemas:");
             foreach (var item in problems)
-                sb.AppendLine($"  [{(item.Outcome == OperationOutcome.Error ? "ERRO" : "AVISO")}] {item.Operation.RelativePath} — {item.Message}");
-            var more = r.Results.Count(x => x.Outcome is OperationOutcome.Warning or OperationOutcome.Error) - problems.Count;
+                sb.AppendLine($"  [{(item.Outcome == OperationOutcome.Failed ? "ERRO" : "AVISO")}] {item.Operation.RelativePath} — {item.Message}");
+            var more = r.Results.Count(x => x.Outcome is OperationOutcome.Warning or OperationOutcome.Failed) - problems.Count;
             if (more > 0)
                 sb.AppendLine($"  ... e mais {more:N0} (veja o log).");
         }

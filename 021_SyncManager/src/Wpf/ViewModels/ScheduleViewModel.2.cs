@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Windows.Input;
 using SyncManager.Core.Abstractions;
 using SyncManager.Core.Models;
-using SyncManager.Core.Validation;
 using SyncManager.Wpf.Mvvm;
 using SyncManager.Wpf.Services;
 

@@ -20,8 +20,12 @@ public partial class ProfileWindow : Window
 
     public bool Applied { get; private set; }
 
+    // True while Aplicar/Salvar run the save: the view model's Closed must not close the window then.
+    private bool _saving;
+
     private void OnVmClosed(SyncProfile? saved)
     {
+        if (_saving) return;
         ResultProfile = saved;
         // Setting DialogResult also closes a modal window; Close is kept for when it is shown
         // non-modally.
@@ -48,7 +52,8 @@ public partial class ProfileWindow : Window
     private async void OnApplyClick(object sender, RoutedEventArgs e)
     {
         if (DataContext is not ProfileEditorViewModel vm) return;
-        await vm.SaveAsync();
+        _saving = true;
+        try { await vm.SaveAsync(); } finally { _saving = false; }
         // SaveAsync reports failure through HasError, leaving the window open for correction.
         if (!vm.HasError)
         {
@@ -60,7 +65,8 @@ public partial class ProfileWindow : Window
     private async void OnSaveClick(object sender, RoutedEventArgs e)
     {
         if (DataContext is not ProfileEditorViewModel vm) return;
-        await vm.SaveAsync();
+        _saving = true;
+        try { await vm.SaveAsync(); } finally { _saving = false; }
         if (!vm.HasError)
         {
             ResultProfile = vm.GetProfile();

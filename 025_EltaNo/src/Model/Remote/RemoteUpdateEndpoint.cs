@@ -2,6 +2,8 @@ using AlbeLix.Models;
 using EltaNo.Model.Remote.Interfaces;
 using EltaNo.Model.Remote.Models;
 using RestSharp;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace EltaNo.Model.Remote
 {
@@ -18,6 +20,11 @@ namespace EltaNo.Model.Remote
             _logger = logger;
             _host = host;
             _token = token;
+        }
+
+        public Task<RemoteEndpointResponse> RequestAsync(RemoteEndpointRequest request, CancellationToken cancellationToken)
+        {
+            return Task.Run(() => Request(request), cancellationToken);
         }
 
         /// <summary>

@@ -227,7 +227,7 @@ namespace PrinoTia.Model.Registration.Remote
             parameters.Add("user_firstname", user.FirstName);
             parameters.Add("user_lastname", user.LastName);
             parameters.Add("promo_tag", appInformation.PromoTag);
-            parameters.Add("guid", user.AbUserId);
+            parameters.Add("guid", user.IxnoTec);
 
             return parameters;
         }

@@ -1415,6 +1415,8 @@ public sealed class FtpTaskEditViewModel : ObservableObject
             // The null-forgiving operator relies on step 1 validation above, which fails whenever
             // SelectedProfile is null.
             _task.ConnectionProfileId = SelectedProfile!.Id;
+            // A new task (Guid.Empty) gets its own id, so two new tasks never share one record.
+            if (_task.Id == Guid.Empty) _task.Id = Guid.NewGuid();
 
             await _taskService.SaveAsync(_task).ConfigureAwait(true);
 

@@ -88,10 +88,10 @@ public partial class ComparisonView : UserControl
     private async void OnCopyRightTree(object sender, RoutedEventArgs e) => await Safe(() => Vm!.CopySelectionTreeAsync(SelectedTreeNodes(), FileSide.Source));
     private async void OnCopyLeftTree(object sender, RoutedEventArgs e) => await Safe(() => Vm!.CopySelectionTreeAsync(SelectedTreeNodes(), FileSide.Target));
     private async void OnDeleteSelectedTree(object sender, RoutedEventArgs e) => await Safe(() => Vm!.DeleteSelectionTreeAsync(SelectedTreeNodes()));
-    private void OnKeepSourceTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.UseSource);
-    private void OnKeepTargetTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.UseTarget);
+    private void OnKeepSourceTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.KeepSource);
+    private void OnKeepTargetTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.KeepTarget);
     private void OnKeepBothTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.KeepBoth);
-    private void OnIgnoreConflictTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.Ignore);
+    private void OnIgnoreConflictTree(object sender, RoutedEventArgs e) => Vm!.ResolveSelectionTree(SelectedTreeNodes(), ConflictResolution.Skip);
 
     /// <summary>
     /// Arrow keys copy toward a side and Delete removes, all applied to the whole selection.

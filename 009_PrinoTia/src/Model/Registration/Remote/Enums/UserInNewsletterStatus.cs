@@ -8,6 +8,9 @@ namespace PrinoTia.Model.Registration.Remote.Enums
     NotInNewsletter = 3,
     TooManyRequests = 4,
     ServerError = 5,
-    Ok = 6
+    Ok = 6,
+    AccessTokenMissing = 7,
+    ServerInMaintenance = 8,
+    UnexpectedError = 9
   }
 }

@@ -1,5 +1,4 @@
 using AlbeLix.Helper;
-using PrinoTia.Model.Settings.Interfaces;
 using PrinoTia.View.Controls;
 using PrinoTia.ViewModel.Factories;
 using PrinoTia.ViewModel.Interfaces.Pages;

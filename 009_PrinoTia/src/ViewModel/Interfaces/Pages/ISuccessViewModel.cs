@@ -1,0 +1,9 @@
+using System.Windows.Input;
+
+namespace PrinoTia.ViewModel.Interfaces.Pages
+{
+  public interface ISuccessViewModel
+  {
+    ICommand DoneCommand { get; set; }
+  }
+}

@@ -1,0 +1,72 @@
+using System.Diagnostics;
+using System.Windows;
+using Microsoft.Win32;
+using SyncManager.Core.Abstractions;
+using SyncManager.Wpf.Views;
+
+namespace SyncManager.Wpf.Services;
+
+// Implementação dos diálogos com as janelas do WPF; o dono é sempre a janela ativa.
+public sealed class DialogService : IDialogService
+{
+    private readonly ILogService _log;
+
+    public DialogService(ILogService log) => _log = log;
+
+    private static Window? Owner =>
+        System.Windows.Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive)
+        ?? System.Windows.Application.Current?.MainWindow;
+
+    public string? BrowseFolder(string? initialPath, string title)
+    {
+        var dialog = new OpenFolderDialog { Title = title };
+        if (!string.IsNullOrWhiteSpace(initialPath) && System.IO.Directory.Exists(initialPath))
+            dialog.InitialDirectory = initialPath;
+        return dialog.ShowDialog(Owner) == true ? dialog.FolderName : null;
+    }
+
+    public bool Confirm(string title, string message, bool defaultYes = false) =>
+        MessageBox.Show(Owner!, message, title, MessageBoxButton.YesNo,
+            defaultYes ? MessageBoxImage.Warning : MessageBoxImage.Question,
+            defaultYes ? MessageBoxResult.Yes : MessageBoxResult.No) == MessageBoxResult.Yes;
+
+    public void ShowError(string title, string message) =>
+        MessageBox.Show(Owner!, message, title, MessageBoxButton.OK, MessageBoxImage.Error);
+
+    public void ShowInfo(string title, string message) =>
+        MessageBox.Show(Owner!, message, title, MessageBoxButton.OK, MessageBoxImage.Information);
+
+    public string? AskSaveFile(string title, string? suggestedName, string filter)
+    {
+        var dialog = new SaveFileDialog { Title = title, FileName = suggestedName ?? "", Filter = filter };
+        return dialog.ShowDialog(Owner) == true ? dialog.FileName : null;
+    }
+
+    public string? AskText(string title, string prompt, string? initial)
+    {
+        var window = new InputWindow(title, prompt, initial ?? "") { Owner = Owner };
+        return window.ShowDialog() == true ? window.Answer : null;
+    }
+
+    public DeleteChoice AskDeleteChoice(DeleteChoiceRequest request)
+    {
+        var window = new DeleteChoiceWindow(request) { Owner = Owner };
+        window.ShowDialog();
+        return window.Choice;
+    }
+
+    public void OpenFolder(string path)
+    {
+        try
+        {
+            System.IO.Directory.CreateDirectory(path);
+            Process.Start(new ProcessStartInfo("explorer.exe", "\"" + path + "\"") { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            ShowError("Não foi possível abrir a pasta", ex.Message);
+        }
+    }
+
+    public void OpenLogFolder() => OpenFolder(_log.LogDirectory);
+}
