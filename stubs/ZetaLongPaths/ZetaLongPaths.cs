@@ -181,9 +181,7 @@ namespace ZetaLongPaths.Native
     [Flags]
     public enum FileAttributes
     {
-        Readonly = 0x1, Hidden = 0x2, System = 0x4, Directory = 0x10, Archive = 0x20, Device = 0x40, Normal = 0x80,
-        Temporary = 0x100, SparseFile = 0x200, ReparsePoint = 0x400, Compressed = 0x800, Offline = 0x1000,
-        NotContentIndexed = 0x2000, Encrypted = 0x4000
+        Hidden = 0x2, System = 0x4, Directory = 0x10, Normal = 0x80, ReparsePoint = 0x400
     }
 
     [Flags]
@@ -195,7 +193,7 @@ namespace ZetaLongPaths.Native
     [Flags]
     public enum FileShare : uint
     {
-        None = 0, Read = 1, Write = 2, Delete = 4
+        None = 0, Read = 1, Write = 2
     }
 
     /// <summary>

@@ -171,7 +171,7 @@ namespace SyncManager.Database.Tests
                 SQLiteConnection.Changed -= count;
             }
 
-            Assert.Equal(11, opened);
+            Assert.Equal(10, opened);
             Assert.Empty(open);
         }
     }

@@ -16,6 +16,7 @@ public sealed class CliEnv : IDisposable, INotificationService
     public readonly ServiceProvider Services;
     public readonly List<NotificationLevel> Notified = new();
     public INotificationService? Notifier;
+    public CancellationToken Token;
 
     public CliEnv()
     {
@@ -36,7 +37,7 @@ public sealed class CliEnv : IDisposable, INotificationService
     {
         var stdout = new StringWriter();
         var stderr = new StringWriter();
-        var code = new CliApp(Services, stdout, stderr, Notifier ?? this).RunAsync(args, CancellationToken.None).GetAwaiter().GetResult();
+        var code = new CliApp(Services, stdout, stderr, Notifier ?? this).RunAsync(args, Token).GetAwaiter().GetResult();
         return (code, stdout.ToString(), stderr.ToString());
     }
 

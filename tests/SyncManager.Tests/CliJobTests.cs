@@ -158,7 +158,7 @@ public class CliJobTests
     }
 
     [Fact]
-    public void Run_UnknownOrBusyProfile()
+    public void Run_UnknownBusyOrCancelled()
     {
         using var env = new CliEnv();
         Assert.Equal(4, env.Run("run", "--profile", "nope").Code);
@@ -166,12 +166,18 @@ public class CliJobTests
         env.Write(env.Source, "a.txt", "a");
         using (env.Services.GetRequiredService<IProfileLockProvider>().TryAcquire(id))
             Assert.Equal(5, env.Run("run", "--profile", id.ToString()).Code);
+
+        using var cts = new CancellationTokenSource();
+        env.Services.GetRequiredService<ILogService>().EntryWritten += e => { if (e.Event == "COMPARE START") cts.Cancel(); };
+        env.Token = cts.Token;
+        Assert.Equal(6, env.Run("run", "--profile", "p").Code);
     }
 
     [Fact]
     public void Db_Option_MigratesAndUsesThatFile()
     {
-        var db = Path.Combine(Path.GetTempPath(), "smtest-" + Guid.NewGuid().ToString("N") + ".db");
+        using var env = new CliEnv();
+        var db = Path.Combine(env.Root, "other.db");
         var exe = Path.Combine(AppContext.BaseDirectory, "SyncManager.Cli.exe");
         var mono = Environment.OSVersion.Platform == PlatformID.Unix;
         var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? $"\"{exe}\" " : "") + $"list --db \"{db}\"")

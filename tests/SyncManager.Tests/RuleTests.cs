@@ -65,7 +65,8 @@ public class RuleTests
         };
         var scan = (params FileEntry[] e) => new ScanResult("/r", e, [], 0);
         var result = await new DirectoryComparer(new FileComparer(new PhysicalFileSystem())).CompareAsync(
-            scan(File("kept.txt", 5), File("new.txt", 1), File("both.txt", 9)), scan(File("both.txt", 5)),
+            scan(File("kept.txt", 5), File("new.txt", 1), File("both.txt", 9), File("t", 1)),
+            scan(File("both.txt", 5), File("t", 0) with { IsDirectory = true }, File(Path.Combine("t", "in.txt"), 1)),
             new CompareOptions("/s", "/t", TimeSpan.FromSeconds(2), false), null, CancellationToken.None, states);
 
         var plan = new SyncPlanner().Build(result, new SyncProfile { Method = SyncMethod.Synchronization }, states.Count);
@@ -73,6 +74,8 @@ public class RuleTests
         Assert.Equal((SyncOperationType.Delete, FileSide.Source), ops["kept.txt"]);
         Assert.Equal((SyncOperationType.Copy, FileSide.Target), ops["new.txt"]);
         Assert.Equal((SyncOperationType.Update, FileSide.Target), ops["both.txt"]);
+        // A file on one side and a folder on the other: the folder's contents are left alone.
+        Assert.Equal(SyncOperationType.Skip, ops[Path.Combine("t", "in.txt")].Type);
     }
 
     [Theory]
@@ -113,7 +116,7 @@ public class RuleTests
             Assert.Equal(expected, result.Entries.Select(e => e.RelativePath).OrderBy(p => p));
             Assert.Equal(1, result.FilteredCount);
             Assert.DoesNotContain(".hidden", (await scanner.ScanAsync(root, options with { IncludeHidden = false }, null, default)).Entries.Select(e => e.RelativePath));
-            Assert.Equal(new[] { ".hidden", "a.txt" }, (await scanner.ScanAsync(root, options with { IncludeSubfolders = false }, null, default)).Entries.Select(e => e.RelativePath));
+            Assert.Equal(new[] { ".hidden", "a.txt" }, (await scanner.ScanAsync(root, options with { IncludeSubfolders = false }, null, default)).Entries.Select(e => e.RelativePath).OrderBy(p => p));
             await Assert.ThrowsAsync<ScanFailedException>(() => scanner.ScanAsync(Path.Combine(root, "missing"), options, null, default));
         }
         finally { Directory.Delete(root, true); }

@@ -28,13 +28,13 @@ namespace TalnoRex.Tests
 
         private string Read(string dir, string name) => File.Exists(Path.Combine(Dir(dir), name)) ? File.ReadAllText(Path.Combine(Dir(dir), name)) : null;
 
-        private SyncJob Run(ISyncModus type, string source = "src", string sink = "dst", bool copyOnly = false, DateTime ignoreNewerThen = default)
+        private SyncJob Run(ISyncModus type, string source = "src", string sink = "dst", bool copyOnly = false, DateTime ignoreNewerThen = default, bool shadowCopy = false)
         {
             Directory.CreateDirectory(Dir(source));
             var job = new SyncJob
             {
                 Id = (ulong)Interlocked.Increment(ref _ids), SourceRoot = _root, SourcePath = source, SinkRoot = _root, SinkPath = sink,
-                Type = type, CopyOnly = copyOnly, IgnoreNewerThen = ignoreNewerThen
+                Type = type, CopyOnly = copyOnly, IgnoreNewerThen = ignoreNewerThen, UseShadowCopy = shadowCopy
             };
             // A job that never ends fails here instead of hanging the run.
             var run = Api.StartJob(job);
@@ -44,13 +44,14 @@ namespace TalnoRex.Tests
         }
 
         [Fact]
-        public void Download_MirrorsSourceAndSkipsFilteredFiles()
+        public void Download_MirrorsSourceAndSkipsFilteredFiles_WithoutSnapshot()
         {
             Write("src", Path.Combine("sub", "a.txt"), "a");
             Write("src", "desktop.ini", "skip");
             Write("src", "x.ObrotiaDiskId", "skip");
             Write("dst", "stale.txt", "old");
-            var job = Run(new Synchronize { Option = SynchronizeOption.Download });
+            // No shadow copy service here: the job reads the live files (as root, where a snapshot is tried).
+            var job = Run(new Synchronize { Option = SynchronizeOption.Download }, shadowCopy: true);
             Assert.Equal("a", Read("dst", Path.Combine("sub", "a.txt")));
             Assert.Null(Read("dst", "stale.txt"));
             Assert.Null(Read("dst", "desktop.ini"));

@@ -1,3 +1,4 @@
+using AlbeLix.Helper;
 using CytaLin.Commons.Interfaces;
 
 using PrinoTia.Model.Providers.Interfaces;
@@ -22,6 +23,10 @@ namespace PrinoTia.Model.Providers
         return false;
       
       if (!email.Contains("@") || !email.Contains("."))
+        return false;
+
+      // Addresses of throwaway mail services don't register.
+      if (InternetHelper.IsEmailSpam(email))
         return false;
 
       bool dotExists = false,

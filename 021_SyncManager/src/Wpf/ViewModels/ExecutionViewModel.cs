@@ -128,13 +128,13 @@ public sealed class ExecutionViewModel : ObservableObject
             {
                 OperationOutcome.Succeeded => ("Concluído", "ok", Presentation.Green),
                 OperationOutcome.Skipped => ("Ignorado", "skip", Presentation.Gray),
-                OperationOutcome.Conflict or OperationOutcome.Warning => ("Aviso", "warning", Presentation.Orange),
-                OperationOutcome.NotExecuted => ("Cancelado", "skip", Presentation.Gray),
+                OperationOutcome.Warning => ("Aviso", "warning", Presentation.Orange),
+                OperationOutcome.Cancelled => ("Cancelado", "skip", Presentation.Gray),
                 _ => ("Erro", "error", Presentation.Red),
             };
             // The message is appended only for conflicts and warnings. Other outcomes show just
             // the path.
-            var detail = !string.IsNullOrEmpty(op.Message) && op.Outcome is OperationOutcome.Conflict or OperationOutcome.Warning
+            var detail = !string.IsNullOrEmpty(op.Message) && op.Outcome is OperationOutcome.Warning
                 ? $"{op.Operation.RelativePath} — {op.Message}"
                 : op.Operation.RelativePath;
             // Operations never reported as current get an empty time.
@@ -147,8 +147,8 @@ public sealed class ExecutionViewModel : ObservableObject
 
         var (icon, brush) = r.Status switch
         {
-            ExecutionStatus.Succeeded => ("IconCheck", Presentation.Green),
-            ExecutionStatus.PartiallySucceeded or ExecutionStatus.SucceededWithWarnings => ("IconWarning", Presentation.Orange),
+            ExecutionStatus.Success => ("IconCheck", Presentation.Green),
+            ExecutionStatus.SuccessWithWarnings => ("IconWarning", Presentation.Orange),
             ExecutionStatus.Cancelled => ("IconBlock", Presentation.Gray),
             _ => ("IconError", Presentation.Red),
         };
@@ -164,7 +164,7 @@ public sealed class ExecutionViewModel : ObservableObject
 
         // Only a full success forces the bar to 100%. Other endings keep the last reported
         // progress.
-        if (r.Status == ExecutionStatus.Succeeded) { Percent = 100; PercentText = "100%"; }
+        if (r.Status == ExecutionStatus.Success) { Percent = 100; PercentText = "100%"; }
         ElapsedText = r.Duration.ToString(@"hh\:mm\:ss");
         RemainingText = "—";
         CurrentOperation = Presentation.StatusName(r.Status);

@@ -231,10 +231,10 @@ public sealed class HomeViewModel : ObservableObject
 
             foreach (var row in history)
             {
-                // Any status other than Completed or Failed is shown in orange.
+                // Any status other than Success or Failed is shown in orange.
                 var brush = row.Status switch
                 {
-                    ExecutionStatus.Completed => Presentation.Green,
+                    ExecutionStatus.Success => Presentation.Green,
                     ExecutionStatus.Failed => Presentation.Red,
                     _ => Presentation.Orange
                 };

@@ -674,6 +674,8 @@ public sealed class MainViewModel : ObservableObject
             _homePage.OpenSettingsRequested += () => ShowSettingsAsync();
             _homePage.OpenFtpConnectionsRequested += () => ShowFtpConnectionsAsync();
             _homePage.OpenFtpTasksRequested += () => ShowFtpTasksAsync();
+            _homePage.OpenLogsRequested += () => GoTo(AppScreen.Logs);
+            _homePage.ExecuteProfileRequested += p => HandleProfileRequestAsync(new ProfilesRequest(ProfilesAction.Execute, p));
             // The comparison is fire-and-forget. Its errors are handled inside CompareAsync.
             _homePage.CompareProfileRequested += p => { LoadProfile(p); GoTo(AppScreen.Comparison); CompareAsync(); };
             return _homePage;

@@ -34,7 +34,7 @@ public sealed class PlanPreviewViewModel : ObservableObject
     }
 
     public SyncPlan Plan { get; }
-    public IReadOnlyList<PlanRow> Rows { get; }
+    public List<PlanRow> Rows { get; }
     public ICollectionView RowsView { get; }
     public string Summary { get; }
     public IReadOnlyList<string> Warnings => Plan.Warnings;

@@ -28,13 +28,13 @@ public sealed class ProfileRow
         // culture.
         LastRunText = last is null ? "Nunca executado" : last.StartedAt.LocalDateTime.ToString("yyyy-MM-dd HH:mm");
         StatusText = last is null ? "—" : Presentation.StatusName(last.Status);
-        // Only Completed is green and CompletedWithErrors is red. Any other recorded status,
+        // Only Success is green and Failed is red. Any other recorded status,
         // including one still running or cancelled, is orange.
         StatusBrush = last?.Status switch
         {
             null => Presentation.Gray,
-            ExecutionStatus.Completed => Presentation.Green,
-            ExecutionStatus.CompletedWithErrors => Presentation.Red,
+            ExecutionStatus.Success => Presentation.Green,
+            ExecutionStatus.Failed => Presentation.Red,
             _ => Presentation.Orange,
         };
     }

@@ -46,7 +46,7 @@ public sealed class ProfilesViewModel : ObservableObject
         // Resetting is enabled only for bidirectional profiles, because that is the only method
         // that uses the stored sync state.
         ResetSyncStateCommand = new AsyncRelayCommand(ResetSyncStateAsync,
-            () => Selected?.Profile?.Method == Core.Enums.SyncMethod.Bidirectional);
+            () => Selected?.Profile?.Method == Core.Enums.SyncMethod.Synchronization);
         ScheduleCommand = new AsyncRelayCommand(EditScheduleAsync, () => Selected is not null);
         NewCommand = new RelayCommand(() => Raise(ProfilesAction.New));
         EditCommand = new RelayCommand(() => Raise(ProfilesAction.Edit), () => Selected is not null);

@@ -23,9 +23,9 @@ public sealed class ScheduleViewModel : ObservableObject
         [
             new KindOption(ScheduleKind.Daily, "Todos os dias"),
             new KindOption(ScheduleKind.Weekly, "Dias da semana selecionados"),
-            new KindOption(ScheduleKind.HourlyInterval, "A cada X horas"),
+            new KindOption(ScheduleKind.EveryHours, "A cada X horas"),
             new KindOption(ScheduleKind.Monthly, "Mensalmente"),
-            new KindOption(ScheduleKind.RunOnStartupOnly, "Sem horário recorrente (somente ao entrar no Windows)"),
+            new KindOption(ScheduleKind.None, "Sem horário recorrente (somente ao entrar no Windows)"),
         ];
         _kind = Kinds[0];
         // Days 1–28 plus 0 for the last day of the month. Day 0 is listed last but DaysOfMonth[0]
@@ -89,7 +89,7 @@ public sealed class ScheduleViewModel : ObservableObject
 
     public bool ShowTime => _kind.Kind is ScheduleKind.Daily or ScheduleKind.Weekly or ScheduleKind.Monthly;
     public bool ShowWeekly => _kind.Kind == ScheduleKind.Weekly;
-    public bool ShowInterval => _kind.Kind == ScheduleKind.HourlyInterval;
+    public bool ShowInterval => _kind.Kind == ScheduleKind.EveryHours;
     public bool ShowMonthly => _kind.Kind == ScheduleKind.Monthly;
 
     public string Time

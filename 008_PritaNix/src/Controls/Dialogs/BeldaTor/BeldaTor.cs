@@ -1,4 +1,5 @@
 using PritaNix.Controls.Dialogs.BeldaTor.Commands;
+using PritaNix.Controls.Dialogs.InternalMessageBox;
 using PritaNix.Controls.Dialogs.BeldaTor.Enums;
 using PritaNix.Controls.Dialogs.BeldaTor.Helper;
 using PritaNix.Controls.Dialogs.BeldaTor.View;

@@ -66,9 +66,9 @@ public sealed class FtpChecklistViewModel : ObservableObject
     /// <summary>
     /// Only creations and updates of remote files count as uploads; DownloadCount is fixed at zero.
     /// </summary>
-    public int UploadCount => Items.Count(i => i.IsSelected && (i.Action == FtpPlannedAction.CreateRemote || i.Action == FtpPlannedAction.Update));
+    public int UploadCount => Items.Count(i => i.IsSelected && (i.Action == FtpPlannedAction.UploadNew || i.Action == FtpPlannedAction.UpdateExisting));
     public int DownloadCount => 0;
-    public int DeleteCount => Items.Count(i => i.IsSelected && i.Action == FtpPlannedAction.Delete);
+    public int DeleteCount => Items.Count(i => i.IsSelected && i.Action == FtpPlannedAction.DeleteRemote);
     public long TotalSelectedBytes => Items.Where(i => i.IsSelected).Sum(i => i.SizeBytes);
 
     public string FormattedTotalBytes
@@ -158,7 +158,7 @@ public sealed class FtpChecklistViewModel : ObservableObject
     {
         foreach (var item in Items)
         {
-            item.IsSelected = item.Action == FtpPlannedAction.CreateRemote || item.Action == FtpPlannedAction.Update;
+            item.IsSelected = item.Action == FtpPlannedAction.UploadNew || item.Action == FtpPlannedAction.UpdateExisting;
         }
         UpdateCounts();
     }
@@ -184,7 +184,7 @@ public sealed class FtpChecklistViewModel : ObservableObject
         // delete, even when confirmation was given.
         if (_task.ProhibitRemoteDeletions)
         {
-            if (selectedItems.Any(i => i.ProposedAction == FtpPlannedAction.Delete))
+            if (selectedItems.Any(i => i.ProposedAction == FtpPlannedAction.DeleteRemote))
             {
                 System.Windows.MessageBox.Show(
                     "A trava de segurança 'Proibir Exclusões Remotas' está ativa nesta tarefa. Nenhuma exclusão no servidor FTP é permitida.",
@@ -198,7 +198,7 @@ public sealed class FtpChecklistViewModel : ObservableObject
         // The ratio uses all listed items, selected or not, as the denominator: 3 deletions out of
         // 20 items gives 0.15, which exceeds a limit of 0.1.
         var totalItems = Items.Count;
-        var deletedItems = selectedItems.Count(i => i.ProposedAction == FtpPlannedAction.Delete);
+        var deletedItems = selectedItems.Count(i => i.ProposedAction == FtpPlannedAction.DeleteRemote);
         // A limit of zero or less disables the percentage check, and an empty list skips it to
         // avoid dividing by zero.
         if (totalItems > 0 && _task.MaxRemoteDeletePercentage > 0)

@@ -44,9 +44,9 @@ namespace SyncManager.Wpf.ViewModels.Ftp
 
         public IReadOnlyList<ProtocolOption> ProtocolOptions { get; } = new ProtocolOption[]
         {
-            new(FtpProtocol.FtpEs, "FTPS explícito (TLS)"),
-            new(FtpProtocol.FtpS, "FTPS implícito (porta 990)"),
-            new(FtpProtocol.Ftp, "FTP sem criptografia (inseguro)")
+            new(FtpProtocol.FtpsExplicit, "FTPS explícito (TLS)"),
+            new(FtpProtocol.FtpsImplicit, "FTPS implícito (porta 990)"),
+            new(FtpProtocol.FtpPlain, "FTP sem criptografia (inseguro)")
         };
 
         public IReadOnlyList<TransferModeOption> TransferModeOptions { get; } = new[]
@@ -60,7 +60,7 @@ namespace SyncManager.Wpf.ViewModels.Ftp
             FtpWebhookType.Teams,
             FtpWebhookType.Slack,
             FtpWebhookType.Discord,
-            FtpWebhookType.Generic
+            FtpWebhookType.GenericJson
         };
 
         public FtpConnectionEditViewModel(FtpConnectionProfile profile, IFtpConnectionService connectionService, Func<FtpConnectionProfile, string, FtpDiagnosticsViewModel> diagnosticsViewModelFactory, IFtpNotificationService? notificationService = null, Func<FtpConnectionProfile, string, FtpRemotePickerViewModel>? browserFactory = null)
@@ -149,11 +149,11 @@ namespace SyncManager.Wpf.ViewModels.Ftp
 
                 // Sugere a porta conforme o protocolo (implícito → 990, nos demais 21),
                 // apenas quando ainda há o valor padrão para não sobrescrever escolha do operador.
-                if (value == FtpProtocol.FtpS && Port == 21)
+                if (value == FtpProtocol.FtpsImplicit && Port == 21)
                 {
                     Port = 990;
                 }
-                else if (value != FtpProtocol.FtpS && Port == 990)
+                else if (value != FtpProtocol.FtpsImplicit && Port == 990)
                 {
                     Port = 21;
                 }
@@ -173,7 +173,7 @@ namespace SyncManager.Wpf.ViewModels.Ftp
             set { if (value != null) { Protocol = value.Protocol; } }
         }
 
-        public bool IsPlainFtp => Protocol == FtpProtocol.Ftp;
+        public bool IsPlainFtp => Protocol == FtpProtocol.FtpPlain;
 
         public string ProtocolRecommendation => IsPlainFtp
             ? "Atenção: FTP sem TLS envia usuário, senha e arquivos em texto puro pela rede. Use somente em redes confiáveis; prefira FTPS."

@@ -41,12 +41,12 @@ public class FtpDiagnosticStepResult : ObservableObject
     {
         FtpDiagnosticStepStatus.Pending => "Pendente",
         FtpDiagnosticStepStatus.Running => "Executando…",
-        FtpDiagnosticStepStatus.Succeeded => "Aprovado",
+        FtpDiagnosticStepStatus.Success => "Aprovado",
         FtpDiagnosticStepStatus.Warning => "Não suportado / não verificado",
         _ => "Falhou"
     };
 
-    public bool IsSuccess => _status == FtpDiagnosticStepStatus.Succeeded;
+    public bool IsSuccess => _status == FtpDiagnosticStepStatus.Success;
     public bool IsFailed => _status == FtpDiagnosticStepStatus.Failed;
     public bool IsRunningStep => _status == FtpDiagnosticStepStatus.Running;
     public bool IsWarning => _status == FtpDiagnosticStepStatus.Warning;

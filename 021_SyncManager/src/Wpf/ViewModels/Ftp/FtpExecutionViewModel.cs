@@ -172,7 +172,7 @@ public sealed class FtpExecutionViewModel : ObservableObject
         // Only uploads and downloads count toward the byte total, so other planned actions never
         // move the overall byte bar.
         TotalBytes = items
-            .Where(i => i.ProposedAction == FtpPlannedAction.Upload || i.ProposedAction == FtpPlannedAction.Download)
+            .Where(i => i.ProposedAction is FtpPlannedAction.UploadNew or FtpPlannedAction.UpdateExisting or FtpPlannedAction.DownloadNew or FtpPlannedAction.UpdateLocal)
             .Sum(i => i.FileSizeBytes);
 
         // Start stays disabled once a run has completed, so each instance of this screen executes

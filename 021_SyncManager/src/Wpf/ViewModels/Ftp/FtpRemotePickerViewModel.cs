@@ -111,8 +111,8 @@ public sealed class FtpRemotePickerViewModel : ObservableObject
     /// <summary>Protocolo da conexão.</summary>
     public string ProtocolLabel => _profile.Protocol switch
     {
-        SyncManager.Core.Enums.FtpProtocol.Ftps => "FTPS (Explícito)",
-        SyncManager.Core.Enums.FtpProtocol.ImplicitFtps => "FTPS (Implícito)",
+        SyncManager.Core.Enums.FtpProtocol.FtpsExplicit => "FTPS (Explícito)",
+        SyncManager.Core.Enums.FtpProtocol.FtpsImplicit => "FTPS (Implícito)",
         _ => "FTP (Padrão)",
     };
 
@@ -316,7 +316,7 @@ public sealed class FtpRemotePickerViewModel : ObservableObject
             Name = taskName,
             SourceLocalPath = sourcePath,
             TargetRemotePath = targetPath,
-            SyncMethod = SyncManager.Core.Enums.FtpSyncMethod.Mirror,
+            SyncMethod = SyncManager.Core.Enums.FtpSyncMethod.MirrorSource,
             ProhibitRemoteDeletions = true,
             RequireExplicitChecklistConfirmation = true,
             IncludedRelativePaths = [""]
@@ -396,7 +396,7 @@ public sealed class FtpRemotePickerViewModel : ObservableObject
 
         try
         {
-            var localRoots = await FsNode.LoadLocalRootAsync(LocalPath);
+            var localRoots = await FsNode.LoadLocalRootAsync(LocalPath, null);
             foreach (var node in localRoots)
             {
                 LocalRoots.Add(node);

@@ -63,16 +63,16 @@ public sealed class FtpTaskEditViewModel : ObservableObject
 
     public IReadOnlyList<StrategyOption> StrategyOptions { get; } = new[]
     {
-        new StrategyOption(FtpComparisonStrategy.BySizeAndDate, "Tamanho e data de modificação"),
+        new StrategyOption(FtpComparisonStrategy.SizeAndTimestamp, "Tamanho e data de modificação"),
         new StrategyOption(FtpComparisonStrategy.SizeOnly, "Somente tamanho"),
-        new StrategyOption(FtpComparisonStrategy.ChecksumWhenAvailable, "Checksum, se o servidor suportar")
+        new StrategyOption(FtpComparisonStrategy.ChecksumIfSupported, "Checksum, se o servidor suportar")
     };
 
     public ObservableCollection<FtpComparisonStrategy> AvailableStrategies { get; } = new(new[]
     {
-        FtpComparisonStrategy.BySizeAndDate,
+        FtpComparisonStrategy.SizeAndTimestamp,
         FtpComparisonStrategy.SizeOnly,
-        FtpComparisonStrategy.ChecksumWhenAvailable
+        FtpComparisonStrategy.ChecksumIfSupported
     });
 
     public ObservableCollection<WebFrameworkPreset> AvailableFrameworkPresets { get; } = new(new[]
@@ -80,15 +80,15 @@ public sealed class FtpTaskEditViewModel : ObservableObject
         WebFrameworkPreset.None,
         WebFrameworkPreset.Laravel,
         WebFrameworkPreset.NodeJs,
-        WebFrameworkPreset.NetCore,
-        WebFrameworkPreset.Spa,
+        WebFrameworkPreset.AspNetCore,
+        WebFrameworkPreset.ReactViteSpa,
         WebFrameworkPreset.WordPress
     });
 
     public ObservableCollection<FtpWebhookType> AvailableWebhookTypes { get; } = new(new[]
     {
         FtpWebhookType.GenericJson,
-        FtpWebhookType.DiscordEmbed,
+        FtpWebhookType.Discord,
         FtpWebhookType.Slack,
         FtpWebhookType.MicrosoftTeams
     });
@@ -126,16 +126,16 @@ public sealed class FtpTaskEditViewModel : ObservableObject
 
         MethodChoices = new[]
         {
-            new MethodChoice(FtpSyncMethod.UpdateDestination, "Atualizar destino",
+            new MethodChoice(FtpSyncMethod.UpdateTarget, "Atualizar destino",
                 new[] { "Envia novos e modificados.", "Não exclui arquivos no servidor." },
                 m => { SyncMethod = m; }),
             new MethodChoice(FtpSyncMethod.MirrorSource, "Espelhar origem",
                 new[] { "Faz o servidor ficar igual à pasta local.", "Pode excluir arquivos remotos." },
                 m => { SyncMethod = m; }),
-            new MethodChoice(FtpSyncMethod.UploadNew, "Copiar somente novos",
+            new MethodChoice(FtpSyncMethod.CopyNewOnly, "Copiar somente novos",
                 new[] { "Não substitui arquivos existentes." },
                 m => { SyncMethod = m; }),
-            new MethodChoice(FtpSyncMethod.DownloadFromRemote, "Baixar do servidor",
+            new MethodChoice(FtpSyncMethod.DownloadServer, "Baixar do servidor",
                 new[] { "Sincroniza remoto → local." },
                 m => { SyncMethod = m; })
         };
@@ -240,7 +240,7 @@ public sealed class FtpTaskEditViewModel : ObservableObject
 
     private static string ProtocolLabel(FtpProtocol p) => p switch
     {
-        FtpProtocol.Ftps => "FTPS",
+        FtpProtocol.FtpsExplicit => "FTPS",
         FtpProtocol.FtpsImplicit => "FTPS implícito",
         _ => "FTP"
     };
@@ -300,7 +300,7 @@ public sealed class FtpTaskEditViewModel : ObservableObject
         MethodChoices.FirstOrDefault(m => m.Method == SyncMethod);
 
     public bool IsMirror => SyncMethod == FtpSyncMethod.MirrorSource;
-    public bool IsDownload => SyncMethod == FtpSyncMethod.DownloadFromRemote;
+    public bool IsDownload => SyncMethod == FtpSyncMethod.DownloadServer;
 
     private void MarkMethod()
     {
@@ -313,7 +313,7 @@ public sealed class FtpTaskEditViewModel : ObservableObject
     {
         FtpSyncMethod.MirrorSource =>
             "Atenção: o espelhamento pode excluir no servidor arquivos que não existem na origem. Exclusões remotas permanecem bloqueadas enquanto a trava abaixo estiver ativa e, quando habilitadas, aparecem destacadas no checklist.",
-        FtpSyncMethod.DownloadFromRemote =>
+        FtpSyncMethod.DownloadServer =>
             "Atenção: este método grava na pasta local arquivos vindos do servidor e pode substituir arquivos locais diferentes. Revise o checklist antes de aprovar.",
         _ => "Exclusões remotas devem ser bloqueadas por padrão e, quando habilitadas, são mostradas com destaque no checklist."
     };
@@ -1046,7 +1046,7 @@ public sealed class FtpTaskEditViewModel : ObservableObject
     private readonly List<ExclusionEntry> _patternEntries = new();
 
     private ExclusionEntry NewPatternEntry(string pattern) =>
-        new(pattern, isPath: false, onChanged: _ => SyncPatterns());
+        new(pattern, isPath: false, changed: _ => SyncPatterns());
 
     private void SyncPatterns()
     {
@@ -1287,7 +1287,7 @@ public sealed class FtpTaskEditViewModel : ObservableObject
                 w.Add("Espelhamento com exclusões remotas bloqueadas: arquivos órfãos no servidor serão apenas mantidos.");
             if (IsDownload)
                 w.Add("Método de download: arquivos locais poderão ser substituídos pelos do servidor.");
-            if (SelectedProfile?.Protocol == FtpProtocol.Ftp)
+            if (SelectedProfile?.Protocol == FtpProtocol.FtpPlain)
                 w.Add("A conexão usa FTP sem criptografia: credenciais e arquivos trafegam em texto puro.");
             if (SensitiveIsRisk)
                 w.Add(SensitiveWarning);
