@@ -85,7 +85,7 @@ namespace PrinoTia.Tests
         [InlineData("")]
         [InlineData("no-at.example.com")]
         [InlineData("someone@mailinator.com")]
-        [InlineData("someone@example.com")] // format passes, the MX lookup fails offline
+        [InlineData("someone@mail.invalid")] // format passes; no MX record is found, and offline the lookup fails
         public void EmailValidationRefusesAndFailsClosed(string email)
         {
             Assert.False(new EmailValidationProvider(_log).IsEmailValid(email));

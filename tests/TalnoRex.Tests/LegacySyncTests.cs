@@ -72,6 +72,11 @@ namespace TalnoRex.Tests
             Assert.Equal("n", Read(R, "new.txt"));
             Assert.Null(Read(R, "only-right.txt"));
             Assert.Null(Read(L, "only-right.txt"));
+
+            Directory.Move(Path.Combine(L, "sub"), Path.Combine(L, "moved"));
+            Sync(SyncDirection.LEFTTORIGHT);
+            Assert.Equal("b", Read(R, Path.Combine("moved", "c.txt")));
+            Assert.False(Directory.Exists(Path.Combine(R, "sub")));
         }
 
         [Fact]
@@ -97,9 +102,15 @@ namespace TalnoRex.Tests
             // The SyncDB remembers the first run, so a file gone from one side is a deletion, not a new file on the other.
             File.Delete(Path.Combine(L, "l.txt"));
             Write(R, Path.Combine("sub", "r.txt"), "r2");
+            Write(L, "m.txt", "m", 10);
             Sync(SyncDirection.BIDIRECTIONAL);
             Assert.Null(Read(R, "l.txt"));
             Assert.Equal("r2", Read(L, Path.Combine("sub", "r.txt")));
+
+            File.Move(Path.Combine(R, "m.txt"), Path.Combine(R, "m2.txt"));
+            Sync(SyncDirection.BIDIRECTIONAL);
+            Assert.Equal("m", Read(L, "m2.txt"));
+            Assert.Null(Read(L, "m.txt"));
         }
     }
 }
