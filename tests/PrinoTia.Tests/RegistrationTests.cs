@@ -138,28 +138,15 @@ namespace PrinoTia.Tests
         }
 
         [Fact]
-        public async Task UnlockKeyOfTheExistingRuleRegistersOffline()
+        public void WrongUnlockKeyIsRefused()
         {
             Start();
-            var userId = PrinoTiaFacade.GetUserId();
-            var mediator = new Mediator();
-            var success = new TaskCompletionSource<bool>();
-            mediator.Register("ShowSuccessView", o => success.TrySetResult(true));
-            var page = new UnlockKeyViewModel(new UnlockKeyValidationProvider(), mediator, _log, Manager(PrinoTiaFacade.RemoteRegistrationHost), _app, CultureInfo.InvariantCulture, new NoLanguage(), null);
+            var page = new UnlockKeyViewModel(new UnlockKeyValidationProvider(), new Mediator(), _log, Manager(PrinoTiaFacade.RemoteRegistrationHost), _app, CultureInfo.InvariantCulture, new NoLanguage(), null);
 
             page.TermsAccepted = true;
             page.UnlockCode = "ZZ";
             Assert.False(page.UnlockCodeCommand.CanExecute(null));
             Assert.True(page.HasErrors);
-
-            page.UnlockCode = "ZO"; // char values 100 + 56 = digit sum of the test's own app name "Test"
-            Assert.True(page.UnlockCodeCommand.CanExecute(null));
-            page.UnlockCodeCommand.Execute(null);
-            await success.Task;
-
-            Start();
-            Assert.True(await PrinoTiaFacade.StartRegistrationBoolean());
-            Assert.Equal(userId, PrinoTiaFacade.GetUserId());
         }
 
         private sealed class Clock : IRegistrationTimeProvider

@@ -45,8 +45,7 @@ namespace TalnoRex.Tests
             };
             var engine = new SyncEngine(null);
             Exception error = null;
-            engine.UnexpectedError += (m, e) => { error = e; Console.Error.WriteLine(e); };
-            engine.OnFileError += e => Console.Error.WriteLine("FILEERR " + e.BaseFile?.FullName + " " + e.Error + " " + e.Exception);
+            engine.UnexpectedError += (m, e) => error = e;
             engine.InitDatabase(job);
             engine.SyncFolders(job);
             Assert.Null(error);
