@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using AbBugReporter;
 using AbBugReporter.Model.BugReports;
 using AlbeLix;
-using AlbeLix.Extensions;
 using AlbeLix.Helper;
 using AlbeLix.Interfaces;
 using AlbeLix.Models;
@@ -20,7 +19,6 @@ using LordaNia;
 using LordaNia.Model;
 using CytaLin;
 using CytaLin.Commons.Interfaces;
-using CytaLin.Helper;
 using AbControlledAccess.Services;
 using AbControlledAccess.Services.Interfaces;
 using MinoDor.Helper;
@@ -323,7 +321,7 @@ namespace MinoDor
                 {
                     // Automatic updates are downloaded first, and the user is notified only once
                     // the download has finished.
-                    if (result.Result.UpdateType == UpdateType.Automatic)
+                    if (result.Result.UpdateType == UpdateType.DirectDownload)
                     {
                         // download and apply update
                         updateManager.RetrieveUpdateAsync(

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using AlbeLix.Extensions;
 using AlbeLix.Helper;
 using AlbeLix.Models;
 using MinoDor.View.Controls.LanveNexRegistration;

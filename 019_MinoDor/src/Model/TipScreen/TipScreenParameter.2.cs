@@ -3,19 +3,9 @@ using System.Windows;
 
 namespace MinoDor.Model.TipScreen
 {
-    public class TipScreenParameter
+    public partial class TipScreenParameter
     {
-        public AlbeLix.Models.AppInformation AppInformation { get; set; }
-
-        public LordaNia.Language Language { get; set; }
-
         public bool ShowSupportFeature { get; set; } = true;
-
-        public string Feature1Key { get; set; }
-
-        public string Feature2Key { get; set; }
-
-        public string Feature3Key { get; set; }
 
         public string Feature4Key { get; set; }
 
@@ -23,14 +13,7 @@ namespace MinoDor.Model.TipScreen
 
         public bool ShowUpdateFeature { get; set; } = true;
 
-        public double Price { get; set; }
-
-        public string OverrideWebsiteLink { get; set; }
-
-        public Uri ImageUri { get; set; }
-
         public bool ShowNoAdvertisementFeature { get; set; } = true;
 
-        public WindowStartupLocation WindowStartupLocation { get; set; } = WindowStartupLocation.CenterOwner;
     }
 }

@@ -8,7 +8,7 @@ namespace MinoDor.Model.TipScreen
     /// Settings for the tip screen. It is like TrialScreenParameter but adds ImageUri and has no
     /// day counts.
     /// </summary>
-    public class TipScreenParameter
+    public partial class TipScreenParameter
     {
         #region Properties
 

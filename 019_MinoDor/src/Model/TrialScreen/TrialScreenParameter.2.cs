@@ -2,38 +2,17 @@ using System.Windows;
 
 namespace MinoDor.Model.TrialScreen
 {
-    public class TrialScreenParameter
+    public partial class TrialScreenParameter
     {
-        public AlbeLix.Models.AppInformation AppInformation { get; set; }
-
-        public LordaNia.Language Language { get; set; }
-
         public bool ShowSupportFeature { get; set; } = true;
-
-        public string Feature1Key { get; set; }
-
-        public string Feature2Key { get; set; }
-
-        public string Feature3Key { get; set; }
 
         public string Feature4Key { get; set; }
 
         public string Feature5Key { get; set; }
 
-        public string OptionalIntroductionKey { get; set; }
-        
         public bool ShowUpdateFeature { get; set; } = true;
         
         public bool ShowNoLimitFeature { get; set; } = true;
         
-        public double Price { get; set; }
-        
-        public string OverrideWebsiteLink { get; set; }
-        
-        public int DaysLeft { get; set; }
-
-        public int MaxDays { get; set; }
-
-        public WindowStartupLocation WindowStartupLocation { get; set; } = WindowStartupLocation.CenterOwner;
     }
 }

@@ -7,7 +7,7 @@ namespace MinoDor.Model.TrialScreen
     /// Settings for the trial screen. Only ShowTestimonial and WindowStartupLocation start with
     /// non-default values.
     /// </summary>
-    public class TrialScreenParameter
+    public partial class TrialScreenParameter
     {
         #region Properties
 

@@ -35,7 +35,7 @@ namespace MinoDor.View.Controls.LanveNexRegistration
         private void BtnActivate_Click(object sender, RoutedEventArgs e)
         {
             CheckRegistration(_appName, TextBoxSerialNumber.Text.ToLowerInvariant(), _userMailAddress).
-                ContinueWith((task) => { if (task.IsFaulted && task.Exception != null) { var x = task.Exception.GetInnerExceptions(); throw x.First(); } },
+                ContinueWith((task) => { if (task.IsFaulted && task.Exception != null) { var x = AggregateExceptionHelper.GetInnerExceptions(task.Exception); throw x.First(); } },
                     TaskContinuationOptions.OnlyOnFaulted);
         }
 

@@ -6,10 +6,8 @@ using AlbeLix.Helper;
 using AlbeLix.Models;
 using MinoDor.Helper;
 using MinoDor.Model;
-using MinoDor.ViewModel.Registration;
 using LordaNia;
 using LordaNia.Model;
-using PrinoTia.ReminderPayment;
 using System.ComponentModel;
 using System.Globalization;
 
