@@ -31,6 +31,7 @@ using MinoDor.View.Controls.TrialScreen;
 using MinoDor.ViewModel.Commands;
 using PrinoTia;
 using AbAnalytics;
+using AbNotification;
 using PrinoTia.Model.Enums;
 using DrabeRex;
 using CytaLin.Commons.Enumerations;
@@ -194,6 +195,7 @@ namespace MinoDor
             // Telemetry is initialised after the language so it gets the selected culture. A null
             // selection passes a null culture.
             InitializeTelemetry(AppInformation, Language?.SelectedLanguage, Log);//遥测
+            NotificationManager = new NotificationManager();
 
             // Returning false skips start tracking and all UI. Install and uninstall have already
             // requested shutdown at this point.
@@ -1209,6 +1211,8 @@ namespace MinoDor
         protected virtual LanguageMeta InitializeLanguage(string language = null, ICytaLin logger = null)
         {
             Language = new Language(language, logger);
+            // The MinoDor.* texts of the trial, tip, update and licence screens.
+            Language.AddDynamicAssembly(typeof(AbstractApplication).Assembly);
 
             // This uses the static Log, not the logger parameter.
             Log.Info("Language initialized");
@@ -1426,6 +1430,11 @@ namespace MinoDor
         /// Holds the settings instance.
         /// </summary>
         public static ISettings Settings { get; protected set; }
+
+        /// <summary>
+        /// Shows the application's toast notifications.
+        /// </summary>
+        public static NotificationManager NotificationManager { get; protected set; }
 
 
         // flag used to check if system shutdown occoured.

@@ -108,7 +108,7 @@ public sealed class FtpNotificationService : IFtpNotificationService
                 ["title"] = title,
                 ["text"] = text.Replace("\n", "<br>")
             },
-            _ => generic
+            _ => (object)generic
         };
 
         using var content = new StringContent(JsonSerializer.Serialize(payload), Encoding.UTF8, "application/json");

@@ -14,7 +14,7 @@ public interface IFileSystem
 
     IEnumerable<FileSystemItem> EnumerateDirectory(string path);
 
-    FileSystemItem GetItem(string path);
+    FileSystemItem? GetItem(string path);
 
     void CreateDirectory(string path);
 

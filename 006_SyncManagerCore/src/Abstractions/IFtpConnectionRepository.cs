@@ -5,7 +5,7 @@ namespace SyncManager.Core.Abstractions;
 public interface IFtpConnectionRepository
 {
     Task<IReadOnlyList<FtpConnectionProfile>> GetAllAsync(CancellationToken ct = default);
-    Task<FtpConnectionProfile> GetByIdAsync(Guid id, CancellationToken ct = default);
+    Task<FtpConnectionProfile?> GetByIdAsync(Guid id, CancellationToken ct = default);
     Task<FtpConnectionProfile> SaveAsync(FtpConnectionProfile profile, CancellationToken ct = default);
     Task DeleteAsync(Guid id, CancellationToken ct = default);
     /// <summary>

@@ -9,4 +9,4 @@ public sealed record LogEntry(
     DateTimeOffset Time,
     LogSeverity Severity,
     string Event,
-    string Detail);
+    string? Detail);

@@ -6,5 +6,5 @@ namespace SyncManager.Core.Models;
 public sealed record OperationResult(
     SyncOperation Operation,
     OperationOutcome Outcome,
-    string Message,
+    string? Message,
     long Bytes);

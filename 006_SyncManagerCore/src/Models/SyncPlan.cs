@@ -8,7 +8,7 @@ namespace SyncManager.Core.Models;
 public sealed record SyncOperation(
     SyncOperationType Type,
     ComparisonItem Item,
-    string SourcePath,
+    string? SourcePath,
     string TargetPath,
     long Bytes,
     string Reason,

@@ -201,34 +201,34 @@ namespace SyncManager.Helper
             switch (type)
             {
 
-                case TalnoRex.Enums.ErrorTypes.Unspecified:
+                case TalnoRex.Enums.ErrorTypes.UNSPECIFIED:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.Unspecified"];
 
-                case TalnoRex.Enums.ErrorTypes.CopyingFailed:
+                case TalnoRex.Enums.ErrorTypes.COPYING_FAILED:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.CopyingFailed"];
 
-                case TalnoRex.Enums.ErrorTypes.CreateDirectory:
+                case TalnoRex.Enums.ErrorTypes.DIRECTORY_CREATION_FAILED:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.DirectoryCreationFailed"];
 
-                case TalnoRex.Enums.ErrorTypes.CannotCreateFolder:
+                case TalnoRex.Enums.ErrorTypes.CANNOT_CREATE_FOLDER:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.CannotCreateFolder"];
 
-                case TalnoRex.Enums.ErrorTypes.RenamingError:
+                case TalnoRex.Enums.ErrorTypes.RENAMING_ERROR:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.RenamingError"];
 
-                case TalnoRex.Enums.ErrorTypes.DeleteFile:
+                case TalnoRex.Enums.ErrorTypes.DELETION_FAILED:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.DeletionFailed"];
 
-                case TalnoRex.Enums.ErrorTypes.DeleteFolder:
+                case TalnoRex.Enums.ErrorTypes.DIRECTORY_DELETION_FAILED:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.DirectoryDeletionFailed"];
 
-                case TalnoRex.Enums.ErrorTypes.AccessDenied:
+                case TalnoRex.Enums.ErrorTypes.ACCESS_DENIED:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.AccessDenied"];
 
-                case TalnoRex.Enums.ErrorTypes.BaseFolderNotFound:
+                case TalnoRex.Enums.ErrorTypes.BASEFOLDER_NOT_FOUND:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.BasefolderNotFound"];
 
-                case TalnoRex.Enums.ErrorTypes.TargetFolderNotFound:
+                case TalnoRex.Enums.ErrorTypes.TARGETFOLDER_NOT_FOUND:
                     return (string)Application.Current.Resources["SyncManager.SyncJobView.Errors.Files.TargetfolderNotFound"];
 
                 default:

@@ -71,7 +71,7 @@ namespace SyncManager.Helper
                 {
                     syncJob.IgnoreHiddenFiles = flag;
                     _dbService.UpdateSyncJob(syncJob);
-                    _messageHub.Publish<INotifyUpdatedSyncJobMessage>(new NotifyUpdatedSyncJobMessage(syncJob));
+                    _messageHub.Publish(new NotifyUpdatedSyncJobMessage(syncJob));
                 }
             }
 
@@ -92,7 +92,7 @@ namespace SyncManager.Helper
                 {
                     syncJob.StopJobOnError = flag;
                     _dbService.UpdateSyncJob(syncJob);
-                    _messageHub.Publish<INotifyUpdatedSyncJobMessage>(new NotifyUpdatedSyncJobMessage(syncJob));
+                    _messageHub.Publish(new NotifyUpdatedSyncJobMessage(syncJob));
                 }
             }
 
@@ -108,7 +108,7 @@ namespace SyncManager.Helper
                 {
                     syncJob.IgnoreSystemFiles = flag;
                     _dbService.UpdateSyncJob(syncJob);
-                    _messageHub.Publish<INotifyUpdatedSyncJobMessage>(new NotifyUpdatedSyncJobMessage(syncJob));
+                    _messageHub.Publish(new NotifyUpdatedSyncJobMessage(syncJob));
                 }
             }
 
@@ -124,7 +124,7 @@ namespace SyncManager.Helper
                 {
                     syncJob.DeleteToRecycleBin = flag;
                     _dbService.UpdateSyncJob(syncJob);
-                    _messageHub.Publish<INotifyUpdatedSyncJobMessage>(new NotifyUpdatedSyncJobMessage(syncJob));
+                    _messageHub.Publish(new NotifyUpdatedSyncJobMessage(syncJob));
                 }
             }
         }

@@ -1,5 +1,6 @@
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
+using SyncManager.Application;
 using SyncManager.Application.Ftp;
 using SyncManager.Core.Abstractions;
 using SyncManager.Core.Models;
@@ -46,6 +47,8 @@ public sealed class App : System.Windows.Application
             await vm.ApplyDefaultsAsync();
 
             MainWindow = new MainWindow(vm);
+            if ((await provider.GetRequiredService<SettingsService>().LoadAsync()).StartMinimized)
+                MainWindow.WindowState = WindowState.Minimized;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             MainWindow.Show();
         }

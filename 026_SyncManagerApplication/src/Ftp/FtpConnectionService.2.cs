@@ -14,7 +14,7 @@ namespace SyncManager.Application.Ftp;
 public interface IFtpConnectionService
 {
     Task<IReadOnlyList<FtpConnectionProfile>> GetAllAsync(CancellationToken ct = default);
-    Task<FtpConnectionProfile> GetByIdAsync(Guid id, CancellationToken ct = default);
+    Task<FtpConnectionProfile?> GetByIdAsync(Guid id, CancellationToken ct = default);
     Task SaveAsync(FtpConnectionProfile profile, string? password = null, CancellationToken ct = default);
     Task DeleteAsync(Guid id, CancellationToken ct = default);
     Task<string?> GetPasswordAsync(Guid id, CancellationToken ct = default);
@@ -24,7 +24,7 @@ public interface IFtpHistoryService
 {
     Task<IReadOnlyList<FtpExecutionHistoryEntry>> GetRecentAsync(int limit = 50, CancellationToken ct = default);
     Task<IReadOnlyList<FtpExecutionHistoryEntry>> GetByTaskIdAsync(Guid taskId, int limit = 50, CancellationToken ct = default);
-    Task<FtpExecutionHistoryEntry> GetByIdAsync(Guid id, CancellationToken ct = default);
+    Task<FtpExecutionHistoryEntry?> GetByIdAsync(Guid id, CancellationToken ct = default);
     Task ClearAsync(DateTime cutoff, CancellationToken ct = default);
 }
 
@@ -53,7 +53,7 @@ public sealed class FtpHistoryService : IFtpHistoryService
         return await _repository.ListAsync(limit, taskId, ct);
     }
 
-    public async Task<FtpExecutionHistoryEntry> GetByIdAsync(Guid id, CancellationToken ct = default)
+    public async Task<FtpExecutionHistoryEntry?> GetByIdAsync(Guid id, CancellationToken ct = default)
     {
         return await _repository.GetByIdAsync(id, ct);
     }

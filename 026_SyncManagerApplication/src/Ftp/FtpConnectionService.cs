@@ -58,7 +58,7 @@ public sealed class FtpConnectionService : IFtpConnectionService
         }
     }
 
-    public async Task<string> GetPasswordAsync(Guid id, CancellationToken ct = default)
+    public async Task<string?> GetPasswordAsync(Guid id, CancellationToken ct = default)
     {
         var profile = await _repository.GetByIdAsync(id, ct);
         // A missing profile or no stored credential yields an empty string, never null.

@@ -11,7 +11,7 @@ namespace SyncManager.Application.Ftp;
 public interface IFtpTaskService
 {
     Task<IReadOnlyList<FtpSyncTask>> GetAllAsync(CancellationToken ct = default);
-    Task<FtpSyncTask> GetByIdAsync(Guid id, CancellationToken ct = default);
+    Task<FtpSyncTask?> GetByIdAsync(Guid id, CancellationToken ct = default);
     Task SaveAsync(FtpSyncTask task, CancellationToken ct = default);
     Task DeleteAsync(Guid id, CancellationToken ct = default);
     Task<IReadOnlyList<FtpChecklistItem>> GenerateChecklistAsync(
@@ -54,7 +54,7 @@ public sealed class FtpTaskService : IFtpTaskService
         return await _taskRepository.GetAllAsync(ct);
     }
 
-    public async Task<FtpSyncTask> GetByIdAsync(Guid id, CancellationToken ct = default)
+    public async Task<FtpSyncTask?> GetByIdAsync(Guid id, CancellationToken ct = default)
     {
         return await _taskRepository.GetByIdAsync(id, ct);
     }

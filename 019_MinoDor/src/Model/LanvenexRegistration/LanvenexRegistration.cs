@@ -121,7 +121,8 @@ namespace MinoDor.Model.LanvenexRegistration
             return machineName;
         }
 
-        private static readonly string _url = "https://mobile-coupon-manager-api.example";
+        // The licence server; a setting may point it elsewhere (a test points it at the stand-in).
+        public static string Url = "https://mobile-coupon-manager-api.example";
         private static readonly string _route = "/mobile-reg.php";
         private static readonly string _appNameParameter = "app";
         private static readonly string _codeParameter = "code";
@@ -135,7 +136,7 @@ namespace MinoDor.Model.LanvenexRegistration
             if (string.IsNullOrEmpty(serial))
                 throw new ArgumentNullException(nameof(serial));
 
-            var client = new RestClient(_url);
+            var client = new RestClient(Url);
             var request = new RestRequest(_route, Method.GET);
 
             request.AddParameter(_appNameParameter, appName, ParameterType.QueryString);

@@ -14,6 +14,5 @@ namespace MinoDor.Model.TipScreen
         public bool ShowUpdateFeature { get; set; } = true;
 
         public bool ShowNoAdvertisementFeature { get; set; } = true;
-
     }
 }

@@ -13,6 +13,5 @@ namespace MinoDor.Model.TrialScreen
         public bool ShowUpdateFeature { get; set; } = true;
         
         public bool ShowNoLimitFeature { get; set; } = true;
-        
     }
 }

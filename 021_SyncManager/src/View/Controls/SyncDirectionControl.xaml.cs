@@ -19,14 +19,14 @@ namespace SyncManager.View.Controls
             "SyncDirection",
             typeof(SyncDirection),
             typeof(SyncDirectionControl),
-            new PropertyMetadata(null));
+            new PropertyMetadata(default(SyncDirection)));
 
         public static readonly DependencyProperty SyncStatusProperty =
           DependencyProperty.Register(
             "SyncStatus",
             typeof(SyncStatus),
             typeof(SyncDirectionControl),
-            new PropertyMetadata(null));
+            new PropertyMetadata(default(SyncStatus)));
 
         /// <summary>
         /// The icon size falls back to 48 when the host sets nothing; SyncStatusControl uses 35.

@@ -14,7 +14,7 @@ namespace SyncManager.View.Controls
             "SyncStatus",
             typeof(SyncStatus),
             typeof(SyncStatusControl),
-            new PropertyMetadata(null));
+            new PropertyMetadata(default(SyncStatus)));
 
         /// <summary>
         /// No metadata is given, so IsOnDemand defaults to false.

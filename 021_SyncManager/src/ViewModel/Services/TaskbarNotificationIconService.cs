@@ -9,7 +9,8 @@ using LordaNia;
 using CytaLin.Commons.Interfaces;
 using Autofac;
 using Easy.MessageHub;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using SyncManager.Global.Enums;
 using SyncManager.Interfaces.Messages;
 using SyncManager.Interfaces.Services;
@@ -99,6 +100,8 @@ namespace SyncManager.ViewModel.Services
             // after StartTrayAnimation.
             _syncStatus = SyncStatus.Done;
             _trayIcon.IconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/icon-idle.ico"));
+            // An icon created in code (not in XAML) is shown only once it is created explicitly.
+            _trayIcon.ForceCreate(false);
             _taskbarAnimationTimer = new System.Threading.Timer(InvokeAnimation, null, Timeout.Infinite, Timeout.Infinite);
             // Called once directly, so the headers are set even if the language finished
             // initialising before the handlers were attached.

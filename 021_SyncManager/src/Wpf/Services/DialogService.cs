@@ -22,24 +22,28 @@ public sealed class DialogService : IDialogService
         var dialog = new OpenFolderDialog { Title = title };
         if (!string.IsNullOrWhiteSpace(initialPath) && System.IO.Directory.Exists(initialPath))
             dialog.InitialDirectory = initialPath;
-        return dialog.ShowDialog(Owner) == true ? dialog.FolderName : null;
+        return (Owner is { } owner ? dialog.ShowDialog(owner) : dialog.ShowDialog()) == true ? dialog.FolderName : null;
     }
 
+    private static MessageBoxResult Show(string message, string title, MessageBoxButton buttons, MessageBoxImage image,
+        MessageBoxResult defaultResult = MessageBoxResult.None) =>
+        Owner is { } owner
+            ? MessageBox.Show(owner, message, title, buttons, image, defaultResult)
+            : MessageBox.Show(message, title, buttons, image, defaultResult);
+
     public bool Confirm(string title, string message, bool defaultYes = false) =>
-        MessageBox.Show(Owner!, message, title, MessageBoxButton.YesNo,
+        Show(message, title, MessageBoxButton.YesNo,
             defaultYes ? MessageBoxImage.Warning : MessageBoxImage.Question,
             defaultYes ? MessageBoxResult.Yes : MessageBoxResult.No) == MessageBoxResult.Yes;
 
-    public void ShowError(string title, string message) =>
-        MessageBox.Show(Owner!, message, title, MessageBoxButton.OK, MessageBoxImage.Error);
+    public void ShowError(string title, string message) => Show(message, title, MessageBoxButton.OK, MessageBoxImage.Error);
 
-    public void ShowInfo(string title, string message) =>
-        MessageBox.Show(Owner!, message, title, MessageBoxButton.OK, MessageBoxImage.Information);
+    public void ShowInfo(string title, string message) => Show(message, title, MessageBoxButton.OK, MessageBoxImage.Information);
 
     public string? AskSaveFile(string title, string? suggestedName, string filter)
     {
         var dialog = new SaveFileDialog { Title = title, FileName = suggestedName ?? "", Filter = filter };
-        return dialog.ShowDialog(Owner) == true ? dialog.FileName : null;
+        return (Owner is { } owner ? dialog.ShowDialog(owner) : dialog.ShowDialog()) == true ? dialog.FileName : null;
     }
 
     public string? AskText(string title, string prompt, string? initial)

@@ -249,6 +249,15 @@ namespace MinoDor.View.Controls.TipScreen
             set { SetValue(WebsiteUrlProperty, value); }
         }
 
+        public static readonly DependencyProperty FunctionLimitationTelemetryKeyProperty =
+            DependencyProperty.Register("FunctionLimitationTelemetryKey", typeof(string), typeof(TipFunctionLimitationScreen));
+
+        public string FunctionLimitationTelemetryKey
+        {
+            get { return (string)GetValue(FunctionLimitationTelemetryKeyProperty); }
+            set { SetValue(FunctionLimitationTelemetryKeyProperty, value); }
+        }
+
         private void Close()
         {
             OnClose?.Invoke(this, new EventArgs());

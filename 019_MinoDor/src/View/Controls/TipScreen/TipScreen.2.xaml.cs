@@ -219,6 +219,15 @@ namespace MinoDor.View.Controls.TipScreen
 			set => SetValue(WebsiteUrlProperty, value);
 		}
 
+		public static readonly DependencyProperty ShowTestimonialProperty = DependencyProperty.Register(
+			nameof(ShowTestimonial), typeof(bool), typeof(TipScreen), new PropertyMetadata(false));
+
+		public bool ShowTestimonial
+		{
+			get => (bool)GetValue(ShowTestimonialProperty);
+			set => SetValue(ShowTestimonialProperty, value);
+		}
+
         public event EventHandler OnClose;
 
         private void Close()

@@ -188,6 +188,15 @@ namespace MinoDor.View.Controls.TrialScreen
 			set => SetValue(WebsiteUrlProperty, value);
 		}
 
+		public static readonly DependencyProperty HasTestimonialProperty = DependencyProperty.Register(
+			nameof(HasTestimonial), typeof(bool), typeof(TrialRunningScreen), new PropertyMetadata(false));
+
+		public bool HasTestimonial
+		{
+			get => (bool) GetValue(HasTestimonialProperty);
+			set => SetValue(HasTestimonialProperty, value);
+		}
+
 		public string Feature1
 		{
 			get => (string) GetValue(Feature1Property);
