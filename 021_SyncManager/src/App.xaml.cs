@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using AlbeLix.Donation;
 using PritaNix;
 using CytaLin.Commons.Interfaces;
 using TalnoRex.Helpers.Usb;
@@ -15,15 +14,10 @@ using AlbeLix.Factories;
 using AlbeLix.Helper;
 using AlbeLix.Interfaces;
 using AlbeLix.Models;
-using AlbeLix.Setup;
 using MinoDor.Helper;
-using LordaNia.Factories;
 using LordaNia.Interface;
-using LordaNia.Local;
 using PrinoTia;
-using PrinoTia.Obrotia.Registration;
 using Autofac;
-using FirewallPro.Factories;
 using Ookii.Dialogs.Wpf;
 using SyncManager.Database;
 using SyncManager.Helper;
@@ -33,7 +27,6 @@ using SyncManager.Model;
 using SyncManager.Properties;
 using SyncManager.View.Windows;
 using AbBugReporter;
-using SyncManager.Update;
 
 
 
@@ -46,7 +39,7 @@ namespace SyncManager
         /// </summary>
         public new static AppSettings Settings => AbstractApplication.Settings as AppSettings;
 
-        public new static IContainer ViewModelContainer { get; set; }
+        public new static Autofac.IContainer ViewModelContainer { get; set; }
 
         /// <summary>
         /// Static and created at type load, so Closing and CleanUp both dispose the same listener.

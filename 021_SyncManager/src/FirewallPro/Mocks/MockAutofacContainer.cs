@@ -32,6 +32,11 @@ namespace FirewallPro.Mocks
 
         public IDisposer Disposer { get; set; }
 
+        /// <summary>
+        /// Diagnostics of the resolve operations (Autofac 6); the mock resolves nothing, so nothing listens.
+        /// </summary>
+        public System.Diagnostics.DiagnosticListener DiagnosticSource { get; } = new System.Diagnostics.DiagnosticListener("MockAutofacContainer");
+
         public object Tag { get; set; }
 
         public IComponentRegistry ComponentRegistry { get; set; }

@@ -1,8 +1,4 @@
-using AbNotification.Windows.Base;
-using AbNotification.Windows.Enums;
-using AbNotification.Windows.Service.Interfaces;
 using SyncManager.Global.Model;
-using SyncManager.ViewModel.CustomNotification;
 using SyncManager.ViewModel.ViewModels;
 using Ookii.Dialogs.Wpf;
 

@@ -1,4 +1,3 @@
-using AbNotification.Windows.ViewModel.Command;
 using SyncManager.Global.Enums;
 using System;
 using System.Windows.Input;

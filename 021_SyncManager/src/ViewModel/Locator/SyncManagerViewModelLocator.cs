@@ -21,7 +21,7 @@ public class SyncManagerViewModelLocator : DependencyObject, ISupportInitialize 
     /// explicitly set to null.
     /// </summary>
     public static readonly DependencyProperty ViewModelContainerProperty =
-        DependencyProperty.Register ("ViewModelContainer", typeof(IContainer),
+        DependencyProperty.Register ("ViewModelContainer", typeof(Autofac.IContainer),
             typeof(SyncManagerViewModelLocator),
             new PropertyMetadata (new FirewallPro.Mocks.MockAutofacContainer()));
 
@@ -38,8 +38,8 @@ public class SyncManagerViewModelLocator : DependencyObject, ISupportInitialize 
 
     #region Public Properties
 
-    public IContainer ViewModelContainer {
-        get => (IContainer) GetValue(ViewModelContainerProperty);
+    public Autofac.IContainer ViewModelContainer {
+        get => (Autofac.IContainer) GetValue(ViewModelContainerProperty);
         set => SetValue(ViewModelContainerProperty, value);
     }
 

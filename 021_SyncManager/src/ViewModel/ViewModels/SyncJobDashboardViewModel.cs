@@ -48,12 +48,12 @@ namespace SyncManager.ViewModel.ViewModels
         private readonly ConcurrentDictionary<Guid, CancellationTokenSource> _runningJobs = new ConcurrentDictionary<Guid, CancellationTokenSource>();
         private readonly ConcurrentDictionary<Guid, DateTime> _lastRuns = new ConcurrentDictionary<Guid, DateTime>();
         private readonly Timer _pollingTimer;
+        private readonly SuspendHelper _suspendHelper = new SuspendHelper();
         private ObservableCollection<SyncJob> _syncJobs;
         private SyncJob _selectedSyncJob;
         private bool _hasSyncJob;
         private bool _isSyncJobTitleReadonly = true;
         private string _syncStatusDescription;
-        private int _logPage;
 
         #region Properties
 
@@ -70,7 +70,6 @@ namespace SyncManager.ViewModel.ViewModels
             {
                 if (SetProperty(ref _selectedSyncJob, value))
                 {
-                    _logPage = 0;
                     IsSyncJobTitleReadonly = true;
                     RaiseCanExecuteChanged();
                 }
@@ -135,6 +134,11 @@ namespace SyncManager.ViewModel.ViewModels
             SubscribeToMessages();
             // Checks every 5 seconds which permanent jobs are due.
             _pollingTimer = new Timer(o => _dispatcher.BeginInvoke(new Action(StartDueSyncJobs)), null, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
+            // Runs are stopped when Windows goes to sleep; permanent jobs run again on resume.
+            SuspendHelper.WindowsSuspends += (s, e) => { foreach (var cancellation in _runningJobs.Values) cancellation.Cancel(); };
+            SuspendHelper.WindowsResumes += (s, e) => _lastRuns.Clear();
+            // The main window has its handle once the start-up work is done.
+            _dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => _suspendHelper.Init(System.Windows.Application.Current?.MainWindow)));
         }
 
         private void SubscribeToMessages()
@@ -303,7 +307,8 @@ namespace SyncManager.ViewModel.ViewModels
 
         private void ShowMoreLogItems(SyncJob syncJob)
         {
-            var items = _dbService.GetLogItems(syncJob.SyncLog, LogItemsPerPage, ++_logPage);
+            // The shown items are the newest ones; the next page follows them.
+            var items = _dbService.GetLogItems(syncJob.SyncLog, LogItemsPerPage, syncJob.SyncLog.LogItems.Count / LogItemsPerPage);
             if (items == null) return;
             foreach (var item in items.Where(i => syncJob.SyncLog.LogItems.All(shown => shown.Id != i.Id)))
                 syncJob.SyncLog.LogItems.Add(item);
@@ -433,10 +438,11 @@ namespace SyncManager.ViewModel.ViewModels
 
             OnGuiThread(() =>
             {
-                if (failed)
-                    HandleUnknownError(syncJob);
-                else if (cancellation != null && cancellation.IsCancellationRequested)
+                if (cancellation != null && cancellation.IsCancellationRequested)
                     syncJob.SyncStatus = SyncStatus.Cancelled;
+                // Files that failed make the run end as the job's error.
+                else if (failed || syncJob.SyncLog.HasError)
+                    Publish(new HandleUnknownErrorMessage(syncJob));
                 else if (syncJob.SyncStatus != SyncStatus.Error)
                     syncJob.SyncStatus = syncJob.IsOnDemand ? SyncStatus.Done : SyncStatus.Enabled;
                 Publish(new CheckAnySyncRunningMessage(syncJob, false));
