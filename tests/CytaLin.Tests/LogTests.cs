@@ -73,10 +73,17 @@ namespace CytaLin.Tests
             {
                 log.Unlock();
                 Assert.True(log.IsUnlocked);
-                log.Info("while unlocked");
-                await log.Flush();
-                using (var reader = new StreamReader(new FileStream(log.Target, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    Assert.Contains("while unlocked", reader.ReadToEnd());
+                // The restart closes the exclusive appender asynchronously; until it has let go of
+                // the file, writes of the new appender are dropped, so log until one arrives.
+                var text = "";
+                for (var i = 0; i < 50 && !text.Contains("while unlocked"); i++, await System.Threading.Tasks.Task.Delay(100))
+                {
+                    log.Info("while unlocked");
+                    await log.Flush();
+                    using (var reader = new StreamReader(new FileStream(log.Target, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        text = reader.ReadToEnd();
+                }
+                Assert.Contains("while unlocked", text);
 
                 log.Lock();
                 Assert.False(log.IsUnlocked);

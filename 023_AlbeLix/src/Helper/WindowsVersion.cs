@@ -10,13 +10,10 @@ namespace AlbeLix.Helper
         WinXP,
         WinServer2003,
         WinVista,
-        Win7,
+        Windows7,
         Win8,
         Win81,
-        Win10,
-        Win11,
-        Windows7 = Win7,
-        Windows10 = Win10,
-        Windows11 = Win11
+        Windows10,
+        Windows11
     }
 }

@@ -60,7 +60,7 @@ namespace AlbeLix.Helper
                         else if (os.Version.Minor == 1)
                         {
                             VersionString = "Windows 7";
-                            Version = WindowsVersion.Win7;
+                            Version = WindowsVersion.Windows7;
                         }
                         else if (os.Version.Minor == 2)
                         {
@@ -83,7 +83,7 @@ namespace AlbeLix.Helper
                             && int.TryParse(currentVersion.GetValue("CurrentBuildNumber") as string, out var build))
                         {
                             VersionString = build >= 22000 ? "Windows 11" : "Windows 10";
-                            Version = build >= 22000 ? WindowsVersion.Win11 : WindowsVersion.Win10;
+                            Version = build >= 22000 ? WindowsVersion.Windows11 : WindowsVersion.Windows10;
                         }
                     }
                     break;
