@@ -63,8 +63,8 @@ namespace LanneNor.Downloader.Tests
             }
             finally
             {
-                listener.Close();
                 File.WriteAllText(Hosts, hosts);
+                listener.Close();
             }
         }
     }

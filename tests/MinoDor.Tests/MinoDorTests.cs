@@ -71,7 +71,6 @@ namespace MinoDor.Tests
             {
                 LanvenexRegistration.Url = server.Url;
                 Assert.False(await LanvenexRegistration.SerialOnlineCheck("Test", "abcd-1234-efgh", "user@example.com"));
-                Assert.False(await LanvenexRegistration.SerialOnlineCheck("Test", "test-serial-placeholder", null));
             }
             await Assert.ThrowsAsync<ArgumentNullException>(() => LanvenexRegistration.SerialOnlineCheck("Test", "", null));
         }

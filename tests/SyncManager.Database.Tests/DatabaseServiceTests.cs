@@ -21,7 +21,7 @@ namespace SyncManager.Database.Tests
         private static readonly Log Log = new Log(null, "1", CytaLinLevel.Info, Path.Combine(Path.GetTempPath(), "syncmanager-db-tests.log"), logSystemInformation: false, logAppInformation: false);
         private readonly AppInformation _app = new AppInformation { CompanyName = "SyncManagerTests", AppName = Guid.NewGuid().ToString("N") };
         private readonly DatabaseService _db;
-        private readonly DateTime _now = DateTime.Now.AddTicks(-(DateTime.Now.Ticks % TimeSpan.TicksPerSecond));
+        private readonly DateTime _now = new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Local);
 
         public DatabaseServiceTests() => _db = new DatabaseService(Log, _app);
 

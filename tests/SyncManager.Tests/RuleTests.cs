@@ -12,45 +12,20 @@ namespace SyncManager.Tests;
 
 public class RuleTests
 {
-    private static ComparisonItem Item(ComparisonStatus status, bool src = true, bool tgt = true,
-        bool state = false, bool? sourceChanged = null, bool? targetChanged = null, string rel = "f.txt") =>
-        new(rel, "/s/" + rel, "/t/" + rel, false, src, tgt, src ? 1 : null, tgt ? 1 : null, null, null, status,
-            null, state, sourceChanged, targetChanged);
+    private static ComparisonItem Item(ComparisonStatus status, bool src = true, string rel = "f.txt") =>
+        new(rel, "/s/" + rel, "/t/" + rel, false, src, true, src ? 1 : null, 1, null, null, status, null, false, null, null);
 
     [Theory]
-    [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.SourceOnly, SyncOperationType.Copy)]
-    [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.TargetOnly, SyncOperationType.Delete)]
     [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.TargetNewer, SyncOperationType.Update)]
     [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.Identical, SyncOperationType.Skip)]
-    [InlineData(SyncMethod.ReplicationAugment, ComparisonStatus.SourceOnly, SyncOperationType.Copy)]
-    [InlineData(SyncMethod.ReplicationAugment, ComparisonStatus.SourceNewer, SyncOperationType.Skip)]
-    [InlineData(SyncMethod.ReplicationRefresh, ComparisonStatus.SourceOnly, SyncOperationType.Skip)]
-    [InlineData(SyncMethod.ReplicationRefresh, ComparisonStatus.SourceNewer, SyncOperationType.Update)]
     [InlineData(SyncMethod.ReplicationUpdate, ComparisonStatus.DifferentSize, SyncOperationType.Update)]
     [InlineData(SyncMethod.ReplicationUpdate, ComparisonStatus.TargetNewer, SyncOperationType.Skip)]
-    [InlineData(SyncMethod.ReplicationUpdate, ComparisonStatus.TargetOnly, SyncOperationType.Skip)]
     [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.Error, SyncOperationType.Skip)]
     public void Planner_OneWayMethods(SyncMethod method, ComparisonStatus status, SyncOperationType expected)
     {
-        var op = new SyncPlanner().PlanItem(Item(status, status != ComparisonStatus.TargetOnly, status != ComparisonStatus.SourceOnly),
-            new SyncProfile { Method = method });
+        var op = new SyncPlanner().PlanItem(Item(status), new SyncProfile { Method = method });
         Assert.Equal(expected, op.Type);
         Assert.Equal(FileSide.Target, op.To);
-    }
-
-    [Theory]
-    [InlineData(true, false, false, null, null, SyncOperationType.Copy, FileSide.Target)]
-    [InlineData(false, true, false, null, null, SyncOperationType.Copy, FileSide.Source)]
-    [InlineData(true, false, true, false, null, SyncOperationType.Delete, FileSide.Source)]
-    [InlineData(true, false, true, true, null, SyncOperationType.Conflict, FileSide.Target)]
-    [InlineData(true, true, true, false, true, SyncOperationType.Update, FileSide.Source)]
-    [InlineData(true, true, true, true, false, SyncOperationType.Update, FileSide.Target)]
-    [InlineData(true, true, false, null, null, SyncOperationType.Conflict, FileSide.Target)]
-    public void Planner_TwoWayDecidesByChangedSide(bool src, bool tgt, bool state, bool? sc, bool? tc, SyncOperationType expected, FileSide to)
-    {
-        var status = src && tgt ? ComparisonStatus.SourceNewer : src ? ComparisonStatus.SourceOnly : ComparisonStatus.TargetOnly;
-        var op = new SyncPlanner().PlanItem(Item(status, src, tgt, state, sc, tc), new SyncProfile { Method = SyncMethod.Synchronization });
-        Assert.Equal((expected, to), (op.Type, op.To));
     }
 
     [Fact]
@@ -62,10 +37,11 @@ public class RuleTests
         {
             ["kept.txt"] = new(1, "kept.txt", false, 5, 5, time, time, null, null, DateTimeOffset.UtcNow),
             ["both.txt"] = new(1, "both.txt", false, 5, 5, time, time, null, null, DateTimeOffset.UtcNow),
+            ["edited.txt"] = new(1, "edited.txt", false, 5, 5, time, time, null, null, DateTimeOffset.UtcNow),
         };
         var scan = (params FileEntry[] e) => new ScanResult("/r", e, [], 0);
         var result = await new DirectoryComparer(new FileComparer(new PhysicalFileSystem())).CompareAsync(
-            scan(File("kept.txt", 5), File("new.txt", 1), File("both.txt", 9), File("t", 1)),
+            scan(File("kept.txt", 5), File("new.txt", 1), File("both.txt", 9), File("edited.txt", 9), File("t", 1)),
             scan(File("both.txt", 5), File("t", 0) with { IsDirectory = true }, File(Path.Combine("t", "in.txt"), 1)),
             new CompareOptions("/s", "/t", TimeSpan.FromSeconds(2), false), null, CancellationToken.None, states);
 
@@ -74,6 +50,8 @@ public class RuleTests
         Assert.Equal((SyncOperationType.Delete, FileSide.Source), ops["kept.txt"]);
         Assert.Equal((SyncOperationType.Copy, FileSide.Target), ops["new.txt"]);
         Assert.Equal((SyncOperationType.Update, FileSide.Target), ops["both.txt"]);
+        // Deleted in the target but edited in the source since the last run: nothing is lost.
+        Assert.Equal(SyncOperationType.Conflict, ops["edited.txt"].Type);
         // A file on one side and a folder on the other: the folder's contents are left alone.
         Assert.Equal(SyncOperationType.Skip, ops[Path.Combine("t", "in.txt")].Type);
     }

@@ -31,7 +31,7 @@ public sealed class ScheduleDefinition
     public string? TaskName { get; set; }
 
     /// <summary>
-    /// A Once schedule has no recurring trigger, so it only counts when it also runs at logon.
+    /// A None schedule has no recurring trigger, so it only counts when it also runs at logon.
     /// </summary>
     public bool HasTrigger => Kind != ScheduleKind.None || RunOnStartup;
 

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using AlbeLix;
 using AlbeLix.Commands;
+using AlbeLix.Extensions;
 using AlbeLix.Extensions.System.Threading.Tasks;
 using AlbeLix.Helper;
 using AlbeLix.Interfaces;
@@ -394,7 +395,7 @@ namespace MinoDor.ViewModel.ViewModels.Settings
                         if (UpdateIsAvailable)
                         {
                            UpdateDownloadText = Application.Current.TryFindResource("MinoDor.UpdateSettings.UpdateCheck.UpdateFound") as string;
-                           if (result.Result.UpdateType == UpdateType.DirectDownload)
+                           if (result.Result.UpdateType == UpdateType.Direct)
                            {
                               _eltaNoManager.RetrieveUpdateAsync(AppInformation, LanguageViewModel.CurrentLanguage.CultureInfo, isDebug,
                                  e =>
