@@ -787,9 +787,7 @@ namespace MinoDor
         /// </summary>
         protected virtual void OnTestMode()
         {
-            // CleanUp copies AppInformation.Version into Settings.Version, so a test run also
-            // stores this value in the settings file.
-            AppInformation.Version = 0.0001;
+            // The version stays as it is: a test start must not begin a trial of its own.
         }
 
         /// <summary>

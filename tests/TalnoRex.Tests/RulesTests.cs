@@ -23,6 +23,13 @@ namespace TalnoRex.Tests
         }
 
         [Fact]
+        public void Blake2s256_MatchesTheRfc7693Vector()
+        {
+            Assert.Equal("508C5E8C327C14E2E1A72BA34EEB452F37458B209ED63A294D999B4C86675982",
+                BitConverter.ToString(Blake2Fast.Blake2s.ComputeHash(32, new byte[] { 0x61, 0x62, 0x63 })).Replace("-", ""));
+        }
+
+        [Fact]
         public void Blake2Hash_OfAFileIsTheHashOfItsBytes()
         {
             var path = Path.GetTempFileName();
