@@ -31,10 +31,11 @@ public sealed class DialogService : IDialogService
             ? MessageBox.Show(owner, message, title, buttons, image, defaultResult)
             : MessageBox.Show(message, title, buttons, image, defaultResult);
 
-    public bool Confirm(string title, string message, bool defaultYes = false) =>
+    // Um aviso mostra o ícone de alerta e começa em "Não".
+    public bool Confirm(string title, string message, bool isWarning) =>
         Show(message, title, MessageBoxButton.YesNo,
-            defaultYes ? MessageBoxImage.Warning : MessageBoxImage.Question,
-            defaultYes ? MessageBoxResult.Yes : MessageBoxResult.No) == MessageBoxResult.Yes;
+            isWarning ? MessageBoxImage.Warning : MessageBoxImage.Question,
+            isWarning ? MessageBoxResult.No : MessageBoxResult.Yes) == MessageBoxResult.Yes;
 
     public void ShowError(string title, string message) => Show(message, title, MessageBoxButton.OK, MessageBoxImage.Error);
 

@@ -23,10 +23,10 @@ public interface IDialogService
     // Retorna o caminho escolhido, ou null se cancelou.
     string? BrowseFolder(string? initialPath, string title);
     /// <summary>
-    /// defaultYes only chooses the button that starts focused; the result is true only when the
-    /// user confirms.
+    /// isWarning only changes how the dialog is presented; the result is true only when the user
+    /// confirms.
     /// </summary>
-    bool Confirm(string title, string message, bool defaultYes = false);
+    bool Confirm(string title, string message, bool isWarning);
     void ShowError(string title, string message);
     void ShowInfo(string title, string message);
 

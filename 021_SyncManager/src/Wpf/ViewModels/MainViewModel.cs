@@ -772,7 +772,7 @@ public sealed class MainViewModel : ObservableObject
         // Leaving the editor with unsaved edits requires confirmation. Every other screen change
         // is allowed.
         if (_screen == AppScreen.ProfileEditor && Editor is { IsDirty: true } &&
-            !_dialogs.Confirm("Alterações não salvas", "O perfil em edição tem alterações não salvas. Descartá-las?", defaultYes: true))
+            !_dialogs.Confirm("Alterações não salvas", "O perfil em edição tem alterações não salvas. Descartá-las?", isWarning: true))
             return false;
 
         CurrentScreen = screen;
@@ -1149,7 +1149,7 @@ public sealed class MainViewModel : ObservableObject
         // confirmation is asked even if some option was toggled.
         if (_profileId == 0 && string.IsNullOrWhiteSpace(_profileName) && string.IsNullOrWhiteSpace(_sourcePath))
             return true;
-        return _dialogs.Confirm("Alterações não salvas", "O perfil atual tem alterações não salvas. Descartá-las?", defaultYes: true);
+        return _dialogs.Confirm("Alterações não salvas", "O perfil atual tem alterações não salvas. Descartá-las?", isWarning: true);
     }
 
     private void NewProfile()
@@ -1929,7 +1929,7 @@ public sealed class MainViewModel : ObservableObject
             // "Yes" is the default when there are overwrites. Otherwise the default is left to the
             // dialog.
             if (!_dialogs.Confirm("Copiar " + (from == FileSide.Source ? "→" : "←"), warn.ToString().TrimEnd(),
-                    defaultYes: result.Overwrites > 0))
+                    isWarning: result.Overwrites > 0))
                 return;
         }
 
@@ -1982,7 +1982,7 @@ public sealed class MainViewModel : ObservableObject
                 "Excluir fisicamente",
                 $"Excluir {deleteResult.Plan.ExecutableCount:N0} item(ns) {where}?\n\n" +
                 $"{deleteResult.Plan.DeleteCount:N0} exclusão(ões) {DeleteStrategyText(profile.DeleteStrategy)}.",
-                defaultYes: true))
+                isWarning: true))
             return;
 
         await RunManualAsync(deleteResult.Plan, deleteResult.Plan.Operations.Select(o => o.RelativePath), "Exclusão");
@@ -2155,7 +2155,7 @@ public sealed class MainViewModel : ObservableObject
         // A plan with destructive operations follows the profile's ConfirmDeletes. Any other plan
         // follows the global ConfirmBeforeExecute setting.
         var needsConfirmation = plan.HasDestructiveOperations ? profile.ConfirmDeletes : _confirmBeforeExecute;
-        if (needsConfirmation && !_dialogs.Confirm("Confirmar execução", details.ToString(), defaultYes: plan.HasDestructiveOperations))
+        if (needsConfirmation && !_dialogs.Confirm("Confirmar execução", details.ToString(), isWarning: plan.HasDestructiveOperations))
             return;
 
         // This second, explicit confirmation for mass deletion is asked even when the first
@@ -2167,7 +2167,7 @@ public sealed class MainViewModel : ObservableObject
                 $"Este plano exclui {plan.DeleteCount:N0} de {plan.TargetEntryCount:N0} itens do Target ({plan.DeleteRatio:P0}).\n\n" +
                 "Isso é muito acima do normal e pode indicar Source errado, filtro incorreto ou pasta de rede desconectada.\n\n" +
                 "Tem certeza de que deseja continuar?",
-                defaultYes: true);
+                isWarning: true);
             if (!sure) return;
         }
 

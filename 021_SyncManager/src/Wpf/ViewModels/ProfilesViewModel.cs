@@ -142,7 +142,7 @@ public sealed class ProfilesViewModel : ObservableObject
         if (!_dialogs.Confirm("Zerar histórico de sincronização",
                 $"Esquecer o histórico da última sincronização do perfil \"{p.Name}\"?\n\n" +
                 "Na próxima execução bidirecional, arquivos diferentes nos dois lados serão tratados como " +
-                "CONFLITOS e nenhuma exclusão será propagada. Nenhum arquivo é alterado agora.", defaultYes: true))
+                "CONFLITOS e nenhuma exclusão será propagada. Nenhum arquivo é alterado agora.", isWarning: true))
             return;
         // Only the stored two-way sync state is removed. Files and run history stay as they are.
         await _syncStates.DeleteAllAsync(p.Id);
@@ -189,7 +189,7 @@ public sealed class ProfilesViewModel : ObservableObject
         var p = Selected!.Profile;
         if (!_dialogs.Confirm("Excluir perfil",
                 $"Excluir o perfil \"{p.Name}\"?\n\nO histórico de execuções dele é mantido. " +
-                "Os arquivos das pastas não são afetados.", defaultYes: true))
+                "Os arquivos das pastas não são afetados.", isWarning: true))
             return;
         try
         {

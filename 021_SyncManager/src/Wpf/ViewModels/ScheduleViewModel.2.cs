@@ -289,7 +289,7 @@ public sealed class ScheduleViewModel : ObservableObject
         var confirm = _dialogs.Confirm(
             "Remover agendamento",
             "Remover o agendamento do perfil \"" + _profile.Name + "\"?\nO perfil e o histórico são mantidos.",
-            defaultYes: true);
+            isWarning: true);
         if (!confirm) return;
 
         try
