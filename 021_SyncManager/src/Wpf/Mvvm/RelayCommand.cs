@@ -25,7 +25,7 @@ public class RelayCommand : ICommand
     public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
 }
 
-/// <summary>Comando com parâmetro; aceita o valor em texto quando T é numérico (ex.: {Binding Number} vindo de string).</summary>
+/// <summary>Comando com parâmetro; um parâmetro nulo chega como default(T).</summary>
 public class RelayCommand<T> : ICommand
 {
     private readonly Action<T?> _execute;
@@ -40,16 +40,7 @@ public class RelayCommand<T> : ICommand
 
     public bool CanExecute(object? parameter) => true;
 
-    public void Execute(object? parameter)
-    {
-        if (parameter is T value) _execute(value);
-        else if (parameter is null) _execute(default);
-        else
-        {
-            var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            _execute((T?)Convert.ChangeType(parameter, type, System.Globalization.CultureInfo.InvariantCulture));
-        }
-    }
+    public void Execute(object? parameter) => _execute(parameter is null ? default : (T)parameter);
 
     public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
 }

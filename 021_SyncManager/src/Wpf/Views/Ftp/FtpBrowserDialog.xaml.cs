@@ -29,11 +29,7 @@ public partial class FtpBrowserDialog : Window
             viewModel.RequestCreateTaskDialog -= onCreateTask;
         };
 
-        Loaded += async (_, _) =>
-        {
-            await viewModel.LoadAsync();
-            if (viewModel.IsStandaloneBrowser) await viewModel.LoadLocalTreeAsync();
-        };
+        Loaded += async (_, _) => await viewModel.LoadAsync();
         WizardWindow.Attach(this, () => viewModel.CloseCommand.Execute(null));
     }
 
