@@ -35,10 +35,10 @@ namespace AlbeLix.Helper
             // setting's DefaultValue is converted to the property's type and copied by reflection.
             foreach (SettingsProperty sp in baseValues)
             {
-                var tmp = typeof(AppInformation);
-                if (tmp.GetProperty(sp.Name) != null && tmp.GetProperty(sp.Name).CanWrite)
+                var property = typeof(AppInformation).GetProperty(sp.Name);
+                if (property != null && property.CanWrite)
                 {
-                    tmp.GetProperty(sp.Name).SetValue(appInfo, Convert.ChangeType(sp.DefaultValue, tmp.GetProperty(sp.Name).PropertyType, CultureInfo.InvariantCulture), null);
+                    property.SetValue(appInfo, Convert.ChangeType(sp.DefaultValue, property.PropertyType, CultureInfo.InvariantCulture), null);
 
                     continue;
                 }

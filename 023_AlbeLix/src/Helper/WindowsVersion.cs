@@ -3,13 +3,6 @@ namespace AlbeLix.Helper
     public enum WindowsVersion
     {
         unknownVersion,
-        Win98,
-        WinME,
-        WinNT,
-        Win2000,
-        WinXP,
-        WinServer2003,
-        WinVista,
         Windows7,
         Win8,
         Win81,

@@ -14,79 +14,40 @@ namespace AlbeLix.Helper
         static WindowsVersionHelper()
         {
             var os = Environment.OSVersion;
-            switch (os.Platform)
+            // The framework runs on Windows 7 (6.1) and later only.
+            if (os.Platform == PlatformID.Win32NT)
             {
-                case PlatformID.Win32Windows:
-                    if (os.Version.Minor == 10)
+                if (os.Version.Major == 6)
+                {
+                    if (os.Version.Minor == 1)
                     {
-                        VersionString = "Windows 98";
-                        Version = WindowsVersion.Win98;
+                        VersionString = "Windows 7";
+                        Version = WindowsVersion.Windows7;
                     }
-                    if (os.Version.Minor == 90)
+                    else if (os.Version.Minor == 2)
                     {
-                        VersionString = "Windows Me";
-                        Version = WindowsVersion.WinME;
+                        VersionString = "Windows 8";
+                        Version = WindowsVersion.Win8;
                     }
-                    break;
-                case PlatformID.Win32NT:
-                    if (os.Version.Major == 4)
+                    else if (os.Version.Minor == 3)
                     {
-                        VersionString = "Windows NT 4.0";
-                        Version = WindowsVersion.WinNT;
+                        VersionString = "Windows 8.1";
+                        Version = WindowsVersion.Win81;
                     }
-                    if (os.Version.Major == 5)
-                        switch (os.Version.Minor)
-                        {
-                            case 0:
-                                VersionString = "Windows 2000";
-                                Version = WindowsVersion.Win2000;
-                                break;
-                            case 1:
-                                VersionString = "Windows XP";
-                                Version = WindowsVersion.WinXP;
-                                break;
-                            case 2:
-                                VersionString = "Windows Server 2003";
-                                Version = WindowsVersion.WinServer2003;
-                                break;
-                        }
-                    if (os.Version.Major == 6)
-                    {
-                        if (os.Version.Minor == 0)
-                        {
-                            VersionString = "Windows Vista";
-                            Version = WindowsVersion.WinVista;
-                        }
-                        else if (os.Version.Minor == 1)
-                        {
-                            VersionString = "Windows 7";
-                            Version = WindowsVersion.Windows7;
-                        }
-                        else if (os.Version.Minor == 2)
-                        {
-                            VersionString = "Windows 8";
-                            Version = WindowsVersion.Win8;
-                        }
-                        else if (os.Version.Minor == 3)
-                        {
-                            VersionString = "Windows 8.1";
-                            Version = WindowsVersion.Win81;
-                        }
-                    }
+                }
 
-                    // Without a manifest naming Windows 10, the framework reports Windows 10 and 11
-                    // as 6.2, so the registry decides from 6.2 on. Windows 11 starts at build 22000.
-                    if (os.Version.Major > 6 || (os.Version.Major == 6 && os.Version.Minor >= 2))
+                // Without a manifest naming Windows 10, the framework reports Windows 10 and 11
+                // as 6.2, so the registry decides from 6.2 on. Windows 11 starts at build 22000.
+                if (os.Version.Major > 6 || (os.Version.Major == 6 && os.Version.Minor >= 2))
+                {
+                    var currentVersion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                    if (currentVersion?.GetValue("CurrentMajorVersionNumber") is int major && major == 10
+                        && int.TryParse(currentVersion.GetValue("CurrentBuildNumber") as string, out var build))
                     {
-                        var currentVersion = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-                        if (currentVersion?.GetValue("CurrentMajorVersionNumber") is int major && major == 10
-                            && int.TryParse(currentVersion.GetValue("CurrentBuildNumber") as string, out var build))
-                        {
-                            VersionString = build >= 22000 ? "Windows 11" : "Windows 10";
-                            Version = build >= 22000 ? WindowsVersion.Windows11 : WindowsVersion.Windows10;
-                        }
+                        VersionString = build >= 22000 ? "Windows 11" : "Windows 10";
+                        Version = build >= 22000 ? WindowsVersion.Windows11 : WindowsVersion.Windows10;
                     }
-                    break;
+                }
             }
 
             if (VersionString == "") VersionString = "Unknown Windows-Version";
