@@ -51,9 +51,10 @@ namespace DrabeRex
 
             var localTelemetryService = new LocalTelemetryService(new LocalTelemetryEndpoint(GetLocalTelemetryFilePath(appInformation)), logger);
             // The user id is made once and then kept with the local telemetry.
-            if (!TelemetryHelper.IsUuid(localTelemetryService.GetUuid())) localTelemetryService.SetUuid(Guid.NewGuid().ToString());
+            var userId = localTelemetryService.GetUuid();
+            if (!TelemetryHelper.IsUuid(userId)) localTelemetryService.SetUuid(userId = Guid.NewGuid().ToString());
 
-            _userId = localTelemetryService.GetUuid();
+            _userId = userId;
             _appInformation = appInformation;
             CultureInfo = cultureInfo;
             _telemetryManager = new TelemetryManager(
