@@ -30,24 +30,9 @@ namespace VelneRa
             Result<IAutostartEntry> result = new Result<IAutostartEntry>();
 
             // A null root folder gives an empty result rather than an error.
-            // Without a Task Scheduler the listing is empty and holds the error. It exists on Windows
-            // only; elsewhere a failed TaskService would end the process when it is finalized.
-            TaskService taskService;
-            try
+            using (TaskService taskService = CreateTaskService(result))
             {
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                    throw new PlatformNotSupportedException("The Task Scheduler needs Windows");
-                taskService = new TaskService();
-            }
-            catch (Exception ex)
-            {
-                result.Errors.Add(ex);
-                return result;
-            }
-
-            using (taskService)
-            {
-                if (taskService.RootFolder != null)
+                if (taskService?.RootFolder != null)
                 {
                     result = LoadTasksFromFolderRecursive(taskService.RootFolder);
                 }
@@ -65,24 +50,9 @@ namespace VelneRa
         {
             Result<IAutostartEntry> result = new Result<IAutostartEntry>();
 
-            // Without a Task Scheduler the listing is empty and holds the error. It exists on Windows
-            // only; elsewhere a failed TaskService would end the process when it is finalized.
-            TaskService taskService;
-            try
+            using (TaskService taskService = CreateTaskService(result))
             {
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                    throw new PlatformNotSupportedException("The Task Scheduler needs Windows");
-                taskService = new TaskService();
-            }
-            catch (Exception ex)
-            {
-                result.Errors.Add(ex);
-                return result;
-            }
-
-            using (taskService)
-            {
-                if (taskService.RootFolder != null)
+                if (taskService?.RootFolder != null)
                 {
                     result = LoadTasksFromFolderRecursive(taskService.RootFolder, containingString);
                 }
@@ -92,6 +62,26 @@ namespace VelneRa
         }
 
 
+
+        /// <summary>
+        /// Without a Task Scheduler the listing is empty and holds the error: null, with the error
+        /// added to result. It exists on Windows only; elsewhere a failed TaskService would end the
+        /// process when it is finalized.
+        /// </summary>
+        private static TaskService CreateTaskService(Result<IAutostartEntry> result)
+        {
+            try
+            {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    throw new PlatformNotSupportedException("The Task Scheduler needs Windows");
+                return new TaskService();
+            }
+            catch (Exception ex)
+            {
+                result.Errors.Add(ex);
+                return null;
+            }
+        }
 
         /// <summary>
         /// Reads one folder, then recurses into its subfolders. A failing task is skipped. An error
