@@ -12,9 +12,6 @@ namespace Easy.MessageHub
         void RegisterGlobalHandler(Action<Type, object> onMessage);
         void Publish<T>(T message);
         Guid Subscribe<T>(Action<T> action);
-        void Unsubscribe(Guid token);
-        bool IsSubscribed(Guid token);
-        void ClearSubscriptions();
     }
 
     public sealed class MessageHub : IMessageHub
@@ -25,7 +22,6 @@ namespace Easy.MessageHub
 
         private sealed class Subscription
         {
-            public Guid Token;
             public Type Type;
             public Action<object> Handler;
         }
@@ -55,30 +51,16 @@ namespace Easy.MessageHub
         public Guid Subscribe<T>(Action<T> action)
         {
             if (action == null) throw new ArgumentNullException(nameof(action));
-            var subscription = new Subscription { Token = Guid.NewGuid(), Type = typeof(T), Handler = m => action((T)m) };
+            var subscription = new Subscription { Type = typeof(T), Handler = m => action((T)m) };
             lock (_lock) _subscriptions.Add(subscription);
-            return subscription.Token;
-        }
-
-        public void Unsubscribe(Guid token)
-        {
-            lock (_lock) _subscriptions.RemoveAll(s => s.Token == token);
-        }
-
-        public bool IsSubscribed(Guid token)
-        {
-            lock (_lock) return _subscriptions.Any(s => s.Token == token);
-        }
-
-        public void ClearSubscriptions()
-        {
-            lock (_lock) _subscriptions.Clear();
+            // Callers keep the token; nothing here unsubscribes.
+            return Guid.NewGuid();
         }
 
         public void Dispose()
         {
             _globalHandler = null;
-            ClearSubscriptions();
+            lock (_lock) _subscriptions.Clear();
         }
     }
 }
