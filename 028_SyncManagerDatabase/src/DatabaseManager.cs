@@ -538,7 +538,7 @@ namespace SyncManager.Database
                 };
 
                 // Kept as a fallback. The shown GetSyncLog always returns an object, so an empty
-                // job log would come back with default fields instead of null.
+                // job log comes back with the job's log id instead of null.
                 if (job.SyncLog == null)
                 {
                     job.SyncLog = new SyncLog();
@@ -614,7 +614,7 @@ namespace SyncManager.Database
 
         /// <summary>
         /// Loads every log item, with no paging. Without a matching row it returns an empty SyncLog
-        /// with default fields.
+        /// that carries logId.
         /// </summary>
         public SyncLog GetSyncLog(Guid logId, SQLiteConnection conn)
         {
@@ -623,7 +623,7 @@ namespace SyncManager.Database
             cmd.CommandText = $"SELECT id,lastSync,hasError FROM SyncLog where id=@id;";
             cmd.Parameters.AddWithValue("@id", logId.ToString());
             var reader = cmd.ExecuteReader();
-            var syncLog = new SyncLog();
+            var syncLog = new SyncLog { Id = logId };
             while (reader.Read())
             {
                 syncLog.Id = Guid.Parse(reader.GetString(0));
@@ -648,7 +648,7 @@ namespace SyncManager.Database
             cmd.CommandText = $"SELECT id,lastSync,hasError FROM SyncLog where id=@id;";
             cmd.Parameters.AddWithValue("@id", logId.ToString());
             var reader = cmd.ExecuteReader();
-            var syncLog = new SyncLog();
+            var syncLog = new SyncLog { Id = logId };
             while (reader.Read())
             {
                 syncLog.Id = Guid.Parse(reader.GetString(0));

@@ -112,6 +112,17 @@ namespace SyncManager.Database.Tests
         }
 
         [Fact]
+        public void KeepsTheLogOfAJobFirstRunAfterARestart()
+        {
+            _db.AddOrUpdateSyncJob(NewJob(SyncDirection.LeftToRight));
+            var job = new DatabaseService(Log, _app).GetSyncJobs().Single();
+            AddItems(job, 2, i => _now.AddSeconds(-i));
+            new DatabaseService(Log, _app).AddOrUpdateSyncLog(job);
+
+            Assert.Equal(2, new DatabaseService(Log, _app).GetSyncJobs().Single().SyncLog.LogItems.Count);
+        }
+
+        [Fact]
         public void ClearsOnlyItemsBeyondTheNewest100ThatAreThreeMonthsOld()
         {
             var job = NewJob(SyncDirection.LeftToRight);
