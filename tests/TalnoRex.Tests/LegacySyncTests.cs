@@ -79,6 +79,14 @@ namespace TalnoRex.Tests
         }
 
         [Fact]
+        public void LeftToRight_CreatesAnEmptyFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(L, "empty"));
+            Sync(SyncDirection.LEFTTORIGHT);
+            Assert.True(Directory.Exists(Path.Combine(R, "empty")));
+        }
+
+        [Fact]
         public void RightToLeft_MirrorsTheTargetFolder()
         {
             Write(R, "r.txt", "r", 10);

@@ -436,7 +436,7 @@ namespace TalnoRex.Synchronisation
 				if (createDirectory)
 				{
 					// This passes targetDir as both source and destination. SyncList creates
-					// TargetDirectory only when BaseDirectory does not exist, which holds here.
+					// TargetDirectory only when it does not exist yet.
 					var sfo = new SyncFileObject(targetDir, targetDir, SyncFileMode.CREATE_DIRECTORY);
 					sfo.IsNASFolder = syncJob.TargetFolderIsNAS;
 					sfo.AddFoldersToDb.Add(targetDir.ToString());
@@ -1091,10 +1091,10 @@ namespace TalnoRex.Synchronisation
                         {
                             try
                             {
-                                // BaseDirectory is the path that CREATE_DIRECTORY entries are
+                                // TargetDirectory is the path that CREATE_DIRECTORY entries are
                                 // built to make. Once it exists, later passes over the same entry
                                 // do nothing.
-                                if (!fileOrDirectory.BaseDirectory.Exists)
+                                if (!fileOrDirectory.TargetDirectory.Exists)
                                 {
                                     OnDirectoryOperation?.Invoke(new(fileOrDirectory.BaseDirectory, fileOrDirectory.BaseDirectory, FileOrDirectoryStatus.CREATING_DIRECTORY));
                                     IOHelper.CreateDirectory(fileOrDirectory.TargetDirectory, fileOrDirectory.IsNASFolder);
