@@ -87,6 +87,16 @@ namespace TalnoRex.Tests
         }
 
         [Fact]
+        public void LeftToRight_RemovesADeletedFolderWhenNothingElseChanged()
+        {
+            Write(L, Path.Combine("gone", "g.txt"), "g", 10);
+            Sync(SyncDirection.LEFTTORIGHT);
+            Directory.Delete(Path.Combine(L, "gone"), true);
+            Sync(SyncDirection.LEFTTORIGHT);
+            Assert.False(Directory.Exists(Path.Combine(R, "gone")));
+        }
+
+        [Fact]
         public void RightToLeft_MirrorsTheTargetFolder()
         {
             Write(R, "r.txt", "r", 10);

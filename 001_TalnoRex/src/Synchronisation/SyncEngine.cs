@@ -885,8 +885,8 @@ namespace TalnoRex.Synchronisation
             GetFolderFileStructureDirectional(syncJob, ref syncList);
             ScanStatusOperation?.Invoke(new(SyncStatus.SCANONGOING, syncJob.ScannedFiles));
             StatusOperation?.Invoke(new(new(syncJob.BaseFolder), new(syncJob.TargetFolder), SyncStatus.SCANDONE));
-            // The deprecated cleanup runs only when there was work and SyncList reports no errors.
-            // A run that finds no changes skips deletion of stale target items.
+            // The deprecated cleanup runs after SyncList reports no errors, and also when there
+            // was no work.
             if (syncList.Count > 0 && SyncList(syncJob, ref syncList, ref failedEntries))
             {
                 SyncOneWayDeprecatedFolders(syncJob, true);
@@ -898,6 +898,7 @@ namespace TalnoRex.Synchronisation
             {
 
                 StatusOperation?.Invoke(new(new(syncJob.BaseFolder), new(syncJob.TargetFolder), SyncStatus.START));
+                SyncOneWayDeprecatedFolders(syncJob, true);
                 StatusOperation?.Invoke(new(new(syncJob.BaseFolder), new(syncJob.TargetFolder), SyncStatus.DONE));
             }
         }
