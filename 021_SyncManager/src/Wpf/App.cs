@@ -35,7 +35,8 @@ public sealed class App : System.Windows.Application
         splash.Show();
         try
         {
-            var services = new ServiceCollection().AddSyncManagerEngine(Database.DefaultPath);
+            var services = new ServiceCollection().AddSyncManagerEngine(Database.DefaultPath,
+                cliPath: System.IO.Path.Combine(AppContext.BaseDirectory, "cli", ServiceRegistration.CliFileName));
             AddUi(services);
             var provider = services.BuildServiceProvider();
 
