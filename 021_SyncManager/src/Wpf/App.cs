@@ -47,8 +47,10 @@ public sealed class App : System.Windows.Application
             var vm = provider.GetRequiredService<MainViewModel>();
             await vm.ApplyDefaultsAsync();
 
+            var settings = await provider.GetRequiredService<SettingsService>().LoadAsync();
+            ((FileLogService)provider.GetRequiredService<ILogService>()).PurgeOlderThan(settings.LogRetentionDays);
             MainWindow = new MainWindow(vm);
-            if ((await provider.GetRequiredService<SettingsService>().LoadAsync()).StartMinimized)
+            if (settings.StartMinimized)
                 MainWindow.WindowState = WindowState.Minimized;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             MainWindow.Show();
