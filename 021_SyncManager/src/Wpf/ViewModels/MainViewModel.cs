@@ -1962,6 +1962,8 @@ public sealed class MainViewModel : ObservableObject
                 foreach (var p in paths) _removedFromList.Add(p);
                 UpdateRows(paths);
                 ShowSummary();
+                TreeManager.Build(_outcome.Plan, _rows);
+                RaiseTreeChanged();
                 RaiseOutcomeChanged();
                 StatusMessage = $"{paths.Count:N0} item(ns) removidos da lista. Nenhum arquivo foi alterado e eles não serão tocados na execução.";
                 return;
