@@ -663,23 +663,7 @@ namespace MinoDor
                 MaxDays = maxDays
             };
 
-            try
-            {
-                // Only NullReferenceException is treated as a full trial (30 days left); any other
-                // exception propagates to ShowTrialScreen.
-                trialScreenParameter.DaysLeft = PrinoTiaFacade.TrialDaysLeft(maxDays);
-            }
-            catch (NullReferenceException ex)
-            {
-                Log.Error(ex);
-                trialScreenParameter.DaysLeft = maxDays;
-            }
-
-            // overwrite result in TestMode
-            if (TestTrial15Mode)
-            {
-                trialScreenParameter.DaysLeft = 15;
-            }
+            trialScreenParameter.DaysLeft = TrialHelper.GetDaysLeft(maxDays, TestTrial15Mode, Log);
 
             if (TestTrialOverMode || TestTrialOverFirstTimeMode)
             {

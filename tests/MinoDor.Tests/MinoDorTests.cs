@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,9 +8,16 @@ using System.Text;
 using System.Threading.Tasks;
 using AlbeLix.Helper;
 using AlbeLix.Models;
+using CytaLin;
 using LanvenexServer;
 using MinoDor.Helper;
 using MinoDor.Model.LanvenexRegistration;
+using Newtonsoft.Json;
+using PrinoTia;
+using PrinoTia.Model.Enums;
+using PrinoTia.Model.Models;
+using PrinoTia.Model.Registration.Local;
+using PrinoTia.Model.Registration.Local.Models;
 using Xunit;
 using Dialog = MinoDor.Helper.DiscountAndUrlHelper.Dialog;
 
@@ -19,6 +27,40 @@ namespace MinoDor.Tests
     {
         private static AppInformation App(string promoTag, int appId = 48) =>
             new AppInformation { AppName = "Test", CompanyName = "minodor-" + Guid.NewGuid().ToString("N"), AppId = appId, PromoTag = promoTag, Version = 3.2 };
+
+        private static readonly Log Log = new Log(null, "1", target: Path.Combine(Path.GetTempPath(), "minodor-tests.log"), logSystemInformation: false, logAppInformation: false);
+
+        /// <summary>The start sequence's trial days over the registration PrinoTia has stored for the app.</summary>
+        private static int TrialDaysLeft(Func<AppInformation, ProgramRegistration> stored, bool testTrial15)
+        {
+            var app = App("SM-Shop");
+            string folder = ApplicationPathHelper.GetApplicationLocalAppDataPath(app);
+            try
+            {
+                var data = new LocalRegistrationData();
+                data.ProgramRegistrations.Add(stored(app));
+                new LocalRegistrationEndpoint(folder).Write(data);
+                PrinoTiaFacade.Compose(app, CultureInfo.InvariantCulture, Log, PrinoTiaTypeEnum.LiteRegistration, null);
+                return TrialHelper.GetDaysLeft(30, testTrial15, Log);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        [Fact]
+        public void TestTrial15DoesNotLengthenAnExpiredTrial()
+        {
+            Assert.True(TrialDaysLeft(app => new ProgramRegistration(app) { FirstLaunchDateTime = DateTime.UtcNow.AddDays(-31) }, true) <= 0);
+        }
+
+        [Fact]
+        public void TrialThatCannotBeReadGivesNoDays()
+        {
+            // A damaged record: the registration has lost its program information.
+            Assert.True(TrialDaysLeft(app => JsonConvert.DeserializeObject<ProgramRegistration>("{}"), false) <= 0);
+        }
 
         [Fact]
         public void OfferUrlsAndPricesFollowTheDialogsDiscount()
