@@ -22,6 +22,7 @@ using Ookii.Dialogs.Wpf;
 using SyncManager.Database;
 using SyncManager.Helper;
 using SyncManager.Interfaces.Services;
+using SyncManager.Interfaces.ViewModels;
 using SyncManager.Messages.Operations;
 using SyncManager.Model;
 using SyncManager.Properties;
@@ -112,6 +113,14 @@ namespace SyncManager
             }
 
             base.MainWindow_Loaded(sender, e);
+        }
+
+        protected override void MainWindow_Rendered(object sender, EventArgs e)
+        {
+            base.MainWindow_Rendered(sender, e);
+            // Permanent jobs run only after the trial check, which has just marked an expired
+            // trial in IsExpired.
+            if (!Settings.IsExpired) ViewModelContainer.Resolve<ISyncJobDashboardViewModel>().StartPolling();
         }
 
         protected override void MainWindow_Closing(object sender, CancelEventArgs e)

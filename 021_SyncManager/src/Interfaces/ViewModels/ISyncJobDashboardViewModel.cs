@@ -30,5 +30,7 @@ namespace SyncManager.Interfaces.ViewModels
         ICommand SwitchAutoSyncCommand { get; set; }
 
         DelegateCommand StartAllJobCommand { get; set; }
+
+        void StartPolling();
     }
 }

@@ -34,5 +34,7 @@ public class MockSyncJobDashboardViewModel : ISyncJobDashboardViewModel {
     public ICommand SwitchAutoSyncCommand { get; set; }
     public DelegateCommand StartAllJobCommand { get; set; }
 
+    public void StartPolling() { }
+
     #endregion
 }

@@ -132,14 +132,19 @@ namespace SyncManager.ViewModel.ViewModels
             ExportSyncJobProtocolCommand = new RelayCommand(o => ExportSyncJobProtocol(SelectedSyncJob), o => SelectedSyncJob != null);
 
             SubscribeToMessages();
-            // Checks every 5 seconds which permanent jobs are due.
-            _pollingTimer = new Timer(o => _dispatcher.BeginInvoke(new Action(StartDueSyncJobs)), null, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
+            // Checks every 5 seconds which permanent jobs are due, once StartPolling has been called.
+            _pollingTimer = new Timer(o => _dispatcher.BeginInvoke(new Action(StartDueSyncJobs)), null, Timeout.Infinite, Timeout.Infinite);
             // Runs are stopped when Windows goes to sleep; permanent jobs run again on resume.
             SuspendHelper.WindowsSuspends += (s, e) => { foreach (var cancellation in _runningJobs.Values) cancellation.Cancel(); };
             SuspendHelper.WindowsResumes += (s, e) => _lastRuns.Clear();
             // The main window has its handle once the start-up work is done.
             _dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => _suspendHelper.Init(System.Windows.Application.Current?.MainWindow)));
         }
+
+        /// <summary>
+        /// Lets permanent jobs run; the app calls it once the trial check has passed.
+        /// </summary>
+        public void StartPolling() => _pollingTimer.Change(TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
 
         private void SubscribeToMessages()
         {
