@@ -66,6 +66,19 @@ namespace CytaLin.Tests
         }
 
         [Fact]
+        public void ShutdownWritesEveryQueuedLine()
+        {
+            // Three runs, as the first shutdown is compiled on the way and may leave the writer time.
+            for (var run = 1; run <= 3; run++)
+            {
+                var log = NewLog(CytaLinLevel.Info);
+                for (var i = 0; i < 100; i++) log.Info("line " + i);
+                log.Shutdown();
+                Assert.Equal(run * 100, File.ReadAllLines(LogFile).Length);
+            }
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task UnlockLetsTheFileBeReadAndLockTakesItBack()
         {
             var log = NewLog(CytaLinLevel.Debug);
@@ -73,17 +86,10 @@ namespace CytaLin.Tests
             {
                 log.Unlock();
                 Assert.True(log.IsUnlocked);
-                // The restart closes the exclusive appender asynchronously; until it has let go of
-                // the file, writes of the new appender are dropped, so log until one arrives.
-                var text = "";
-                for (var i = 0; i < 50 && !text.Contains("while unlocked"); i++, await System.Threading.Tasks.Task.Delay(100))
-                {
-                    log.Info("while unlocked");
-                    await log.Flush();
-                    using (var reader = new StreamReader(new FileStream(log.Target, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                        text = reader.ReadToEnd();
-                }
-                Assert.Contains("while unlocked", text);
+                log.Info("while unlocked");
+                await log.Flush();
+                using (var reader = new StreamReader(new FileStream(log.Target, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    Assert.Contains("while unlocked", reader.ReadToEnd());
 
                 log.Lock();
                 Assert.False(log.IsUnlocked);

@@ -50,13 +50,9 @@ namespace CytaLin.Models.Logger.Appender
 			}
 		}
 
-		/// <summary>
-		/// async void: Close returns at the first await, so base.OnClose runs later on another
-		/// thread after the flush and up to 10 seconds of waiting.
-		/// </summary>
-		protected override async void OnClose()
+		protected override void OnClose()
 		{
-			await Flush();
+			FlushQueue();
 
 			_onClosing = true;
 			// The worker signals this event when it leaves its loop; the 10-second bound stops
