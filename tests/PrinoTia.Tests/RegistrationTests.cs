@@ -138,6 +138,24 @@ namespace PrinoTia.Tests
         }
 
         [Fact]
+        public async Task OnlinePageSendsTheTypedNames()
+        {
+            using (var server = new Server(500, ""))
+            {
+                var mediator = new Mediator();
+                var shown = new TaskCompletionSource<object>();
+                mediator.Register("ShowFatalErrorView", shown.SetResult);
+                var page = new OnlineRegistrationViewModel(Manager(server.Host), new AnyEmail(), mediator, _log, _app, CultureInfo.InvariantCulture, new NoLanguage())
+                    { FirstName = "Ann", LastName = "Lee", Email = "ann@example.com", TermsAccepted = true };
+
+                page.RequestRegistrationCommand.Execute(null);
+                await shown.Task;
+                Assert.StartsWith("POST /registrations", server.LastRequest);
+                Assert.Contains("user_firstname=Ann&user_lastname=Lee", server.LastBody);
+            }
+        }
+
+        [Fact]
         public void WrongUnlockKeyIsRefused()
         {
             Start();

@@ -206,8 +206,8 @@ namespace PrinoTia.ViewModel.ViewModels.Default.Pages
             // away from it.
             _mediator.NotifyColleagues("ShowPleaseWaitView");
 
-            // Reuses the stored user but always overwrites its e-mail with the one typed on this
-            // page.
+            // Reuses the stored user but always overwrites its e-mail and names with the ones
+            // typed on this page.
             _user = CreateUserIfNecessary(_user);
 
             RegistrationStatus status =
@@ -297,10 +297,12 @@ namespace PrinoTia.ViewModel.ViewModels.Default.Pages
                 };
             }
 
-            // The current Email property wins whenever it differs from the stored one.
+            // The e-mail and names typed on this page win over the stored ones.
             if (string.IsNullOrWhiteSpace(user.Email) ||
                 !string.Equals(Email, user.Email)
             ) user.Email = Email;
+            user.FirstName = FirstName;
+            user.LastName = LastName;
 
             return user;
         }
