@@ -45,6 +45,12 @@ public partial class ProfileWindow : Window
         Close();
     }
 
+    // Escape asks as Cancelar does; an IsCancel button would close the window even on No.
+    private void OnPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+    {
+        if (e.Key == System.Windows.Input.Key.Escape) { e.Handled = true; OnCancelClick(sender, e); }
+    }
+
     /// <summary>
     /// Apply saves but leaves the window open, so the caller must check Applied even after a
     /// Cancel.
