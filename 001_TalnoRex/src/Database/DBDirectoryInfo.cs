@@ -45,9 +45,8 @@ public class DBDirectoryInfo
         this.DbId = dbId;
         if (string.IsNullOrWhiteSpace(dbId))
         {
-            // With no stored id, one is derived from the path alone. Two rows with the same path
-            // therefore get the same DbId.
-            this.DbId = SyncDB.GetDatabaseFileOrPathId(path);
+            // With no stored id, one is derived from the full path of the folder (parent and name).
+            this.DbId = SyncDB.GetDatabaseFileOrPathId(path.EndsWith("\\") ? path + name : path + "\\" + name);
         }
         this.ObjectID = objectID;
         this.Path = path;
@@ -131,10 +130,9 @@ public class DBDirectoryInfo
         {
             foreach (var fileInfo in dir.GetFiles())
             {
-                // A file counts toward the hash only through its name and its creation and last
-                // access times. Its content and size do not change the hash, and a read that
-                // updates the access time does.
-                string hash = HashHelper.GetBlake2Hash(fileInfo.Name + fileInfo.CreationTime.ToString() + fileInfo.LastAccessTime.ToString());
+                // A file counts toward the hash through its name, its creation and last write
+                // times and its size.
+                string hash = HashHelper.GetBlake2Hash(fileInfo.Name + fileInfo.CreationTime.ToString() + fileInfo.LastWriteTime.ToString() + fileInfo.Length.ToString());
                 sb.Append(hash);
             }
             foreach (var subDir in dir.GetDirectories())
