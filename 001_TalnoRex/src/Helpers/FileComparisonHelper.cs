@@ -21,21 +21,20 @@ namespace TalnoRex.Helpers
 
             // Both files are opened for reading before hashing starts, so either open failing
             // throws before any hash is computed.
-            var baseFileStream = ZetaStreamHelper.GetFileStream(baseFile, System.IO.FileAccess.Read);
-            System.IO.FileStream targetFileStream = ZetaStreamHelper.GetFileStream(targetFile, System.IO.FileAccess.Read);
-
-            if (compareType == CompareTypes.SHA1)
+            using (var baseFileStream = ZetaStreamHelper.GetFileStream(baseFile, System.IO.FileAccess.Read))
+            using (System.IO.FileStream targetFileStream = ZetaStreamHelper.GetFileStream(targetFile, System.IO.FileAccess.Read))
             {
-                firstHash = SHA1.Create().ComputeHash(baseFileStream);
-                secondHash = SHA1.Create().ComputeHash(targetFileStream);
+                if (compareType == CompareTypes.SHA1)
+                {
+                    firstHash = SHA1.Create().ComputeHash(baseFileStream);
+                    secondHash = SHA1.Create().ComputeHash(targetFileStream);
+                }
+                else
+                {
+                    firstHash = MD5.Create().ComputeHash(baseFileStream);
+                    secondHash = MD5.Create().ComputeHash(targetFileStream);
+                }
             }
-            else
-            {
-                firstHash = MD5.Create().ComputeHash(baseFileStream);
-                secondHash = MD5.Create().ComputeHash(targetFileStream);
-            }
-            baseFileStream.Close();
-            targetFileStream.Close();
 
             return firstHash.SequenceEqual(secondHash);
         }
