@@ -154,10 +154,6 @@ namespace TalnoRex.Helpers
 
         static SHA1 sha1 = SHA1.Create();
 
-        static SHA1CryptoServiceProvider hasher1 = new SHA1CryptoServiceProvider();
-
-        static SHA1Managed hasher2 = new SHA1Managed();
-
         /// <summary>
         /// Files over 10 MB go to the CryptoServiceProvider hasher and smaller ones to the managed
         /// hasher. Both yield the same SHA-1 digest of 40 hex characters.
@@ -174,11 +170,13 @@ namespace TalnoRex.Helpers
             {
                 if (file.Length > HashHelper.tenmb)
                 {
-                    hashresult = HashBytesToString5(hasher1.ComputeHash(fileReader));
+                    using (var hasher = new SHA1CryptoServiceProvider())
+                        hashresult = HashBytesToString5(hasher.ComputeHash(fileReader));
                 }
                 else
                 {
-                    hashresult = HashBytesToString5(HashHelper.hasher2.ComputeHash(fileReader));
+                    using (var hasher = new SHA1Managed())
+                        hashresult = HashBytesToString5(hasher.ComputeHash(fileReader));
                 }
             }
             catch (Exception e)
@@ -204,11 +202,13 @@ namespace TalnoRex.Helpers
                 // This compares the character count, not the UTF-8 byte count.
                 if (data.Length > HashHelper.tenmb)
                 {
-                    hashresult = HashBytesToString5(hasher1.ComputeHash(Encoding.UTF8.GetBytes(data)));
+                    using (var hasher = new SHA1CryptoServiceProvider())
+                        hashresult = HashBytesToString5(hasher.ComputeHash(Encoding.UTF8.GetBytes(data)));
                 }
                 else
                 {
-                    hashresult = HashBytesToString5(HashHelper.hasher2.ComputeHash(Encoding.UTF8.GetBytes(data)));
+                    using (var hasher = new SHA1Managed())
+                        hashresult = HashBytesToString5(hasher.ComputeHash(Encoding.UTF8.GetBytes(data)));
                 }
             }
             catch (Exception e)
