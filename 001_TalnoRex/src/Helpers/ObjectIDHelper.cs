@@ -100,7 +100,7 @@ namespace TalnoRex.Helpers
                 WindowsApi.BY_HANDLE_FILE_INFORMATION objectFileInfo;
                 WindowsApi.GetFileInformationByHandle(fs.SafeFileHandle.DangerousGetHandle(), out objectFileInfo);
                 // Formatted as lowercase hex without leading zeros.
-                return $"{objectFileInfo.FileIndexHigh | objectFileInfo.FileIndexLow:x}";
+                return $"{((ulong)objectFileInfo.FileIndexHigh << 32) | objectFileInfo.FileIndexLow:x}";
             }
         }
     }
