@@ -22,7 +22,10 @@ namespace TalnoRex.Helpers
             {
                 if (file.Exists)
                 {
-                    stream = GetFileStream(file, accessType);
+                    if (accessType == System.IO.FileAccess.Write)
+                        stream = new FileStream(file.FullName, FileMode.Open, accessType, FileShare.Write);
+                    else
+                        stream = GetFileStream(file, accessType);
                     stream.Close();
                 }
                
