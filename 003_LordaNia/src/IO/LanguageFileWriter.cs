@@ -58,6 +58,9 @@ namespace LordaNia.IO
     private static void ResourceSorter(string fileName)
     {
       string textXml = File.ReadAllText(fileName);
+      // XamlWriter escapes the encoded line break as "&amp;#x0A;". Turn it back into the
+      // lowercase entity, which is kept literal below.
+      textXml = textXml.Replace("&amp;" + _encodedLineBreak.Substring(1), _encodedLineBreak.ToLowerInvariant());
       // Entity text is swapped for placeholder tokens before parsing so the parser keeps it
       // literal. It is swapped back after saving.
       textXml = ReplaceRestoreXmlEntities(textXml);
