@@ -13,7 +13,7 @@ namespace WellaNia.ViewModel.Commands
 
             // Bound controls re-query CanExecute after this call, and CanExecute stays false while
             // the window is minimized.
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            CommandManager.InvalidateRequerySuggested();
         }
 
         public bool CanExecute(object parameter)
@@ -21,6 +21,10 @@ namespace WellaNia.ViewModel.Commands
             return Application.Current.MainWindow.WindowState != WindowState.Minimized;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
     }
 }
