@@ -267,6 +267,8 @@ namespace WellaNia.ViewModel.ViewModels
 
             var languageMeta = new LanguageMeta();
             languageMeta.LanguageName = culture.Name;
+            if (_languages == null || AppName == null || !_languages.ContainsKey(AppName))
+                return;
             // do we have the language selected? then select it and do not import it, because it already exists!
             if (_languages[AppName].Select(p => p.LanguageMeta).Contains(languageMeta))
             {
