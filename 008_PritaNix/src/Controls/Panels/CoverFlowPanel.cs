@@ -185,7 +185,7 @@ namespace PritaNix.Controls.Panels
 
             // Runs after the loop, which placed the first item at 0, so that it is pinned to the
             // visible left edge again.
-            if (IsInStartFullPosition())
+            if (IsInStartFullPosition() && _canvas.Children.Count > 0)
                 _canvas.Children[0].SetValue(LeftProperty, GetFirstOffSet());
         }
 
