@@ -72,8 +72,8 @@ namespace PritaNix.Controls.ProgressBars
         public static readonly DependencyProperty OverlayProperty = DependencyProperty.Register("Overlay", typeof( ObservableCollection<PathData> ), typeof( ProgressGauge ) );
 
         /// <summary>
-        /// Radius and StrokeThickness both feed RadiusInclStroke. It is only updated on a change,
-        /// so while both keep their defaults it stays at its own default of 0.
+        /// Radius and StrokeThickness both feed RadiusInclStroke. It is set in the constructor and
+        /// updated on each change.
         /// </summary>
         public static readonly DependencyProperty RadiusProperty = DependencyProperty.Register("Radius", typeof( double ), typeof( ProgressGauge ), new FrameworkPropertyMetadata( 50.0, RefreshRadiusInclStrokeCallback ) );
         private static readonly DependencyPropertyKey RadiusInclStrokePropertyKey = DependencyProperty.RegisterReadOnly("RadiusInclStroke", typeof( double ), typeof( ProgressGauge ), new UIPropertyMetadata() );
@@ -315,6 +315,7 @@ namespace PritaNix.Controls.ProgressBars
             // Each instance gets its own tick collection. It is never replaced here, only cleared
             // and refilled by RenderOverlay.
             this.Overlay = new ObservableCollection<PathData>();
+            this.RadiusInclStroke = this.Radius + this.StrokeThickness;
             AnimationTime = _defaultAnimationTime;
 
             // RenderStaticArcs does nothing before Loaded, so rotation, background and ticks are
@@ -347,7 +348,8 @@ namespace PritaNix.Controls.ProgressBars
             }
 
             // Only one timer runs at a time. A count change during the animation does not restart
-            // it, but each tick reads GetAngle afresh, so a higher target is followed.
+            // it, but each tick reads GetAngle afresh, so a higher target is followed and a lower
+            // one ends the animation at that target.
             if( _timerStarted ) { return; }
             _timerStarted = true;
             // Each new animation starts from an empty arc.
@@ -371,6 +373,7 @@ namespace PritaNix.Controls.ProgressBars
                 {
                     refreshTimer.Stop();
                     _timerStarted = false;
+                    if( AngleValue >= GetAngle() + 1 ) { AngleValue = GetAngle(); }
                     return;
                 }
 
