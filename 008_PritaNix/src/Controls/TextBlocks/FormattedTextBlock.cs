@@ -117,12 +117,12 @@ namespace PritaNix.Controls.TextBlocks
                         };
                         textBlock.Inlines.Add(underline);
                     }
-                    else if (!string.IsNullOrEmpty(item.Url))
+                    else if (!string.IsNullOrEmpty(item.Url) && Uri.TryCreate(item.Url, UriKind.Absolute, out Uri uri))
                     {
                         var link = new Hyperlink(run);
-                        // The Uri constructor needs an absolute address and throws otherwise, out
-                        // of the change callback.
-                        link.NavigateUri = new Uri(item.Url);
+                        // Only an absolute address becomes a link; any other address is shown as
+                        // plain text.
+                        link.NavigateUri = uri;
                         link.RequestNavigate += Link_RequestNavigate;
                         textBlock.Inlines.Add(link);
                     }
