@@ -28,14 +28,13 @@ namespace PrinoTia.Model.Registration.Local.Models
         if (ProgramRegistrations[i].ProgramInformation.AppId == registration.ProgramInformation.AppId && string.Equals(ProgramRegistrations[i].ProgramInformation.AppName, registration.ProgramInformation.AppName))
         {
           //if the version in the list is higher than the version to upgrade to, do not write anything
+          status = true;
           if (ProgramRegistrations[i].ProgramInformation.Version <= registration.ProgramInformation.Version)
           {
             ProgramRegistrations[i] = registration;
 
             //if an update happens the activation status is reseted
             ProgramRegistrations[i].IsActivated = false;
-
-            status = true;
           }
         }
       }
@@ -81,7 +80,7 @@ namespace PrinoTia.Model.Registration.Local.Models
 
       if (ProgramRegistrations != null && ProgramRegistrations.Count > 0)
       {
-        hash = (hash * 7) + ProgramRegistrations.GetHashCode();
+        hash = (hash * 7) + ProgramRegistrations.Distinct().Aggregate(0, (h, r) => h ^ (r == null ? 0 : r.GetHashCode()));
       }
 
       return hash;
