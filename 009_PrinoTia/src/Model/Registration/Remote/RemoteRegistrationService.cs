@@ -270,8 +270,8 @@ namespace PrinoTia.Model.Registration.Remote
                     break;
             }
             return new SendActivationLinkResponse(
-                activationLinkStatus: ActivationLinkStatus.Created,
-                activationLinkErrorCode: ActivationLinkErrorCode.None,
+                activationLinkStatus: ActivationLinkStatus.ServerError,
+                activationLinkErrorCode: ActivationLinkErrorCode.Error,
                 message: string.Empty,
                 customerMessage: string.Empty,
                 userEmail: string.Empty,
