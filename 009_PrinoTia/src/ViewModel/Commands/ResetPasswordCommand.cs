@@ -39,6 +39,7 @@ namespace PrinoTia.ViewModel.Commands
             new Timeout(5000, true).OnComplete(timeout =>
             {
                 _canExecuteAgain = true;
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
             });
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
