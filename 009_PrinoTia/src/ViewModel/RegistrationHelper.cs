@@ -177,10 +177,22 @@ namespace PrinoTia.ViewModel
         {
             RegistrationViewModel.Instance.IsChecking++;
 
-            RegistrationViewModel.Instance.User = RegistrationViewModel.Instance.User ?? RegistrationApi.GetUser();
-            RegistrationApi.UpdateOrRegisterUser(RegistrationApi.GetUser());
+            bool mailAlreadyExists;
+#pragma warning disable CA1031 // Do not catch general exception types
+            try
+            {
+                RegistrationViewModel.Instance.User = RegistrationViewModel.Instance.User ?? RegistrationApi.GetUser();
+                RegistrationApi.UpdateOrRegisterUser(RegistrationApi.GetUser());
 
-            var mailAlreadyExists = await GarmeTo.Model.Api.LiteRegistrationApi.IsUserInNewsletter(RegistrationViewModel.Instance.User.Email, RegistrationViewModel.Instance.AppInformation, RegistrationViewModel.Instance.CultureInfo);
+                mailAlreadyExists = await GarmeTo.Model.Api.LiteRegistrationApi.IsUserInNewsletter(RegistrationViewModel.Instance.User.Email, RegistrationViewModel.Instance.AppInformation, RegistrationViewModel.Instance.CultureInfo);
+            }
+            catch (Exception)
+            {
+                RegistrationViewModel.Instance.NoInternet = true;
+                RegistrationViewModel.Instance.IsChecking--;
+                return;
+            }
+#pragma warning restore CA1031 // Do not catch general exception types
             if (mailAlreadyExists)
             {
                 RegistrationViewModel.Instance.IsChecking--;
