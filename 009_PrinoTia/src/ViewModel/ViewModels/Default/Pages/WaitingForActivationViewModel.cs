@@ -191,7 +191,7 @@ namespace PrinoTia.ViewModel.ViewModels.Default.Pages
             _cancellationTokenSource = new CancellationTokenSource();
             _cancellationToken = _cancellationTokenSource.Token;
 
-            IsUserInNewsletterResponse newsletterResponse;
+            IsUserInNewsletterResponse newsletterResponse = null;
 
             do
             {
@@ -211,6 +211,11 @@ namespace PrinoTia.ViewModel.ViewModels.Default.Pages
                     {
                         _log.Info("Task got cancelled by user.", taskEx);
                     }
+                }
+                catch (OperationCanceledException cancelEx) when (_cancellationToken.IsCancellationRequested)
+                {
+                    _log.Info("Task got cancelled by user.", cancelEx);
+                    break;
                 }
                 catch (Exception ex)
                 {
