@@ -39,6 +39,10 @@ namespace DorvoTia.Model.PortableDevice
 			foreach (var id in ids)
 			{
 				// A new Device replaces any earlier entry with the same id.
+				if (Devices.TryGetValue(id, out var previous))
+				{
+					DisconnectDevice(previous);
+				}
 				Devices[id] = new Device {Id = id};
 
 				ConnectDevice(Devices[id]);
