@@ -131,15 +131,16 @@ namespace CytaLin.Logger
 			}
 
 			Hierarchy hierarchy;
-			// The default name uses the shared default repository; any other name creates a new
-			// repository, and log4net throws if that name already exists.
+			// The default name uses the shared default repository; any other name reuses the
+			// repository of that name, or creates it if it does not exist yet.
 			if (loggerName == Log.DEFAULT_LOGGER_NAME)
 			{
 				hierarchy = (Hierarchy)LogManager.GetRepository();
 			}
 			else
 			{
-				hierarchy = (Hierarchy)LogManager.CreateRepository(loggerName, typeof(Hierarchy));
+				ILoggerRepository existingRepository = Array.Find(LogManager.GetAllRepositories(), r => r.Name == loggerName);
+				hierarchy = (Hierarchy)(existingRepository ?? LogManager.CreateRepository(loggerName, typeof(Hierarchy)));
 			}
 
 			_conversionPattern = @"%date  [%-5level] [Thread: %thread] (%class.%method) - %message%newline";
@@ -156,9 +157,10 @@ namespace CytaLin.Logger
 			};
 
 
-			// Rolling options are set before ActivateOptions; PreserveLogFileNameExtension and
-			// LockingModel are assigned after it, so whether they take effect on the file already
-			// opened depends on log4net.
+			// Rolling options and LockingModel are set before ActivateOptions;
+			// PreserveLogFileNameExtension is assigned after it, so whether it takes effect on the
+			// file already opened depends on log4net.
+			_rollingFileAppender.LockingModel = _lockingModel;
 			_rollingFileAppender.MaxSizeRollBackups = _numberOfBackups;
 			_rollingFileAppender.MaximumFileSize = _logFileSize;
 			_rollingFileAppender.RollingStyle = RollingFileAppender.RollingMode.Size;
@@ -166,8 +168,6 @@ namespace CytaLin.Logger
 			_rollingFileAppender.ActivateOptions();
 
 			_rollingFileAppender.PreserveLogFileNameExtension = true; // By default, Log4net overwrite frameworkLog.log file name to frameworkLog.log.1.log
-
-			_rollingFileAppender.LockingModel = _lockingModel;
 
 			// create trace logger
 			_traceAppender = new TraceAppender
