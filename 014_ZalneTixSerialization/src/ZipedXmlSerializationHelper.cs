@@ -21,10 +21,10 @@ namespace ZalneTix.Serialization
                 {
                     using (var outstream = new ZipOutputStream(buffer))
                     {
-                        // FileMode.Create truncates an existing archive, so any other entries in
-                        // it are lost.
+                        // An existing archive is truncated just before the copy, so any other
+                        // entries in it are lost.
                         using (var fstream = new FileStream(
-                            zip, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                            zip, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
                         {
                             // A null password leaves the entry unencrypted.
                             if (password != null)
@@ -46,6 +46,7 @@ namespace ZalneTix.Serialization
                             // so the file gets the whole finished archive; Finish must run before
                             // this or the central directory is missing.
                             buffer.Seek(0, SeekOrigin.Begin);
+                            fstream.SetLength(0);
                             buffer.CopyTo(fstream);
                             
                             fstream.Close();
