@@ -36,8 +36,8 @@ namespace DrabeRex.Model.Helper
             {
                 // If opening succeeds another holder exists; the handle is closed at once since
                 // only its existence matters.
-                _mutex = Mutex.OpenExisting(_localUploadMutex);
-                _mutex.Dispose();
+                Mutex existing = Mutex.OpenExisting(_localUploadMutex);
+                existing.Dispose();
             }
             catch (System.Exception)
             {
@@ -63,6 +63,7 @@ namespace DrabeRex.Model.Helper
                 _mutex.ReleaseMutex();
                 _mutex.Dispose();
                 _mutex = null;
+                _acquired = false;
             }
         }
     }
