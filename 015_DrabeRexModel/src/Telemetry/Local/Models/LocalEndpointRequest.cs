@@ -89,10 +89,9 @@ namespace DrabeRex.Model.Telemetry.Local.Models
             // are skipped as if absent.
             var hash = 13;
             if (!string.IsNullOrWhiteSpace(Route)) hash = (hash * 7) + Route.GetHashCode();
-            if (!string.IsNullOrWhiteSpace(AccessToken)) hash = (hash * 7) + AccessToken.GetHashCode();
-            // Dictionary.GetHashCode is reference-based, so two requests with equal contents but
-            // different dictionaries usually hash differently.
-            if (Values != null) hash = (hash * 7) + Values.GetHashCode();
+            // The access token is left out, matching Equals; values are hashed by content,
+            // independent of insertion order.
+            if (Values != null) hash = (hash * 7) + Values.Aggregate(0, (h, kv) => h ^ ((kv.Key.GetHashCode() * 31) + (kv.Value?.GetHashCode() ?? 0)));
 
             return hash;
         }
