@@ -165,8 +165,7 @@ namespace DrabeRex.Model.Telemetry.Model
             var telemetry = obj as TelemetryEventDataPoint;
             if (telemetry == null) return false;
 
-            // Value equality uses a 0.001 tolerance, but AppPurpose is left out of this
-            // comparison.
+            // Value equality uses a 0.001 tolerance.
             return TelemetryType == telemetry.TelemetryType &&
                    string.Equals(EventCategory, telemetry.EventCategory) &&
                    string.Equals(EventAction, telemetry.EventAction) &&
@@ -176,6 +175,7 @@ namespace DrabeRex.Model.Telemetry.Model
                    string.Equals(EventDate, telemetry.EventDate) &&
                    string.Equals(AppVersion, telemetry.AppVersion) &&
                    string.Equals(AppPromoTag, telemetry.AppPromoTag) &&
+                   string.Equals(AppPurpose, telemetry.AppPurpose) &&
                    string.Equals(UserId, telemetry.UserId) &&
                    EventNonInteraction == telemetry.EventNonInteraction;
         }
@@ -198,7 +198,6 @@ namespace DrabeRex.Model.Telemetry.Model
             hash = (hash * 397) ^ (EventDate?.GetHashCode() ?? 0);
             hash = (hash * 397) ^ (AppVersion?.GetHashCode() ?? 0);
             hash = (hash * 397) ^ (AppPromoTag?.GetHashCode() ?? 0);
-            // AppPurpose is in the hash but not in Equals.
             hash = (hash * 397) ^ (AppPurpose?.GetHashCode() ?? 0);
             hash = (hash * 397) ^ (UserId?.GetHashCode() ?? 0);
             hash = (hash * 397) ^ EventNonInteraction.GetHashCode();
