@@ -13,7 +13,7 @@ namespace NordaZa.DynamicAssembly
 
     public Assembly LoadAssembly(string assemblyDirectory, string assemblyFilename)
     {
-      return AppDomain.CurrentDomain.Load(assemblyFilename);
+      return Assembly.LoadFrom(System.IO.Path.Combine(assemblyDirectory, assemblyFilename));
     }
 
     #endregion
