@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using NordaZa.UpdateRoutines.Plugin.Base.Configuration;
 using NordaZa.Update;
 using Alnetor.Launcher.Update.Configuration;
@@ -38,7 +39,7 @@ namespace NordaZa
       {
         FileName = configuration.ExecutablePath,
 
-        Arguments = args.Length > 0 ? args.Aggregate((current, s) => current + " " + s) : ""
+        Arguments = args.Length > 0 ? args.Select(QuoteArgument).Aggregate((current, s) => current + " " + s) : ""
       });
     }
 
@@ -98,6 +99,31 @@ namespace NordaZa
       {
         configuration.LauncherFolder = configuration.LauncherFolder.Replace("{NordaZaPath}", GetNordaZaPath());
       }
+    }
+
+    private static string QuoteArgument(string arg)
+    {
+      if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '\n', '\v', '"' }) < 0)
+        return arg;
+
+      var result = new StringBuilder("\"");
+      var backslashes = 0;
+      foreach (var c in arg)
+      {
+        if (c == '\\')
+        {
+          backslashes++;
+          continue;
+        }
+
+        result.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
+        backslashes = 0;
+        result.Append(c);
+      }
+
+      result.Append('\\', backslashes * 2);
+      result.Append('"');
+      return result.ToString();
     }
 
     private static string GetNordaZaPath()
