@@ -134,11 +134,13 @@ namespace NorlaVex.AlternativeScanner
                             // Children come before their folder, so the folder's id is set before
                             // any child is yielded, and ParentId points to an entry that arrives
                             // later.
-                            foreach (var child in FindAllFilesInInternal(Path.Combine(directory, findData.cFileName) + Path.DirectorySeparatorChar))
+                            var subDirectory = Path.Combine(directory, findData.cFileName) + Path.DirectorySeparatorChar;
+                            foreach (var child in FindAllFilesInInternal(subDirectory))
                             {
-                                // Overwrites whatever ParentId a deeper call set, so each entry
-                                // ends up with its direct folder.
-                                child.ParentId = parent.Id;
+                                // Only entries listed directly in this folder get its id, so a
+                                // ParentId set by a deeper call is kept.
+                                if (child.Path == subDirectory)
+                                    child.ParentId = parent.Id;
                                 yield return child;
                             }
 
