@@ -339,10 +339,10 @@ namespace NorlaVex
         public List<FileEntry> Scan(string drive, string pathFilter)
         {
             drive = NormaliseDrive(drive);
-            // A filter without the drive prefix is made absolute, so "Users" becomes
-            // "c:Users"-style text joined to the letter. The comparison is case-sensitive against
-            // FullPath.
-            pathFilter = !pathFilter.StartsWith(drive + Path.VolumeSeparatorChar) ? drive + Path.VolumeSeparatorChar + pathFilter : pathFilter;
+            // A filter without the drive prefix is made absolute, so "Users" or "\Users" becomes
+            // "c:\Users". A drive prefix in either case is given the normalised letter. The
+            // comparison is case-sensitive against FullPath.
+            pathFilter = !pathFilter.StartsWith(drive + Path.VolumeSeparatorChar, StringComparison.OrdinalIgnoreCase) ? drive + Path.VolumeSeparatorChar + Path.DirectorySeparatorChar + pathFilter.TrimStart(Path.DirectorySeparatorChar) : drive + pathFilter.Substring(drive.Length);
             return Scan(drive).FindAll(entry => entry.FullPath.StartsWith(pathFilter));
         }
 
