@@ -337,7 +337,7 @@ namespace MinoDor
                                 switch (e.UpdateDownloadState)
                                 {
                                     case UpdateDownloadState.Finished:
-                                        UpdateDownloaded(result.Result);
+                                        Dispatcher.Invoke(() => UpdateDownloaded(result.Result));
                                         break;
                                 }
                             }
@@ -346,7 +346,7 @@ namespace MinoDor
                     else
                     {
                         // show dialog to user and send to website on accept
-                        ManualUpdateAvailable(result.Result);
+                        Dispatcher.Invoke(() => ManualUpdateAvailable(result.Result));
                     }
                 }
             });
