@@ -21,6 +21,8 @@ namespace MinoDor.Model.AbApi
 
         private string _version;
 
+        private bool _unzipFailed;
+
         public override void Prepare()
         {
             var data = Data.Data;
@@ -97,6 +99,8 @@ namespace MinoDor.Model.AbApi
 
                         UnzipFile(sender.DownloadData);
 
+                        if (_unzipFailed) break;
+
                         UpdateMessageHelper.ShowUpdateAvailable(_appName, null, Logger);
                         Logger?.Info($"Successfully downloaded file for {_appName} {_version}. File: {sender.DownloadData?.FileName}");
                         break;
@@ -115,6 +119,7 @@ namespace MinoDor.Model.AbApi
 
         private void UnzipFile(DownloadItemData itemData)
         {
+            _unzipFailed = false;
             if (!itemData.FileName.EndsWith(".zip")) return;
             CleanDownloadDirectory(itemData);
 
@@ -145,12 +150,14 @@ namespace MinoDor.Model.AbApi
                         Logger?.Error($"Error while extracting update file. Message: {ioException.Message}");
                         
                         canDelete = false;
+                        _unzipFailed = true;
                     }
                 }
 
                 if (!ValidateUnpackedZip(itemData))
                 {
                     Logger?.Error($"Invalid extraction of download: {itemData.FileName}");
+                    _unzipFailed = true;
                     CleanDownloadDirectory(itemData);
                 }
 
@@ -159,6 +166,7 @@ namespace MinoDor.Model.AbApi
             catch (InvalidDataException ex)
             {
                 Logger?.Error($"Could not unzip {itemData.FileDestination}");
+                _unzipFailed = true;
                 Logger?.Error(ex);
             }
             
