@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -330,7 +331,7 @@ namespace MinoDor.ViewModel.ViewModels.Settings
                   {
                      string titleArg = "";
                      if (!String.IsNullOrEmpty(AppInformation.Title)) titleArg = " -title=\"" + AppInformation.Title.Replace("\"", "\\\"") + "\"";
-                     if (!String.IsNullOrEmpty(LanguageViewModel.CurrentLanguage.FilePath) && File.Exists(LanguageViewModel.CurrentLanguage.FilePath))
+                     if (!String.IsNullOrEmpty(LanguageViewModel?.CurrentLanguage.FilePath) && File.Exists(LanguageViewModel.CurrentLanguage.FilePath))
                         Process.Start(ApplicationPathHelper.GetTranslatorPath(), "\"" + LanguageViewModel.CurrentLanguage.FilePath + "\"" + titleArg);
                      else if (!String.IsNullOrEmpty(ApplicationPathHelper.GetLanguageFolderPath()) && Directory.Exists(ApplicationPathHelper.GetLanguageFolderPath()))
                      {
@@ -388,7 +389,7 @@ namespace MinoDor.ViewModel.ViewModels.Settings
                   }
                   UpdateDownloadText = Application.Current.TryFindResource("MinoDor.UpdateSettings.UpdateCheck.CheckingForUpdate") as string;
 
-                  _eltaNoManager.CheckForUpdateAsync(AppInformation, LanguageViewModel.CurrentLanguage.CultureInfo, isDebug)
+                  _eltaNoManager.CheckForUpdateAsync(AppInformation, LanguageViewModel?.CurrentLanguage.CultureInfo ?? CultureInfo.CurrentUICulture, isDebug)
                      .ContinueWith(result =>
                      {
                         UpdateIsAvailable = result.Result.IsUpdateAvailable;
@@ -397,7 +398,7 @@ namespace MinoDor.ViewModel.ViewModels.Settings
                            UpdateDownloadText = Application.Current.TryFindResource("MinoDor.UpdateSettings.UpdateCheck.UpdateFound") as string;
                            if (result.Result.UpdateType == UpdateType.Direct)
                            {
-                              _eltaNoManager.RetrieveUpdateAsync(AppInformation, LanguageViewModel.CurrentLanguage.CultureInfo, isDebug,
+                              _eltaNoManager.RetrieveUpdateAsync(AppInformation, LanguageViewModel?.CurrentLanguage.CultureInfo ?? CultureInfo.CurrentUICulture, isDebug,
                                  e =>
                                  {
                                     switch (e.UpdateDownloadState)
