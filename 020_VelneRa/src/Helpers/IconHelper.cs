@@ -28,15 +28,15 @@ namespace VelneRa.Helpers
             ImageSource imageIcon = null;
             if (File.Exists(path))
             {
+                var hBitmap = IntPtr.Zero;
                 var icon = DrawIconExtractor.ExtractAssociatedIcon(path);
                 if (icon == null)
                 {
                     // Some execute files not have associated icon, need to do in another way
                     var index = 0;
                     // Index 0 asks for the first icon stored in the file.
-                    var hBitmap = ExtractIcon(Process.GetCurrentProcess().Handle, path, index);
+                    hBitmap = ExtractIcon(Process.GetCurrentProcess().Handle, path, index);
                     icon = DrawIcon.FromHandle(hBitmap);
-                    DestroyIcon(hBitmap);
                 }
 
                 // An empty rect and the default options take the whole icon at its own size.
@@ -46,6 +46,10 @@ namespace VelneRa.Helpers
                     BitmapSizeOptions.FromEmptyOptions());
                 // Disposal comes only after the bitmap source has been built from the handle.
                 icon.Dispose();
+                if (hBitmap != IntPtr.Zero)
+                {
+                    DestroyIcon(hBitmap);
+                }
             }
 
             return imageIcon;
