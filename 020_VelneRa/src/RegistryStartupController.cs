@@ -63,8 +63,8 @@ namespace VelneRa
 
             Result<IAutostartEntry> parsedResult = new Result<IAutostartEntry>();
 
-            // Reads both the active and the deactivated location of every type.
-            foreach (bool autoStart in new[] { true, false })
+            // Reads the active location of every type, and the deactivated one when requested.
+            foreach (bool autoStart in includeDeactivated ? new[] { true, false } : new[] { true })
             {
                 foreach (AutorunType autorunType in RegistryAutoRunTypes)
                 {

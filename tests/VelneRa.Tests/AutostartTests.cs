@@ -47,7 +47,7 @@ namespace VelneRa.Tests
 
             entry.ChangeStatus(Status.Deactivated);
             Assert.Null(Registry.CurrentUser.OpenSubKey(Run).GetValue(_name));
-            Assert.Equal(Status.Deactivated, Find(new RegistryStartupController().GetAutostartEntries()).Status);
+            Assert.Equal(Status.Deactivated, Find(new RegistryStartupController().GetAutostartEntries(true)).Status);
             Assert.Throws<ApplicationException>(() => entry.ChangeStatus(Status.Delayed));
 
             entry.ChangeStatus(Status.Activated);
