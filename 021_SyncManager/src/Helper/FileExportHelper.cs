@@ -107,9 +107,10 @@ namespace SyncManager.Helper
                 }
                 catch (Exception)
                 {
-                    // If the folder listing fails, createNew stays false, so nothing is written,
-                    // yet a path is still returned.
+                    // If the folder listing fails, a new file is written; if that write also
+                    // fails, null is returned.
                     log.Error("Cannot get information about latest logfile creations.");
+                    createNew = true;
                 }
 
                 if (createNew)
