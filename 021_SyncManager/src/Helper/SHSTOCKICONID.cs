@@ -117,7 +117,7 @@ namespace SyncManager.Helper
         public IntPtr hIcon;
         public int iSysIconIndex;
         public int iIcon;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 255)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string szPath;
     }
 }
