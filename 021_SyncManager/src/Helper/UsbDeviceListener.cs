@@ -15,10 +15,10 @@ namespace SyncManager.Helper
     public class UsbDeviceListener : IDisposable
     {
         /// <summary>
-        /// Created once for the lifetime of the listener. Cancelling it is what ends the runner
+        /// Replaced when a start follows a stop. Cancelling it is what ends the runner
         /// loop.
         /// </summary>
-        private readonly CancellationTokenSource CancellationTokenSource = new CancellationTokenSource();
+        private CancellationTokenSource CancellationTokenSource = new CancellationTokenSource();
         private CancellationToken CancellationToken;
         private Thread RunnerThread;
         /// <summary>
@@ -58,6 +58,10 @@ namespace SyncManager.Helper
                     if(this.IntervalInMilliseconds <= 0)
                     {
                         this.IntervalInMilliseconds = 5000;
+                    }
+                    if (CancellationTokenSource.IsCancellationRequested)
+                    {
+                        CancellationTokenSource = new CancellationTokenSource();
                     }
                     CancellationToken = CancellationTokenSource.Token;
                     // A background thread does not keep the process alive when the application
