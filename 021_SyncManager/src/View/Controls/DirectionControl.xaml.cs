@@ -55,8 +55,8 @@ namespace SyncManager.View.Controls
             {
                 // Values that are not a SyncJobVo are ignored here, unlike in LocationIconControl,
                 // which throws.
-                if(!(dependencyPropertyChangedEventArgs.OldValue is SyncJobVo old)) return;
-                old.PropertyChanged -= JobOnPropertyChanged;
+                if(dependencyPropertyChangedEventArgs.OldValue is SyncJobVo old)
+                    old.PropertyChanged -= JobOnPropertyChanged;
             }
             if (dependencyPropertyChangedEventArgs.NewValue != null)
             {
