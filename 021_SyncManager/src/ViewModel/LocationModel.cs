@@ -181,6 +181,7 @@ namespace SyncManager.ViewModel
                 Log.Instance.Error("ConnectLocationToDeviceSynchron: " + ex);
             }
             location.DeviceVo = null;
+            location.IsConnected = false;
         }
 
         private void FileSystemWatcherOnDeleted(object sender, FileSystemEventArgs fileSystemEventArgs)
