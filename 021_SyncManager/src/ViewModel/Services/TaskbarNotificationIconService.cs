@@ -228,7 +228,8 @@ namespace SyncManager.ViewModel.Services
                 // thread.
                 Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
                 {
-                    if (Application.Current.MainWindow.Visibility != Visibility.Visible || Application.Current.MainWindow.WindowState == WindowState.Minimized)
+                    var mainWindow = Application.Current?.MainWindow;
+                    if (mainWindow != null && (mainWindow.Visibility != Visibility.Visible || mainWindow.WindowState == WindowState.Minimized))
                     {
                         _notificationService?.ShowSyncJobError();
                     }
