@@ -108,7 +108,7 @@ public sealed class FsNode : ObservableObject
     {
         // Without a selection model the box reads as unchecked; null from the model means a
         // partially selected directory.
-        get => _selection?.GetState(RelativePath, IsDirectory) ?? false;
+        get => _selection is null ? false : _selection.GetState(RelativePath, IsDirectory);
         set
         {
             if (_selection is null) return;
