@@ -202,8 +202,15 @@ public sealed class FtpConnectionsViewModel : ObservableObject
 
         // The password is fetched here and passed to the diagnostics view model, which keeps it
         // for the whole dialog lifetime.
-        var password = await _connectionService.GetPasswordAsync(SelectedConnection.Id);
-        var diagnosticsVm = _diagnosticsViewModelFactory(SelectedConnection, password);
-        RequestDiagnosticsDialog?.Invoke(diagnosticsVm);
+        try
+        {
+            var password = await _connectionService.GetPasswordAsync(SelectedConnection.Id);
+            var diagnosticsVm = _diagnosticsViewModelFactory(SelectedConnection, password);
+            RequestDiagnosticsDialog?.Invoke(diagnosticsVm);
+        }
+        catch (Exception ex)
+        {
+            System.Windows.MessageBox.Show($"Erro ao testar conexão: {ex.Message}", "Erro", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+        }
     }
 }
