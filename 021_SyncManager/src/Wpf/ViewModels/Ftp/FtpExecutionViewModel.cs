@@ -260,21 +260,6 @@ public sealed class FtpExecutionViewModel : ObservableObject
 
         AddLog("Iniciando execução da tarefa de sincronização...", "INFO");
 
-        // Fetch profile with password
-        var profile = await _connectionService.GetByIdAsync(_task.ConnectionProfileId);
-        // Nothing has been transferred yet, but no history entry is written on this path and the
-        // rate timer keeps running with IsRunning false, so it only returns early on each tick.
-        if (profile == null)
-        {
-            AddLog("Perfil de conexão FTP não encontrado.", "ERROR");
-            HasErrors = true;
-            IsRunning = false;
-            IsCompleted = true;
-            return;
-        }
-
-        var password = await _connectionService.GetPasswordAsync(profile.Id);
-
         // Progress<T> captures the UI synchronization context here, so these callbacks update
         // bound properties on the UI thread.
         var progress = new Progress<FtpTransferProgressInfo>(p =>
@@ -302,9 +287,23 @@ public sealed class FtpExecutionViewModel : ObservableObject
         int successfulCount = 0;
         int failedCount = 0;
         FtpExecutionHistoryEntry? executionResult = null;
+        FtpConnectionProfile? profile = null;
 
         try
         {
+            // Fetch profile with password
+            profile = await _connectionService.GetByIdAsync(_task.ConnectionProfileId);
+            // Nothing has been transferred yet; the finally below still stops the rate timer and
+            // writes a failed history entry.
+            if (profile == null)
+            {
+                AddLog("Perfil de conexão FTP não encontrado.", "ERROR");
+                HasErrors = true;
+                return;
+            }
+
+            var password = await _connectionService.GetPasswordAsync(profile.Id);
+
             executionResult = await _transferEngine.ExecuteTransferAsync(
                 _task, profile, _items, progress, protocolProgress, _cts.Token);
 
@@ -352,7 +351,7 @@ public sealed class FtpExecutionViewModel : ObservableObject
                 {
                     TaskId = _task.Id,
                     TaskName = _task.Name,
-                    ConnectionName = profile.Name,
+                    ConnectionName = profile?.Name ?? string.Empty,
                     ExecutedAt = DateTime.UtcNow - _stopwatch.Elapsed,
                     Duration = _stopwatch.Elapsed,
                     TotalFiles = TotalFilesCount,
