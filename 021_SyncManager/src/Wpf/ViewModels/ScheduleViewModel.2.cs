@@ -193,6 +193,7 @@ public sealed class ScheduleViewModel : ObservableObject
         OnPropertyChanged(nameof(ProfileSummary));
 
         var existing = await _schedules.GetByProfileAsync(profile.Id);
+        if (!ReferenceEquals(_profile, profile)) return;
         _hasSavedSchedule = existing is not null;
         _existing = existing ?? new ScheduleDefinition { ProfileId = profile.Id };
 
