@@ -42,7 +42,7 @@ namespace AlbeLix.Converter
         /// <exception cref="NotImplementedException">If somebody else tries to bind with other destination type.</exception>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (targetType != typeof(Visibility))
+            if (targetType != typeof(bool))
             {
                 throw new NotImplementedException();
             }
