@@ -153,7 +153,7 @@ namespace AlbeLix.Helper
             foreach (var managementObject in managementClass.GetInstances())
             {
                 var user = (string)managementObject["UserName"];
-                if (withoutDomain)
+                if (withoutDomain && user != null)
                 {
                     var users = user.Split('\\');
                     returnValue = users[users.Length - 1];
