@@ -74,6 +74,7 @@ namespace AlbeLix.ViewModels
 
             if (value is INotifyPropertyChanged)
             {
+                (value as INotifyPropertyChanged).PropertyChanged -= OnPropertyChanged;
                 (value as INotifyPropertyChanged).PropertyChanged += OnPropertyChanged;
             }
 
