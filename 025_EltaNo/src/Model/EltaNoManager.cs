@@ -87,7 +87,9 @@ namespace EltaNo.Model
                             }
                             else
                             {
-                                entry.ExtractToFile(GetEntryPath(itemData.FileDirectory, path));
+                                string target = GetEntryPath(itemData.FileDirectory, path);
+                                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                                entry.ExtractToFile(target);
                             }
                         }
                     }
