@@ -520,6 +520,10 @@ namespace EltaNo.Model.Remote
         {
             // A null or empty Data yields null, and that is handled by the caller's null check.
             // Invalid JSON throws instead of returning null.
+            if (remoteEndpointResponse.Data == null)
+            {
+                return null;
+            }
             RemoteDataObject remoteDataObject = JsonConvert.DeserializeObject<RemoteDataObject>(remoteEndpointResponse.Data);
             return remoteDataObject;
         }
