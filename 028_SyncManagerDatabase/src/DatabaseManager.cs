@@ -629,7 +629,7 @@ namespace SyncManager.Database
                 syncLog.Id = Guid.Parse(reader.GetString(0));
                 // Must match the format written by GetDateTimeISO8601. K adds the local UTC
                 // offset, such as +02:00, so values round-trip as local times.
-                syncLog.LastSync = DateTime.ParseExact(reader.GetString(1), "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
+                syncLog.LastSync = GetDateTimeFromTimeISO8601(reader.GetString(1));
                 syncLog.HasError = reader.GetBoolean(2);
                 syncLog.LogItems = GetLogs(Guid.Parse(reader.GetString(0)), conn);
             }
@@ -652,7 +652,7 @@ namespace SyncManager.Database
             while (reader.Read())
             {
                 syncLog.Id = Guid.Parse(reader.GetString(0));
-                syncLog.LastSync = DateTime.ParseExact(reader.GetString(1), "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
+                syncLog.LastSync = GetDateTimeFromTimeISO8601(reader.GetString(1));
                 syncLog.HasError = reader.GetBoolean(2);
                 syncLog.LogItems = GetLogs(syncLog, count, page, conn);
             }
@@ -675,7 +675,7 @@ namespace SyncManager.Database
                 // FilePath is stored NOT NULL, but a NULL still becomes "" here. The paged GetLogs
                 // below does not do this.
                 item.FilePath = reader.IsDBNull(2) ? "" : reader.GetString(2); ;
-                item.LastSync = DateTime.ParseExact(reader.GetString(3), "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
+                item.LastSync = GetDateTimeFromTimeISO8601(reader.GetString(3));
                 // A missing target gives "" here but null in the paged GetLogs.
                 item.TargetPath = reader.IsDBNull(4) ? "" : reader.GetString(4);
                 item.SyncAction = GetSyncActionEnum(reader.GetString(5));
@@ -702,7 +702,7 @@ namespace SyncManager.Database
                 LogItem item = new LogItem();
                 item.Id = reader.GetInt32(0);
                 item.FilePath = reader.GetString(2);
-                item.LastSync = DateTime.ParseExact(reader.GetString(3), "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
+                item.LastSync = GetDateTimeFromTimeISO8601(reader.GetString(3));
                 item.TargetPath = reader.IsDBNull(4) ? null : reader.GetString(4);
                 item.SyncAction = GetSyncActionEnum(reader.GetString(5));
                 item.HasError = reader.GetBoolean(6);
@@ -718,15 +718,24 @@ namespace SyncManager.Database
         {
             // ParseExact throws if the key is missing, because GetGeneralInfo then returns an
             // empty string.
-            syncJobCollection.LastChange = DateTime.ParseExact(GetGeneralInfo(GENERAL_INFO_LAST_CHANGED_KEY, conn), "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
+            syncJobCollection.LastChange = GetDateTimeFromTimeISO8601(GetGeneralInfo(GENERAL_INFO_LAST_CHANGED_KEY, conn));
             syncJobCollection.DbVersion = GetGeneralInfo(GENERAL_INFO_VERSION_KEY, conn);
         }
 
         private string GetDateTimeISO8601(DateTime date)
         {
-            // Uses the current culture for the time separator. Readers parse with CurrentCulture,
-            // so both sides must run under the same culture.
-            return date.ToString("yyyy-MM-ddTHH:mm:ssK");
+            // Uses the invariant culture for the calendar and time separator. Readers parse with
+            // InvariantCulture, so stored values do not depend on the running culture.
+            return date.ToString("yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture);
+        }
+
+        private DateTime GetDateTimeFromTimeISO8601(string SqlDateString)
+        {
+            // Rows written before the invariant format carry the time separator of the culture
+            // they were written under, such as "13.45.10" under fi-FI.
+            if (DateTime.TryParseExact(SqlDateString, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+                return date;
+            return DateTime.ParseExact(SqlDateString, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
         }
 
         internal string GetGeneralInfo(string key, SQLiteConnection conn)
