@@ -142,6 +142,34 @@ namespace SyncManager.Database.Tests
         }
 
         [Fact]
+        public void KeepsDatesReadableAndClearableUnderACultureWithAnotherTimeSeparator()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try
+            {
+                var job = NewJob(SyncDirection.LeftToRight);
+                AddItems(job, 103, i => _now.AddMonths(-5).AddMinutes(-i));
+                _db.AddOrUpdateSyncLog(job);
+                _db.ClearLogsOlderThan3Month(job.SyncLog);
+                Assert.Equal(100, _db.GetSyncLog(job.SyncLog).LogItems.Count);
+
+                // A row written before, in the format of the culture, stays readable.
+                using (var conn = new SQLiteConnection($"Data Source={DbFile};Version=3;"))
+                using (var cmd = new SQLiteCommand("UPDATE SyncLog SET lastSync=@time", conn.OpenAndReturn()))
+                {
+                    cmd.Parameters.AddWithValue("@time", _now.ToString("yyyy-MM-ddTHH:mm:ssK"));
+                    cmd.ExecuteNonQuery();
+                }
+                Assert.Equal(_now, _db.GetSyncLog(job.SyncLog).LastSync);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void UpgradesADatabaseWithoutStopJobOnError()
         {
             _db.AddOrUpdateSyncJob(NewJob(SyncDirection.RightToLeft));
