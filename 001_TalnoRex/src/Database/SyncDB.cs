@@ -1856,12 +1856,16 @@ namespace TalnoRex.Database
         /// </summary>
         private string GetDateTimeISO8601(DateTime date)
         {
-            return date.ToString("yyyy-MM-ddTHH:mm:ssK");
+            return date.ToString("yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture);
         }
 
         private DateTime GetDateTimeFromTimeISO8601(string SqlDateString)
         {
-            // ParseExact rejects any text that does not match the write pattern exactly.
+            // ParseExact rejects any text that does not match the write pattern exactly. Rows
+            // written before the invariant format carry the time separator of the culture they
+            // were written under, such as "13.45.10" under fi-FI.
+            if (DateTime.TryParseExact(SqlDateString, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+                return date;
             return DateTime.ParseExact(SqlDateString, "yyyy-MM-ddTHH:mm:ssK", CultureInfo.CurrentCulture);
         }
 
