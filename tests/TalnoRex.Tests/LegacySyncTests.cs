@@ -129,5 +129,14 @@ namespace TalnoRex.Tests
             Assert.Equal("m", Read(L, "m2.txt"));
             Assert.Null(Read(L, "m.txt"));
         }
+
+        [Fact]
+        public void DirectoryHash_StaysWhenAFileIsOnlyRead()
+        {
+            Write(L, "a.txt", "a", 10);
+            var hash = TalnoRex.Database.DBDirectoryInfo.GetDirectoryHash(new ZetaLongPaths.ZlpDirectoryInfo(L));
+            File.SetLastAccessTime(Path.Combine(L, "a.txt"), DateTime.Now.AddDays(1));
+            Assert.Equal(hash, TalnoRex.Database.DBDirectoryInfo.GetDirectoryHash(new ZetaLongPaths.ZlpDirectoryInfo(L)));
+        }
     }
 }
