@@ -278,7 +278,7 @@ namespace PritaNix.Controls.Panels
 
         private void ShowContent()
         {
-            if (IsInStartFullPosition())
+            if (IsInStartFullPosition() && _canvas.Children.Count > 0)
             {
                 // The dummy canvases carry the stretched widths so they can be eased. UpdateView
                 // and the layout passes copy them onto the first and last item.
