@@ -78,7 +78,7 @@ namespace PrinoTia.Model.Registration.Remote.Models
         }
 
         /// <summary>
-        /// (overloaded) combines the values Route, AccessToken and Values to produce a hashcode.
+        /// (overloaded) combines the values Route and Values to produce a hashcode.
         /// </summary>
         /// <returns>The calculated hashcode.</returns>
         public override int GetHashCode()
@@ -88,10 +88,8 @@ namespace PrinoTia.Model.Registration.Remote.Models
             int hash = 13;
             if (!string.IsNullOrWhiteSpace(Route))
                 hash = (hash * 7) + Route.GetHashCode();
-            if (!string.IsNullOrWhiteSpace(AccessToken))
-                hash = (hash * 7) + AccessToken.GetHashCode();
             if (Values != null)
-                hash = (hash * 7) + Values.GetHashCode();
+                hash = (hash * 7) + Values.Aggregate(0, (h, kv) => h ^ ((kv.Key.GetHashCode() * 31) + (kv.Value?.GetHashCode() ?? 0)));
             return hash;
         }
     }
