@@ -120,6 +120,7 @@ namespace PrinoTia.Tests
         [InlineData(201, "{\"meta\":{\"status\":true},\"data\":{\"userEmail\":\"c@example.com\"}}", ActivationLinkStatus.Created)]
         [InlineData(403, "{\"meta\":{\"status\":false,\"error\":{\"code\":0,\"customerMessage\":\"x\"}}}", ActivationLinkStatus.InvalidAccessToken)]
         [InlineData(500, "", ActivationLinkStatus.ServerError)]
+        [InlineData(502, "", ActivationLinkStatus.ServerError)]
         public async Task ActivationLinkAnswerIsReported(int code, string body, ActivationLinkStatus expected)
         {
             using (var server = new Server(code, body))
