@@ -102,6 +102,15 @@ namespace CytaLin.Tests
         }
 
         [Fact]
+        public void StartsAgainWithTheSameNamedLoggerAfterShutdown()
+        {
+            new Log(null, "1.2.3", CytaLinLevel.Info, LogFile, loggerName: "Named", logSystemInformation: false, logAppInformation: false).Shutdown();
+            var log = new Log(null, "1.2.3", CytaLinLevel.Info, LogFile, loggerName: "Named", logSystemInformation: false, logAppInformation: false);
+            Assert.Equal(CytaLinStatus.Initialized, log.Status);
+            log.Shutdown();
+        }
+
+        [Fact]
         public void WritesTheAppInformation()
         {
             var app = new AppInformation { AppName = "SyncManager", Version = 24.01 };
