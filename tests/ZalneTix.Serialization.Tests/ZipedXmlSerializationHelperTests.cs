@@ -35,5 +35,22 @@ namespace ZalneTix.Serialization.Tests
             }
             Assert.Null(ZipedXmlSerializationHelper.DeserializeFromFileInZip(typeof(Data), "reg.xml", zip, password));
         }
+
+        [Fact]
+        public void AFailedSaveKeepsTheArchive()
+        {
+            var zip = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                Assert.True(ZipedXmlSerializationHelper.SerializeToFileInZip(new Data { Email = "a@b.de" }, "reg.xml", zip));
+                Assert.False(ZipedXmlSerializationHelper.SerializeToFileInZip(null, "reg.xml", zip));
+
+                Assert.Equal("a@b.de", ((Data)ZipedXmlSerializationHelper.DeserializeFromFileInZip(typeof(Data), "reg.xml", zip)).Email);
+            }
+            finally
+            {
+                File.Delete(zip);
+            }
+        }
     }
 }
