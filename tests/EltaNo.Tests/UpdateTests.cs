@@ -80,6 +80,27 @@ namespace EltaNo.Tests
         }
 
         [Fact]
+        public async Task UpdateWithFilesInSubfoldersIsUnpacked()
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("bin/SyncManager.dll").Open())) writer.Write("new library");
+            TestServer server = null;
+            server = new TestServer(r => r.Url.AbsolutePath == "/files/update.zip"
+                ? (200, zip.ToArray(), null)
+                : TestServer.Text(200, Updates(Update(47, "DownloadUpdate", server.Url + "/files/update.zip"))));
+            using (server)
+            {
+                var finished = new TaskCompletionSource<UpdateDownloadEventData>();
+                await CreateManager(server).RetrieveUpdateAsync(_app, English, false, e => { if (e.UpdateDownloadState != UpdateDownloadState.Downloading) finished.TrySetResult(e); });
+
+                Assert.Equal(UpdateDownloadState.Finished, (await WithTimeout(finished.Task)).UpdateDownloadState);
+                Assert.Equal("new library", File.ReadAllText(Path.Combine(_directory, "bin", "SyncManager.dll")));
+                Assert.False(File.Exists(Path.Combine(_directory, "setup.zip")));
+            }
+        }
+
+        [Fact]
         public async Task ServerErrorsAreReported()
         {
             TestServer server = null;
