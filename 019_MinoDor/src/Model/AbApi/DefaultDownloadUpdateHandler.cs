@@ -141,7 +141,9 @@ namespace MinoDor.Model.AbApi
                             }
                             else
                             {
-                                entry.ExtractToFile(GetEntryPath(itemData.FileDirectory, fullname));
+                                var target = GetEntryPath(itemData.FileDirectory, fullname);
+                                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                                entry.ExtractToFile(target);
                             }
                         }
                     }
