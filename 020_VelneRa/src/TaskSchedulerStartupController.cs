@@ -34,7 +34,7 @@ namespace VelneRa
             {
                 if (taskService?.RootFolder != null)
                 {
-                    result = LoadTasksFromFolderRecursive(taskService.RootFolder);
+                    result = LoadTasksFromFolderRecursive(taskService.RootFolder, includeDeactivated);
                 }
             }
 
@@ -54,7 +54,7 @@ namespace VelneRa
             {
                 if (taskService?.RootFolder != null)
                 {
-                    result = LoadTasksFromFolderRecursive(taskService.RootFolder, containingString);
+                    result = LoadTasksFromFolderRecursive(taskService.RootFolder, includeDeactivated, containingString);
                 }
             }
             return result;
@@ -87,7 +87,7 @@ namespace VelneRa
         /// Reads one folder, then recurses into its subfolders. A failing task is skipped. An error
         /// on the folder itself goes into Errors along with the items gathered before it.
         /// </summary>
-        private static Result<IAutostartEntry> LoadTasksFromFolderRecursive(TaskFolder folder, string containingString = null)
+        private static Result<IAutostartEntry> LoadTasksFromFolderRecursive(TaskFolder folder, bool includeDeactivated, string containingString = null)
         {
             Result<IAutostartEntry> result = new Result<IAutostartEntry>();
             try
@@ -201,6 +201,10 @@ namespace VelneRa
                             // Enabled only when both the task itself and at least one of its
                             // triggers are enabled.
                             executableEnabled = executableEnabled && tastschedulerEnabled;
+                            if (!executableEnabled && !includeDeactivated)
+                            {
+                                continue;
+                            }
 
                             // find the first action that is a exec action.
                             if (actions != null && actions.Count > 0)
@@ -254,7 +258,7 @@ namespace VelneRa
                     {
                         // Items and errors from each subfolder are merged into this folder's
                         // result.
-                        Result<IAutostartEntry> subResult = LoadTasksFromFolderRecursive(subfolder, containingString);
+                        Result<IAutostartEntry> subResult = LoadTasksFromFolderRecursive(subfolder, includeDeactivated, containingString);
                         if (subResult.HasItems)
                         {
                             result.Items.AddRange(subResult.Items);
