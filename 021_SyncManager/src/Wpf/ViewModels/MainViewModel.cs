@@ -927,7 +927,7 @@ public sealed class MainViewModel : ObservableObject
         }
     }
 
-    // ---------- Phase 4 screens ----------
+    // ---------- Plan screen ----------
 
     /// <summary>Plan preview / editing screen (Visualizar plano). Non-null while <see cref="CurrentScreen"/> is <see cref="AppScreen.Plan"/>.</summary>
     public PlanPreviewViewModel? Plan

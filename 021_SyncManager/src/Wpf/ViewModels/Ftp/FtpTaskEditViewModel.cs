@@ -187,7 +187,7 @@ public sealed class FtpTaskEditViewModel : ObservableObject
         set => SetProperty(ref _task, value);
     }
 
-    // ---------- Campos D2 (delegam ao model; ReviewSections deriva deles) ----------
+    // ---------- Campos (delegam ao model; ReviewSections deriva deles) ----------
     public string Name
     {
         get => _task.Name;
