@@ -7,12 +7,12 @@ using System.Windows.Media;
 
 namespace SyncManager.Wpf.Controls;
 
-// Campo de pasta: texto + "Procurar…" + zona de arrastar e soltar real
-// (spec §12.4, §13.4). Qualquer arquivo vale — solta-se em qualquer lugar do card;
-// o que importa é o caminho da *pasta* (spec §12.4).
+// Campo de pasta: texto + "Procurar…" + zona de arrastar e soltar real.
+// Qualquer arquivo vale — solta-se em qualquer lugar do card;
+// o que importa é o caminho da *pasta*.
 // Costura WPF pura: NUNCA lê o sistema de arquivos
 // para decidir o estado visual — quem decide se o caminho é válido é a camada
-// Application, por DropCommand (spec §13.4.3).
+// Application, por DropCommand.
 public partial class FolderSelector : UserControl
 {
     public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(
@@ -84,8 +84,7 @@ public partial class FolderSelector : UserControl
     }
 
     // Estado visual da zona — expõe para consumo opcional; é derivado dos
-    // argumentos do evento PreviewDragOver, nunca de leitura de disco
-    // (spec §13.4.3).
+    // argumentos do evento PreviewDragOver, nunca de leitura de disco.
     public DropState State { get; private set; } = DropState.Normal;
 
     private static bool HasFiles(IDataObject data) => data.GetDataPresent(DataFormats.FileDrop);
@@ -127,8 +126,8 @@ public partial class FolderSelector : UserControl
     // Converte o caminho solto em "o que importa": a pasta. Arquivo vira a
     // pasta que o contém; pasta fica como está; caminho inexistente vira o
     // próprio caminho, ou a pasta que o conteria se parece um arquivo.
-    // Extraído de OnDrop para ser testável sem DataObject/DragEventArgs
-    // (spec §11.2, critério 3). Quem decide se o caminho é válido é a camada
+    // Extraído de OnDrop para ser testável sem DataObject/DragEventArgs.
+    // Quem decide se o caminho é válido é a camada
     // Application, por DropCommand.
     public string? Accept(System.Collections.Generic.IEnumerable<string> paths)
     {

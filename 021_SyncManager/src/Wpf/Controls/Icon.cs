@@ -4,7 +4,7 @@ using System.Windows.Shapes;
 
 namespace SyncManager.Wpf.Controls;
 
-// Ícone vetorial via attached property (spec §12.4) — Path puro, sem bitmaps.
+// Ícone vetorial via attached property — Path puro, sem bitmaps.
 // Key aponta para um recurso Geometry por referência dinâmica: a troca de tema
 // re-resolve o Data do Path sozinha, sem re-setar esta propriedade.
 public static class Icon
@@ -19,8 +19,7 @@ public static class Icon
         "Size", typeof(double), typeof(Icon), new PropertyMetadata(18d));
 
     // Carrega o Data geometry do tema ativo. KeyProperty é a via dinâmica:
-    // a troca de tema não re-seta Data diretamente — só re-resolve a chave
-    // (spec §13.7, decisão (1)).
+    // a troca de tema não re-seta Data diretamente — só re-resolve a chave.
     public static readonly DependencyProperty KeyProperty = DependencyProperty.RegisterAttached(
         "Key", typeof(string), typeof(Icon),
         new PropertyMetadata(null, OnKeyChanged));

@@ -6,8 +6,8 @@ using System.Windows.Shapes;
 
 namespace SyncManager.Wpf.Controls;
 
-// Card de totais usado na Etapa 5 (Alterações planejadas)
-// (spec §13.10.4). Apresentação pura, sem dependência de
+// Card de totais usado na Etapa 5 (Alterações planejadas).
+// Apresentação pura, sem dependência de
 // tema concreto. Quando recebe um Command (por exemplo, abrir o filtro
 // correspondente) vira botão acessível por
 // teclado; sem Command segue só informativo.

@@ -8,8 +8,7 @@ namespace SyncManager.Wpf.Controls;
 /// <summary>
 /// Chrome único do wizard operacional completo (sidebar de etapas + conteúdo +
 /// rodapé fixo) — compartilhado por TODOS os wizards do produto (FTP e
-/// Automação), um único controle parametrizado, não um estilo por tela (spec
-/// §13.10.1).
+/// Automação), um único controle parametrizado, não um estilo por tela.
 /// </summary>
 public class WizardFrame : Control
 {

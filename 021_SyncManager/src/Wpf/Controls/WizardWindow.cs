@@ -10,14 +10,14 @@ namespace SyncManager.Wpf.Controls;
 /// como a MESMA janela do shell (mesma posição, mesmo tamanho, mesmo estado
 /// maximizado): ocupa a posição e o tamanho da <see cref="Window.Owner"/>,
 /// ocupa a área de trabalho quando a dona estiver maximizada, e dá foco inicial
-/// ao primeiro elemento da própria janela (spec §13.10.7).
+/// ao primeiro elemento da própria janela.
 /// </summary>
 public static class WizardWindow
 {
     /// <summary>
     /// <paramref name="cancel"/> representa o botão Cancelar VISÍVEL da tela —
     /// não um botão Cancelar virtual: o Escape dispara o mesmo caminho do
-    /// botão Cancelar visível (spec §13.10.3/§13.10.7).
+    /// botão Cancelar visível.
     /// </summary>
     public static void Attach(Window window, Action cancel)
     {

@@ -17,7 +17,7 @@ public enum DeleteChoice
 // Dados mostrados pelo diálogo de exclusão.
 public sealed record DeleteChoiceRequest(int SelectedCount, bool HasSourceItems, bool HasTargetItems, string StrategyText, string FirstPath);
 
-// Diálogos do aplicativo (spec §12.4).
+// Diálogos do aplicativo.
 public interface IDialogService
 {
     // Retorna o caminho escolhido, ou null se cancelou.

@@ -1,6 +1,6 @@
 namespace SyncManager.Wpf.ViewModels;
 
-// As 12 telas do menu lateral (spec §12.2).
+// As 12 telas do menu lateral.
 public enum AppScreen
 {
     /// <summary>
