@@ -1190,9 +1190,9 @@ public sealed class FtpTaskEditViewModel : ObservableObject
                 // example, 120 selected files with 15 matching patterns give 105 included and 15
                 // ignored.
                 var all = FtpComparisonEngine.ScanLocalFiles(root, inc, exc, PathFilter.Empty);
-                var all2 = Infrastructure.Ftp.FtpFrameworkPresetHelper.ResolveAllExclusions(patterns, preset, root);
-                var filter = all2.Count > 0
-                    ? new PathFilter(all2, null, false, true)
+                var effectiveExclusions = Infrastructure.Ftp.FtpFrameworkPresetHelper.ResolveAllExclusions(patterns, preset, root);
+                var filter = effectiveExclusions.Count > 0
+                    ? new PathFilter(effectiveExclusions, null, false, true)
                     : PathFilter.Empty;
                 var kept = FtpComparisonEngine.ScanLocalFiles(root, inc, exc, filter);
                 // The listing is capped at 300 lines sorted case-insensitively; with 450 kept
