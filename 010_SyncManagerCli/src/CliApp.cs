@@ -72,14 +72,14 @@ Códigos de saída:
             {
                 await _err.WriteLineAsync(ex.Message).ConfigureAwait(false);
                 await _err.WriteLineAsync("Use \"help\" para ver as opções.").ConfigureAwait(false);
-                return 2;
+                return (int)ExitCode.Error;
             }
 
             switch (options.Command)
             {
                 case "help":
                     await _out.WriteLineAsync(Usage).ConfigureAwait(false);
-                    return 0;
+                    return (int)ExitCode.Success;
                 case "list":
                     return await ListAsync(ct).ConfigureAwait(false);
                 case "run":
@@ -87,7 +87,7 @@ Códigos de saída:
                 default:
                     await _err.WriteLineAsync("Comando desconhecido: " + options.Command).ConfigureAwait(false);
                     await _err.WriteLineAsync(Usage).ConfigureAwait(false);
-                    return 2;
+                    return (int)ExitCode.Error;
             }
         }
 
@@ -165,7 +165,7 @@ Códigos de saída:
             if (profiles.Count == 0)
             {
                 await _out.WriteLineAsync("Nenhum perfil salvo.").ConfigureAwait(false);
-                return 0;
+                return (int)ExitCode.Success;
             }
 
             foreach (var p in profiles)
@@ -177,7 +177,7 @@ Códigos de saída:
                     .ConfigureAwait(false);
             }
 
-            return 0;
+            return (int)ExitCode.Success;
         }
 
         private async Task<int> RunProfileAsync(Options o, CancellationToken ct)
@@ -193,7 +193,7 @@ Códigos de saída:
             if (string.IsNullOrWhiteSpace(o.Profile))
             {
                 await _err.WriteLineAsync("Informe o perfil: run --profile <id|nome>").ConfigureAwait(false);
-                return 2;
+                return (int)ExitCode.Error;
             }
 
             // The lookup happens after settings load, so a missing profile still costs a settings
@@ -206,7 +206,7 @@ Códigos de saída:
                 {
                     await _err.WriteLineAsync("Perfil não encontrado: " + o.Profile).ConfigureAwait(false);
                 }
-                return 4;
+                return (int)ExitCode.ProfileNotFound;
             }
 
             if (!o.Silent)
@@ -225,7 +225,7 @@ Códigos de saída:
             catch (OperationCanceledException)
             {
                 log.Warning("CLI RUN", "Cancelado");
-                return 6;
+                return (int)ExitCode.Cancelled;
             }
             finally
             {
@@ -275,7 +275,7 @@ Códigos de saída:
                     }
                     await _out.WriteLineAsync("(dry-run: nenhum arquivo foi alterado)").ConfigureAwait(false);
                 }
-                return 0;
+                return (int)ExitCode.Success;
             }
 
             // A blocked plan is refused before the mass-delete check, so --allow-mass-delete
@@ -305,7 +305,7 @@ Códigos de saída:
                 {
                     await _err.WriteLineAsync(ex.Message).ConfigureAwait(false);
                 }
-                return 5;
+                return (int)ExitCode.AlreadyRunning;
             }
 
             if (!o.Silent)
@@ -338,7 +338,7 @@ Códigos de saída:
                 SafeNotify(profile.Name + ": FALHOU", message, NotificationLevel.Error, log);
             }
 
-            return 2;
+            return (int)ExitCode.Error;
         }
 
         /// <summary>

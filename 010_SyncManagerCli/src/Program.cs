@@ -27,7 +27,7 @@ namespace SyncManager.Cli
                 if (i + 1 >= args.Length)
                 {
                     await Console.Error.WriteLineAsync("--db exige um caminho.").ConfigureAwait(false);
-                    return 2;
+                    return (int)ExitCode.Error;
                 }
                 databasePath = Path.GetFullPath(args[i + 1]);
             }
@@ -49,12 +49,12 @@ namespace SyncManager.Cli
             }
             catch (OperationCanceledException)
             {
-                return 6;
+                return (int)ExitCode.Cancelled;
             }
             catch (Exception ex)
             {
                 await Console.Error.WriteLineAsync("Erro inesperado: " + ex.Message).ConfigureAwait(false);
-                return 2;
+                return (int)ExitCode.Error;
             }
         }
     }
