@@ -144,6 +144,6 @@ public partial class SummaryCard : UserControl
             return;
         }
         IconPath.Visibility = Visibility.Visible;
-        ((FrameworkElement)IconPath).SetResourceReference(Path.DataProperty, key);
+        IconPath.SetResourceReference(Path.DataProperty, key);
     }
 }

@@ -122,7 +122,7 @@ public sealed class HistoryViewModel : ObservableObject
         {
             var brush = i.Outcome switch
             {
-                "Failed" => (Brush)Presentation.Red,
+                "Failed" => Presentation.Red,
                 "Warning" => Presentation.Orange,
                 "Cancelled" => Presentation.Gray,
                 _ => Presentation.Dark
