@@ -419,8 +419,7 @@ namespace SyncManager.Database
                                 t.CommandText = "select last_insert_rowid()";
                                 // ExecuteScalar returns the rowid as a long, which matches the
                                 // INTEGER primary key.
-                                long LastRowID = (long)t.ExecuteScalar();
-                                item.Id = LastRowID;
+                                item.Id = (long)t.ExecuteScalar();
                             }
                         }
                         else //update in db
