@@ -739,10 +739,10 @@ namespace SyncManager.Database
 
         internal string GetGeneralInfo(string key, SQLiteConnection conn)
         {
-            SQLiteCommand cmdGetSyncJobCollection = conn.CreateCommand();
-            cmdGetSyncJobCollection.CommandText = "SELECT key,value FROM GeneralInfo where key = @key";
-            cmdGetSyncJobCollection.Parameters.AddWithValue("@key", key);
-            var reader = cmdGetSyncJobCollection.ExecuteReader();
+            SQLiteCommand cmd = conn.CreateCommand();
+            cmd.CommandText = "SELECT key,value FROM GeneralInfo where key = @key";
+            cmd.Parameters.AddWithValue("@key", key);
+            var reader = cmd.ExecuteReader();
             // A missing key yields an empty string. With duplicate rows, the last one read wins.
             string result = string.Empty;
             while (reader.Read())
@@ -750,7 +750,7 @@ namespace SyncManager.Database
                 result = reader.GetString(1);
             }
             reader.Close();
-            cmdGetSyncJobCollection.Dispose();
+            cmd.Dispose();
             return result;
         }
 
