@@ -118,7 +118,7 @@ namespace TalnoRex.Helpers
               
                 // Cancellation is rethrown unchanged. Any other read error is logged to the
                 // console and rethrown.
-                return HashBytesToString5(ComputeHashBLAKE2(fileReader, cancellationToken));
+                return HashBytesToHexString(ComputeHashBLAKE2(fileReader, cancellationToken));
             }
             catch (OperationCanceledException)
             {
@@ -142,7 +142,7 @@ namespace TalnoRex.Helpers
         {
             try
             {
-                return HashBytesToString5(Blake2s.ComputeHash(20, Encoding.UTF8.GetBytes(data)));
+                return HashBytesToHexString(Blake2s.ComputeHash(20, Encoding.UTF8.GetBytes(data)));
             }
             catch (Exception e)
             {
@@ -171,12 +171,12 @@ namespace TalnoRex.Helpers
                 if (file.Length > HashHelper.tenmb)
                 {
                     using (var hasher = new SHA1CryptoServiceProvider())
-                        hashresult = HashBytesToString5(hasher.ComputeHash(fileReader));
+                        hashresult = HashBytesToHexString(hasher.ComputeHash(fileReader));
                 }
                 else
                 {
                     using (var hasher = new SHA1Managed())
-                        hashresult = HashBytesToString5(hasher.ComputeHash(fileReader));
+                        hashresult = HashBytesToHexString(hasher.ComputeHash(fileReader));
                 }
             }
             catch (Exception e)
@@ -203,12 +203,12 @@ namespace TalnoRex.Helpers
                 if (data.Length > HashHelper.tenmb)
                 {
                     using (var hasher = new SHA1CryptoServiceProvider())
-                        hashresult = HashBytesToString5(hasher.ComputeHash(Encoding.UTF8.GetBytes(data)));
+                        hashresult = HashBytesToHexString(hasher.ComputeHash(Encoding.UTF8.GetBytes(data)));
                 }
                 else
                 {
                     using (var hasher = new SHA1Managed())
-                        hashresult = HashBytesToString5(hasher.ComputeHash(Encoding.UTF8.GetBytes(data)));
+                        hashresult = HashBytesToHexString(hasher.ComputeHash(Encoding.UTF8.GetBytes(data)));
                 }
             }
             catch (Exception e)
@@ -224,7 +224,7 @@ namespace TalnoRex.Helpers
         /// Each byte becomes two lowercase hex digits, high nibble first. For example, 0xAB = 171
         /// gives 171 / 16 = 10 -&gt; 'a' and 171 % 16 = 11 -&gt; 'b', so "ab".
         /// </summary>
-        public static string HashBytesToString5(byte[] hashBytes)
+        public static string HashBytesToHexString(byte[] hashBytes)
         {
             int resultLength = hashBytes.Length * 2;
             char[] hashResult = new char[resultLength];
