@@ -72,18 +72,18 @@ namespace PritaNix.Controls.Dialogs.BeldaTor.View
         private void Resize()
         {
             // Center position of window.
-            double centerPost1 = Left + Width / 2;
+            double centerX = Left + Width / 2;
             // Fallback centre is this window's own centre, used when there is no application or
             // main window.
-            double centerPos2 = Top + Height / 2;
+            double centerY = Top + Height / 2;
             
             // Calculation for center of WPF .NET app/parent window possible?
             if (Application.Current != null && Application.Current.MainWindow != null)
             {
                 var mainWindow = Application.Current.MainWindow;
                 
-                centerPost1 = mainWindow.Left + mainWindow.Width / 2;
-                centerPos2 = mainWindow.Top + mainWindow.Height / 2;
+                centerX = mainWindow.Left + mainWindow.Width / 2;
+                centerY = mainWindow.Top + mainWindow.Height / 2;
             }
 
             BeldaTorControl.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
@@ -98,8 +98,8 @@ namespace PritaNix.Controls.Dialogs.BeldaTor.View
                                 WindowChrome.GetWindowChrome(this).CaptionHeight;
 
             // Calculate left over top position again. Width and height of dialog maybe changed since its first position calculation.
-            var left = centerPost1 - Width / 2;
-            var top = centerPos2 - Height / 2;
+            var left = centerX - Width / 2;
+            var top = centerY - Height / 2;
 
             // Negative positions are clamped to 0, so a dialog larger than the main window aligns
             // to the top-left corner instead of being centred.
