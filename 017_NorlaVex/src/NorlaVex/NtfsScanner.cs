@@ -363,21 +363,21 @@ namespace NorlaVex
                     // not fixed.
                     Parallel.ForEach(dataRuns, (DataRun dr) =>
                     {
-                        using (DiskReader dr2 = new DiskReader(drive))
+                        using (DiskReader runReader = new DiskReader(drive))
                         {
-                            dr2.Seek(dr.Place * dr2.SectorsPerCluster);
+                            runReader.Seek(dr.Place * runReader.SectorsPerCluster);
 
                             int pos = 0;
                             do
                             {
                                 byte[] buffer = new byte[1024];
-                                dr2.Read(buffer, 1024);
+                                runReader.Read(buffer, 1024);
                                 // This field is shared by all parallel workers and holds only the
                                 // last offset written.
-                                _off = dr.Place * dr2.SectorsPerCluster * dr2.BytesPerSector + pos; // actual offset (just for reference)
-                                AddMftEntryToList(dr2, fileEntries, buffer);
+                                _off = dr.Place * runReader.SectorsPerCluster * runReader.BytesPerSector + pos; // actual offset (just for reference)
+                                AddMftEntryToList(runReader, fileEntries, buffer);
                                 pos += 1024;
-                            } while (((pos / dr2.BytesPerSector) / dr2.SectorsPerCluster) < dr.Length);
+                            } while (((pos / runReader.BytesPerSector) / runReader.SectorsPerCluster) < dr.Length);
                         }
                     });
                 }

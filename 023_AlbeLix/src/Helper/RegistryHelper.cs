@@ -23,10 +23,10 @@ namespace AlbeLix.Helper
                 {
                     try
                     {
-                        var versionKeyName2 = versionKeyName;
+                        var versionText = versionKeyName;
                         // Only subkeys named like "v2.0.50727" are version keys; the other subkeys
                         // are skipped.
-                        if (!versionKeyName2.StartsWith("v"))
+                        if (!versionText.StartsWith("v"))
                         {
                             continue;
                         }
@@ -34,17 +34,17 @@ namespace AlbeLix.Helper
                         // remove the 'v' as in v2.0.5 so that parsing does not fail!
                         if (versionKeyName.StartsWith("v"))
                         {
-                            versionKeyName2 = versionKeyName.Remove(0, 1);
+                            versionText = versionKeyName.Remove(0, 1);
                         }
 
                         // remove subversions from v3.5.1 so that parsing works
-                        if (versionKeyName2.IndexOf('.') != versionKeyName2.LastIndexOf('.'))
+                        if (versionText.IndexOf('.') != versionText.LastIndexOf('.'))
                         {
-                            versionKeyName2 = versionKeyName2.Remove(versionKeyName2.LastIndexOf('.'));
+                            versionText = versionText.Remove(versionText.LastIndexOf('.'));
                         }
 
                         // parse into a double, all versions will be like 2.0, 3.5 for easy filtering
-                        var versionKeyNameAsDouble = Convert.ToDouble(versionKeyName2, CultureInfo.InvariantCulture);
+                        var versionKeyNameAsDouble = Convert.ToDouble(versionText, CultureInfo.InvariantCulture);
                         // From 4 on, the profile subkeys such as "Client" and "Full" hold the
                         // actual version values.
                         if (versionKeyNameAsDouble >= 4)
