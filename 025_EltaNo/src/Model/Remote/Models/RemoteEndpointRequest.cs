@@ -64,21 +64,21 @@ namespace EltaNo.Model.Remote.Models
 		/// </summary>
 		public override int GetHashCode()
 		{
-			var iBackupCode = 13;	// just a random default number which is weird enough to reduce possibilities of identical codes with actual data
+			var hash = 13;	// just a random default number which is weird enough to reduce possibilities of identical codes with actual data
 			if (!string.IsNullOrWhiteSpace(Route))
 			{
-				iBackupCode = (iBackupCode * 7) + Route.GetHashCode();
+				hash = (hash * 7) + Route.GetHashCode();
 			}
 			if (!string.IsNullOrWhiteSpace(AccessToken))
 			{
-				iBackupCode = (iBackupCode * 7) + AccessToken.GetHashCode();
+				hash = (hash * 7) + AccessToken.GetHashCode();
 			}
 			if (Values != null)
 			{
-				iBackupCode = (iBackupCode * 7) + Values.Count;
+				hash = (hash * 7) + Values.Count;
 			}
 
-			return iBackupCode;
+			return hash;
 		}
 	}
 }
