@@ -170,12 +170,12 @@ namespace WelraLor.Model
 
             if (timeTrigger is WeeklyTimeTrigger)
             {
-                var wChecker = (timeTrigger as WeeklyTimeTrigger);
+                var weeklyTimeTrigger = (timeTrigger as WeeklyTimeTrigger);
                 var weeklyTrigger = new WeeklyTrigger
                 {
                     StartBoundary = timeTrigger.Start,
-                    WeeksInterval = wChecker.WeeksInterval,
-                    DaysOfWeek = ConvertWeekDays(wChecker.WeekDays)
+                    WeeksInterval = weeklyTimeTrigger.WeeksInterval,
+                    DaysOfWeek = ConvertWeekDays(weeklyTimeTrigger.WeekDays)
                 };
                 if (delay.HasValue) weeklyTrigger.RandomDelay = delay.Value;
                 return weeklyTrigger;
@@ -183,34 +183,34 @@ namespace WelraLor.Model
 
             if (timeTrigger is MonthlyTimeTrigger)
             {
-                var mChecker = (timeTrigger as MonthlyTimeTrigger);
+                var monthlyTimeTrigger = (timeTrigger as MonthlyTimeTrigger);
                 var monthlyTrigger = new MonthlyTrigger
                 {
                     StartBoundary = timeTrigger.Start,
-                    MonthsOfYear = ConvertMonth(mChecker.Month)
+                    MonthsOfYear = ConvertMonth(monthlyTimeTrigger.Month)
                 };
 
                 // A null or empty day set becomes an empty array, so only RunOnLastDayOfMonth can
                 // make the trigger fire.
-                if (mChecker.DaysOfMonth == null || mChecker.DaysOfMonth.Count == 0)
+                if (monthlyTimeTrigger.DaysOfMonth == null || monthlyTimeTrigger.DaysOfMonth.Count == 0)
                     monthlyTrigger.DaysOfMonth = new int[0];
                 else
-                    monthlyTrigger.DaysOfMonth = mChecker.DaysOfMonth.ToArray();
+                    monthlyTrigger.DaysOfMonth = monthlyTimeTrigger.DaysOfMonth.ToArray();
 
-                monthlyTrigger.RunOnLastDayOfMonth = mChecker.RunOnLastDayOfMonth;
+                monthlyTrigger.RunOnLastDayOfMonth = monthlyTimeTrigger.RunOnLastDayOfMonth;
                 if (delay.HasValue) monthlyTrigger.RandomDelay = delay.Value;
                 return monthlyTrigger;
             }
 
             if (timeTrigger is MonthlyDayOfWeekTimeTrigger)
             {
-                var mdChecker = (timeTrigger as MonthlyDayOfWeekTimeTrigger);
+                var monthlyDowTimeTrigger = (timeTrigger as MonthlyDayOfWeekTimeTrigger);
                 var monthlyDowTrigger = new MonthlyDOWTrigger
                 {
                     StartBoundary = timeTrigger.Start,
-                    MonthsOfYear = ConvertMonth(mdChecker.Month),
-                    DaysOfWeek = ConvertWeekDays(mdChecker.WeekDays),
-                    WeeksOfMonth = ConvertMonthWeek(mdChecker.MonthWeek)
+                    MonthsOfYear = ConvertMonth(monthlyDowTimeTrigger.Month),
+                    DaysOfWeek = ConvertWeekDays(monthlyDowTimeTrigger.WeekDays),
+                    WeeksOfMonth = ConvertMonthWeek(monthlyDowTimeTrigger.MonthWeek)
                 };
                 if (delay.HasValue) monthlyDowTrigger.RandomDelay = delay.Value;
                 return monthlyDowTrigger;
