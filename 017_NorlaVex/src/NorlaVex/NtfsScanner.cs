@@ -215,21 +215,18 @@ namespace NorlaVex
                     {
                         if (attr.AttributeType == (int)AttributeType.FileName)
                         {
-                            var offset2 = offset;
-                            AddFileAttributeInformationsToEntry(offset2, mftEntry, entry);
+                            AddFileAttributeInformationsToEntry(offset, mftEntry, entry);
                         }
                         else if (attr.AttributeType == (int)AttributeType.StandardInformation)
                         {
-                            var offset2 = offset;
-                            AddStandardInformationToEntry(offset2, mftEntry, entry);
+                            AddStandardInformationToEntry(offset, mftEntry, entry);
                         }
                         else if (attr.AttributeType == (int)AttributeType.IndexAllocation)
                         {
                         }
                         else if (attr.AttributeType == (int)AttributeType.Data)
                         {
-                            var offset2 = offset;
-                            AddDataAttributeInformationsToEntry(offset2, mftEntry, bytesPerCluster, entry);
+                            AddDataAttributeInformationsToEntry(offset, mftEntry, bytesPerCluster, entry);
                             continue;
                         }
 

@@ -466,23 +466,17 @@ namespace SyncManager.Helper
             {
                 case SyncDirection.RightToLeft:
                     {
-                        var result = await IsChangeToUnidirectionalValidAsync(messageHub, log, syncJob, syncJobList);
-
-                        return result;
+                        return await IsChangeToUnidirectionalValidAsync(messageHub, log, syncJob, syncJobList);
                     }
 
                 case SyncDirection.LeftToRight:
                     {
-                        var result = await IsChangeToUnidirectionalValidAsync(messageHub, log, syncJob, syncJobList);
-
-                        return result;
+                        return await IsChangeToUnidirectionalValidAsync(messageHub, log, syncJob, syncJobList);
                     }
 
                 case SyncDirection.Bidirectional:
                     {
-                        var result = await IsChangeToBiDirectionalValidAsync(messageHub, log, syncJob, syncJobList);
-
-                        return result;
+                        return await IsChangeToBiDirectionalValidAsync(messageHub, log, syncJob, syncJobList);
                     }
             }
 

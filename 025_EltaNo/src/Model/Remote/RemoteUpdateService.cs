@@ -79,8 +79,7 @@ namespace EltaNo.Model.Remote
             var remoteEndpointRequest = new RemoteEndpointRequest(remoteEndpointRequestUriComponent, getParameters);
             var remoteEndpointResponse = _remoteUpdateEndpoint.Request(remoteEndpointRequest);
 
-            var updateInformation = ParseResponseForUpdate(appId, remoteEndpointResponse);
-            return updateInformation;
+            return ParseResponseForUpdate(appId, remoteEndpointResponse);
         }
 
         private object ParseDataToDynamic(int appId, RemoteEndpointResponse remoteEndpointResponse)
@@ -524,8 +523,7 @@ namespace EltaNo.Model.Remote
             {
                 return null;
             }
-            RemoteDataObject remoteDataObject = JsonConvert.DeserializeObject<RemoteDataObject>(remoteEndpointResponse.Data);
-            return remoteDataObject;
+            return JsonConvert.DeserializeObject<RemoteDataObject>(remoteEndpointResponse.Data);
         }
     }
 }

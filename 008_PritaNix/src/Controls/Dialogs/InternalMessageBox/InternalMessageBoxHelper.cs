@@ -135,15 +135,15 @@ namespace PritaNix.Controls.Dialogs.InternalMessageBox
         /// </summary>
         public static async Task<MessageBoxResult> ShowAsync(string title, string text, InternalMessageBoxImage image, MessageBoxButton buttons, string okText, string cancelText, string yesText, string noText)
         {
-            var result = await Task.Factory.StartNew(delegate
+            return await Task.Factory.StartNew(delegate
             {
-                var result2 = MessageBoxResult.Cancel;
+                var result = MessageBoxResult.Cancel;
                 try
                 {
                     var wait = new ManualResetEvent(false);
                     ReadyFunc handler = delegate (MessageBoxResult r)
                     {
-                        result2 = r;
+                        result = r;
                         wait.Set();
                     };
                     // Show touches UI elements and must run on the dispatcher thread.
@@ -154,14 +154,13 @@ namespace PritaNix.Controls.Dialogs.InternalMessageBox
                     // Set by the handler on the UI thread once a button is clicked.
                     wait.WaitOne();
 
-                    return result2;
+                    return result;
                 }
                 catch (TaskCanceledException)
                 {
-                    return result2;
+                    return result;
                 }
             });
-            return result;
         }
 
         #endregion awaiting
@@ -267,15 +266,15 @@ namespace PritaNix.Controls.Dialogs.InternalMessageBox
 
         public static async Task<MessageBoxResult> ShowAsync(Control control, MessageBoxButton buttons, string okText, string cancelText, string yesText, string noText)
         {
-            var result = await Task.Factory.StartNew(delegate
+            return await Task.Factory.StartNew(delegate
             {
-                var result2 = MessageBoxResult.Cancel;
+                var result = MessageBoxResult.Cancel;
                 try
                 {
                     var wait = new ManualResetEvent(false);
                     ReadyFunc handler = delegate (MessageBoxResult r)
                     {
-                        result2 = r;
+                        result = r;
                         wait.Set();
                     };
                     Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -284,14 +283,13 @@ namespace PritaNix.Controls.Dialogs.InternalMessageBox
                     }));
                     wait.WaitOne();
 
-                    return result2;
+                    return result;
                 }
                 catch (TaskCanceledException)
                 {
-                    return result2;
+                    return result;
                 }
             });
-            return result;
         }
 
         #endregion awaiting
