@@ -19,7 +19,7 @@ namespace NorlaVex
 
         public void Dispose()
         {
-            ((object)_scanner as NtfsScanner)?.Dispose();
+            (_scanner as NtfsScanner)?.Dispose();
         }
 
         public IEnumerable<FileSystemScanner.FileEntry> ScanEnumerable(string drive)
