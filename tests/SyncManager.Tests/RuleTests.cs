@@ -18,7 +18,7 @@ public class RuleTests
     [Theory]
     [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.TargetNewer, SyncOperationType.Update)]
     [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.Identical, SyncOperationType.Skip)]
-    [InlineData(SyncMethod.ReplicationUpdate, ComparisonStatus.DifferentSize, SyncOperationType.Update)]
+    [InlineData(SyncMethod.ReplicationUpdate, ComparisonStatus.DifferentSize, SyncOperationType.Skip)]
     [InlineData(SyncMethod.ReplicationUpdate, ComparisonStatus.TargetNewer, SyncOperationType.Skip)]
     [InlineData(SyncMethod.MirrorSourceToTarget, ComparisonStatus.Error, SyncOperationType.Skip)]
     public void Planner_OneWayMethods(SyncMethod method, ComparisonStatus status, SyncOperationType expected)

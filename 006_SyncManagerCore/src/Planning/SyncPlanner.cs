@@ -252,8 +252,8 @@ public sealed class SyncPlanner : ISyncPlanner
                 {
                     ComparisonStatus.SourceOnly => Op(copyType),
                     ComparisonStatus.SourceNewer => Op(SyncOperationType.Update, "Source é mais novo"),
-                    ComparisonStatus.DifferentSize => Op(SyncOperationType.Update, "Tamanho diferente"),
-                    ComparisonStatus.DifferentContent => Op(SyncOperationType.Update, "Conteúdo diferente"),
+                    ComparisonStatus.DifferentSize => Skip("Tamanho diferente sem lado mais novo (não é sobrescrito)"),
+                    ComparisonStatus.DifferentContent => Skip("Conteúdo diferente sem lado mais novo (não é sobrescrito)"),
                     ComparisonStatus.TargetNewer => Skip("Target é mais novo (não é sobrescrito)"),
                     ComparisonStatus.TargetOnly => Skip("Extra no Target é mantido"),
                     _ => Skip("Sem ação")
