@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using AlbeLix.Models;
 using CytaLin;
 using CytaLin.Commons.Enumerations;
+using DraneRia.Core;
+using DraneRia.Data;
 using EltaNo.Model;
 using EltaNo.Model.Enums;
 using EltaNo.Model.Models;
@@ -97,6 +99,29 @@ namespace EltaNo.Tests
                 Assert.Equal(UpdateDownloadState.Finished, (await WithTimeout(finished.Task)).UpdateDownloadState);
                 Assert.Equal("new library", File.ReadAllText(Path.Combine(_directory, "bin", "SyncManager.dll")));
                 Assert.False(File.Exists(Path.Combine(_directory, "setup.zip")));
+            }
+        }
+
+        [Fact]
+        public async Task InterruptedDownloadIsResumedFromItsStateFile()
+        {
+            var zip = new MemoryStream();
+            using (new ZipArchive(zip, ZipArchiveMode.Create, true)) { }
+            TestServer server = null;
+            server = new TestServer(r => r.Url.AbsolutePath == "/files/update.zip"
+                ? (200, zip.ToArray(), null)
+                : TestServer.Text(200, Updates(Update(47, "DownloadUpdate", server.Url + "/files/update.zip"))));
+            using (server)
+            {
+                Directory.CreateDirectory(_directory);
+                DownloadStateSerializer.Serialize(new DownloadItem(new DownloadItemData(new Uri(server.Url + "/files/update.zip?session=1"), _directory, "setup.zip", true)),
+                    Path.Combine(_directory, "update.zip.xml"));
+
+                var finished = new TaskCompletionSource<UpdateDownloadEventData>();
+                await CreateManager(server).RetrieveUpdateAsync(_app, English, false, e => { if (e.UpdateDownloadState != UpdateDownloadState.Downloading) finished.TrySetResult(e); });
+
+                Assert.Equal(UpdateDownloadState.Finished, (await WithTimeout(finished.Task)).UpdateDownloadState);
+                Assert.Contains("GET /files/update.zip?session=1", server.Requests);
             }
         }
 

@@ -368,10 +368,10 @@ namespace EltaNo.Model.Remote
             }
 
             // The state file is named after the last segment of the URL path. For example,
-            // "/files/app_2.1.exe" gives "app_2.1.exe" inside _downloadDirectory.
+            // "/files/app_2.1.exe" gives "app_2.1.exe.xml" inside _downloadDirectory.
             _downloadStateFileName = Path.GetFileName(updateUri.LocalPath);
 
-            var downloadStateFile = Path.Combine(_downloadDirectory, _downloadStateFileName);
+            var downloadStateFile = Path.Combine(_downloadDirectory, _downloadStateFileName + ".xml");
 
             // Only http and https URLs are downloaded. Any other absolute scheme, such as file or
             // ftp, is rejected with an Error callback.
@@ -386,7 +386,7 @@ namespace EltaNo.Model.Remote
                     // check if file already exists
                     if (!string.IsNullOrWhiteSpace(_downloadStateFileName))
                     {
-                        // This is the same path as downloadStateFile.
+                        // This is downloadStateFile without its ".xml".
                         var pathToFile = Path.Combine(_downloadDirectory, _downloadStateFileName);
                         // delete automatically. We do checksum checks after download anyways.
                         if (File.Exists(pathToFile))
