@@ -19,6 +19,7 @@ namespace VelneRa.Tests
     public class AutostartTests : IDisposable
     {
         private const string Run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+        private const string Windows = @"Software\Microsoft\Windows NT\CurrentVersion\Windows";
         private const string ShellFolders = @"Software\Microsoft\Windows\CurrentVersion\Explorer\User Shell Folders";
         private readonly string _name = "VelneRaTest" + Guid.NewGuid().ToString("N");
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "velnera-" + Guid.NewGuid().ToString("N"));
@@ -29,6 +30,7 @@ namespace VelneRa.Tests
             foreach (var path in new[] { Run, Run + @"\AutorunsDisabled" })
                 key.OpenSubKey(path, true)?.DeleteValue(_name, false);
             Registry.CurrentUser.OpenSubKey(ShellFolders, true)?.DeleteValue("Startup", false);
+            Registry.CurrentUser.OpenSubKey(Windows, true)?.DeleteValue(_name, false);
             if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
@@ -57,6 +59,16 @@ namespace VelneRa.Tests
             Assert.Equal(new object[] { "/opt/app/app.exe -min", AutorunType.LocalRun, Status.Activated },
                 new object[] { entry.PathWithParameter, entry.AutorunType, entry.Status });
 
+            entry.Delete();
+            Assert.False(entry.Exists);
+        }
+
+        [Fact]
+        public void SpecialRegistryEntryIsCreatedAsTokenOfTheListValue()
+        {
+            var entry = new RegistryEntry(AutorunType.UserSpecialRun, true, _name, _name);
+            entry.Create();
+            Assert.True(entry.Exists);
             entry.Delete();
             Assert.False(entry.Exists);
         }

@@ -157,7 +157,11 @@ namespace VelneRa.Models
                 var data = Path;
                 if (!string.IsNullOrEmpty(Arguments))
                     data = $"\"{Path}\" {Arguments}";
-                CreateRegistryEntry(root, path, Name, data);
+                // Special types keep the program as a token of their list value, as Delete reads it.
+                if (IsSpecial())
+                    InsertToRegistryArray(root, path, AutostartHelper.RegistryValueOfItem(AutorunType), Name);
+                else
+                    CreateRegistryEntry(root, path, Name, data);
             }
         }
 
