@@ -95,6 +95,17 @@ namespace VelneRa.Tests
         }
 
         [Fact]
+        public void FailedStartUserMoveKeepsTheFolderType()
+        {
+            Directory.CreateDirectory(_folder);
+            Registry.CurrentUser.CreateSubKey(ShellFolders).SetValue("Startup", _folder);
+            var entry = new AutostartFolderEntry(AutorunType.AllUsersAutorun, true, _name, "/opt/app/app.exe", "", "/nonexistent/" + _name + ".lnk");
+
+            Assert.Throws<FileNotFoundException>(() => entry.ChangeStartUser(StartUser.ActualUser));
+            Assert.Equal(AutorunType.AllUsersAutorun, entry.AutorunType);
+        }
+
+        [Fact]
         public void TriggerWrappersKeepTheLibraryFlags()
         {
             var monthly = new MonthlyDowTaskTrigger();

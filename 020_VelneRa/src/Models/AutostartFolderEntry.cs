@@ -141,18 +141,19 @@ namespace VelneRa.Models
                 return;
 
             string folderpath;
+            AutorunType newType;
 
             if (newStartUser == StartUser.AllUsers)
             {
-                // AutorunType is reassigned before the guard below, so an early return leaves the
-                // new type but the old StartUser and file location.
-                AutorunType = AutorunType.AllUsersAutorun;
-                folderpath = AutostartHelper.FolderPathOfItem(AutorunType, (Status == Status.Activated));
+                // AutorunType is assigned only after the move, so an early return or a failed move
+                // leaves type, StartUser and file location as they were.
+                newType = AutorunType.AllUsersAutorun;
+                folderpath = AutostartHelper.FolderPathOfItem(newType, (Status == Status.Activated));
             }
             else
             {
-                AutorunType = AutorunType.UserAutorun;
-                folderpath = AutostartHelper.FolderPathOfItem(AutorunType, (Status == Status.Activated));
+                newType = AutorunType.UserAutorun;
+                folderpath = AutostartHelper.FolderPathOfItem(newType, (Status == Status.Activated));
             }
 
             var filename = System.IO.Path.GetFileName(PathToShortcut);
@@ -168,6 +169,7 @@ namespace VelneRa.Models
             // target is free, so File.Move can throw here.
             File.Move(PathToShortcut, folderpath);
             PathToShortcut = folderpath;
+            AutorunType = newType;
 
             StartUser = newStartUser;
         }
