@@ -79,6 +79,22 @@ namespace TalnoRex.Tests
         }
 
         [Fact]
+        public void Bidirectional_RenamesAFolderOnceBesideOtherChanges()
+        {
+            Write(L, Path.Combine("sub", "b.txt"), "b", 10);
+            Sync(SyncDirection.BIDIRECTIONAL);
+            // The rename is planned in the forward pass, the copies from the right after it.
+            Directory.Move(Path.Combine(L, "sub"), Path.Combine(L, "moved"));
+            Write(R, "r1.txt", "1");
+            Write(R, "r2.txt", "2");
+            Sync(SyncDirection.BIDIRECTIONAL);
+            Assert.Equal("b", Read(R, Path.Combine("moved", "b.txt")));
+            Assert.False(Directory.Exists(Path.Combine(R, "sub")));
+            Assert.Equal("1", Read(L, "r1.txt"));
+            Assert.Equal("2", Read(L, "r2.txt"));
+        }
+
+        [Fact]
         public void LeftToRight_CreatesAnEmptyFolder()
         {
             Directory.CreateDirectory(Path.Combine(L, "empty"));

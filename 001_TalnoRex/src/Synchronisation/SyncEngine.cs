@@ -1136,6 +1136,9 @@ namespace TalnoRex.Synchronisation
                                 OnDirectoryOperation?.Invoke(new(fileOrDirectory.BaseDirectory, fileOrDirectory.TargetDirectory,
                                     FileOrDirectoryStatus.RENAME_END));
                                 ProcessDbUpdatesForSFO(fileOrDirectory, syncJob.CancelToken);
+                                fileList.Remove(fileOrDirectory);
+                                hasFinishedList = false;
+                                break;
                             }
                             catch (OperationCanceledException ex)
                             {
