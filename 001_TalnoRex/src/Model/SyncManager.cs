@@ -155,13 +155,13 @@ namespace TalnoRex.Model
 
             if(_filesToCheck != null)
                 while (_filesToCheck.Count > 0)
-                    _filesToCheck.Take();
+                    _filesToCheck.TryTake(out _);
             if (_filesToTransfer != null)
                 while (_filesToTransfer.Count > 0)
-                    _filesToTransfer.Take();
+                    _filesToTransfer.TryTake(out _);
             if (_filesToDelete != null)
                 while (_filesToDelete.Count > 0)
-                    _filesToDelete.Take();
+                    _filesToDelete.TryTake(out _);
 
             return true;
         }
