@@ -207,6 +207,12 @@ namespace TalnoRex.Model
             }
             catch (Exception)
             {
+                // After Stop, workers end by throwing; any other exception fails the job.
+                if (!token.IsCancellationRequested)
+                {
+                    SyncJob.Status.State = State.Failure;
+                    return false;
+                }
             }
 
             // Runs only after every queue has drained, so files deleted by the delete stage can
