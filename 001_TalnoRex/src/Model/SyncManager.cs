@@ -194,8 +194,8 @@ namespace TalnoRex.Model
 
             try
             {
-                // The walker is not awaited here. It seals the check queue when done, which ends
-                // the first stage in StartQueques.
+                // The walker is not awaited here but after the queues. It seals the check queue
+                // when done, which ends the first stage in StartQueques.
                 _directoryWalkerTask = Task.Factory.StartNew(StartDirectoryWalker, token);
             }
             catch (Exception)
@@ -204,10 +204,12 @@ namespace TalnoRex.Model
             try
             {
                 await StartQueques();
+                await _directoryWalkerTask;
             }
             catch (Exception)
             {
-                // After Stop, workers end by throwing; any other exception fails the job.
+                // After Stop, workers end by throwing; any other exception, from a worker or the
+                // scan, fails the job.
                 if (!token.IsCancellationRequested)
                 {
                     SyncJob.Status.State = State.Failure;
