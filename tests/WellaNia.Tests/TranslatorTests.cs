@@ -24,6 +24,12 @@ namespace WellaNia.Tests
         }
 
         [Fact]
+        public void RowWithoutKeyIsNotEqualToRowWithKey()
+        {
+            Assert.False(new LanguageRow("App.a", "A", "a").Equals(new LanguageRow()));
+        }
+
+        [Fact]
         public void LanguagesSortByShownName()
         {
             var languages = new List<LanguageMeta> { new LanguageMeta { LanguageName = "fr" }, new LanguageMeta { LanguageName = "en" }, null, new LanguageMeta { LanguageName = "de" } };

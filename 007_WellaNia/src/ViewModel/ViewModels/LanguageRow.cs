@@ -77,11 +77,11 @@ namespace WellaNia.ViewModel.ViewModels
 
         /// <summary>
         /// Keys must match, and Project must match unless other's Project is null. So a.Equals(b)
-        /// can differ from b.Equals(a), and other and other.Key must not be null.
+        /// can differ from b.Equals(a), and other must not be null.
         /// </summary>
         public bool Equals(LanguageRow other)
         {
-            return other.Key.Equals(Key) && (other.Project == null || other.Project.Equals(Project));
+            return string.Equals(other.Key, Key) && (other.Project == null || other.Project.Equals(Project));
         }
     }
 }
