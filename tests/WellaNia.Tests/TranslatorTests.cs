@@ -65,5 +65,26 @@ namespace WellaNia.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void LanguageFileWithNullMetaValuesIsRead()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, @"<ResourceDictionary xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"" xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" xmlns:ln=""clr-namespace:LordaNia.Model;assembly=LordaNia"">
+  <ln:LanguageMeta x:Key=""App.LanguageMeta"" LanguageName=""de"" AssemblyName=""App"" Translator=""{x:Null}"" DateOfTranslation=""{x:Null}"" />
+</ResourceDictionary>");
+
+                LegacyLanguageSerializationHelper.ReadOldLanguageFile(file, out LanguageMeta meta);
+
+                Assert.Null(meta.Translator);
+                Assert.Null(meta.DateOfTranslation);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

@@ -10,10 +10,11 @@ using LordaNia.Model;
 namespace WellaNia.Legacy
 {
     /// <summary>
-    /// Reads language files the XAML reader refuses: a dictionary of keyed elements whose
-    /// LanguageMeta type lives in a namespace or assembly that no longer exists. The meta data is
-    /// taken from the attributes of the element keyed "...LanguageMeta", the texts from the other
-    /// keyed elements. Saving writes the file again in the current format (FilePath is the file).
+    /// Reads language files as plain XML, so no object a file names is made: a dictionary of keyed
+    /// elements whose LanguageMeta type may also live in a namespace or assembly that no longer
+    /// exists. The meta data is taken from the attributes of the element keyed "...LanguageMeta"
+    /// ("{x:Null}" is null), the texts from the other keyed elements. Saving writes the file again
+    /// in the current format (FilePath is the file).
     /// </summary>
     public static class LegacyLanguageSerializationHelper
     {
@@ -40,7 +41,7 @@ namespace WellaNia.Legacy
 
                 if (key.EndsWith("LanguageMeta", StringComparison.OrdinalIgnoreCase))
                 {
-                    string Value(string name) => element.Attribute(name)?.Value;
+                    string Value(string name) => element.Attribute(name)?.Value is string v && v != "{x:Null}" ? v : null;
 
                     meta = new LanguageMeta
                     {

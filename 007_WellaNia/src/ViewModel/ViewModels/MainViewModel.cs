@@ -485,8 +485,8 @@ namespace WellaNia.ViewModel.ViewModels
                             bool isOldLangFile = false;
                             try
                             {
-
-                                dictionary = System.Windows.Markup.XamlReader.Load(new XamlXmlReader(file)) as ResourceDictionary;
+                                // Read as plain XML, not as XAML: files from others could make any object.
+                                dictionary = LegacyLanguageSerializationHelper.ConvertOldLanguageFile(file);
                             }
                             catch (System.Windows.Markup.XamlParseException ex)
                             {
