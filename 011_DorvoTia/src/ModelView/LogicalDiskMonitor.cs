@@ -147,14 +147,19 @@ namespace DorvoTia.ModelView
 
 			private void WorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
 			{
+				// Started again while the cancelled worker still waited for its last event.
+				lock (_worker)
+					if (runWorkerCompletedEventArgs.Cancelled && _monitoring && !_worker.IsBusy) _worker.RunWorkerAsync();
 			}
 
 			public void Start()
 			{
-				// Guards against a second RunWorkerAsync, which throws while the worker is busy.
+				// Guards against a second RunWorkerAsync, which throws while the worker is busy. A
+				// worker still busy after Stop is started again when it completes.
 				if (_monitoring) return;
 				_monitoring = true;
-				_worker.RunWorkerAsync();
+				lock (_worker)
+					if (!_worker.IsBusy) _worker.RunWorkerAsync();
 			}
 
 			public void Stop()
