@@ -632,7 +632,7 @@ namespace WellaNia.ViewModel.ViewModels
                         if (defaultLang != null)
                             defaultDictionary = defaultLang.LanguageDictionary;
 
-                        var rows = Rows.Where(p => p.Project.Equals(pair.Key)).ToList();
+                        var rows = Rows.Where(p => string.Equals(p.Project, pair.Key)).ToList();
                         if (rows.Count > 0)
                         {
                             foreach (var row in rows)
@@ -688,7 +688,7 @@ namespace WellaNia.ViewModel.ViewModels
                                 if (lang.LanguageDictionary != null)
                                     langDictionary = lang.LanguageDictionary;
 
-                                var rows = Rows.Where(p => p.Project.Equals(lang.LanguageMeta.AssemblyName)).ToList();
+                                var rows = Rows.Where(p => string.Equals(p.Project, lang.LanguageMeta.AssemblyName)).ToList();
                                 if (rows.Count > 0)
                                 { 
                                     foreach(var row in rows)
@@ -751,7 +751,7 @@ namespace WellaNia.ViewModel.ViewModels
 
         private void SaveOtherLanguageFile(string assemblyName, LanguageMeta selectedMainLanguageMeta, ref List<string> filesToStore)
         {
-            var langrows = Rows.Where(p => p.Project.Equals(assemblyName) && !string.IsNullOrEmpty(p.Target));
+            var langrows = Rows.Where(p => string.Equals(p.Project, assemblyName) && !string.IsNullOrEmpty(p.Target));
             var languages = _languages[assemblyName];
             var selected = languages.Find(p => p.LanguageMeta.CultureInfo.Equals(selectedMainLanguageMeta.CultureInfo));
             var value = langrows.ToDictionary(p => p.Key, s => s.Target);
