@@ -309,9 +309,8 @@ namespace SyncManager.Helper
         #region public
 
         /// <summary>
-        /// Checks a new left folder: soft conflicts are tested first, so when both lists are
-        /// non-empty the user only gets the confirmation and may accept a setup that also has a
-        /// serious clash. Returns true when the change may stay.
+        /// Checks a new left folder: soft conflicts are only asked about when there is no serious
+        /// clash, so a serious clash is always refused. Returns true when the change may stay.
         /// </summary>
         public static async Task<bool> IsLeftSourceChangeValidAsync(IMessageHub messageHub, ICytaLin log, SyncJob syncJob, List<SyncJob> syncJobList)
         {
@@ -320,7 +319,7 @@ namespace SyncManager.Helper
             var conflicts = GetConflictsLeftSource(syncJob, syncJobList);
             var forbidden = GetForbiddenLeftSource(syncJob, syncJobList);
 
-            if (conflicts.Count > 0)
+            if (conflicts.Count > 0 && forbidden.Count == 0)
             {
                 // The dialog only answers through the confirm or decline callback; the await parks
                 // this method until one of them runs. If neither fires, the task never completes.
@@ -396,7 +395,7 @@ namespace SyncManager.Helper
             var conflicts = GetConflictsRightSource(syncJob, syncJobList.ToList());
             var forbidden = GetForbiddenRightSource(syncJob, syncJobList.ToList());
 
-            if (conflicts.Count > 0)
+            if (conflicts.Count > 0 && forbidden.Count == 0)
             {
                 var tcs = new TaskCompletionSource<bool>();
 
@@ -484,9 +483,9 @@ namespace SyncManager.Helper
         }
 
         /// <summary>
-        /// Unlike the source checks, serious conflicts are tested before soft ones, so a refusal
-        /// always wins. The job's current direction is what the conflict checks read, so it must
-        /// already hold the new value.
+        /// Serious conflicts are tested before soft ones, so a refusal always wins. The job's
+        /// current direction is what the conflict checks read, so it must already hold the new
+        /// value.
         /// </summary>
         private static async Task<bool> IsChangeToBiDirectionalValidAsync(IMessageHub messageHub, ICytaLin log, SyncJob syncJob, List<SyncJob> syncJobList)
         {
