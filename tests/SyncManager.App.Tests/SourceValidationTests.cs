@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using SyncManager.Global.Enums;
 using SyncManager.Global.Model;
 using SyncManager.Helper;
 using Xunit;
@@ -10,6 +13,25 @@ namespace SyncManager.App.Tests
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "smv");
 
         private static SyncSource Source(string path) => new SyncSource { Location = path };
+
+        private static SyncJob Job(string left, string right, SyncDirection direction) => new SyncJob("job", new SyncSourceConnection
+        {
+            LeftSyncSource = Source(Path.Combine(Root, left)),
+            RightSyncSource = Source(Path.Combine(Root, right)),
+            SyncDirection = direction
+        }, true, false, true, true, 120);
+
+        // The lists behind the dialogs; the dialogs themselves need WPF.
+        private static List<SyncJob> Forbidden(string side, SyncJob job, SyncJob other) =>
+            (List<SyncJob>)typeof(SourceValidationHelper).GetMethod("GetForbidden" + side + "Source", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { job, new List<SyncJob> { job, other } });
+
+        [Fact]
+        public void ForbiddenRightSource_ListsABidirectionalJobSharingTheRightFolder()
+        {
+            var other = Job("b", "c", SyncDirection.Bidirectional);
+            Assert.Equal(new[] { other }, Forbidden("Right", Job("a", "b", SyncDirection.LeftToRight), other));
+        }
 
         [Fact]
         public void IsSubDirectory_MatchesTheSameFolderOrAParentOfTheCandidate()

@@ -285,12 +285,11 @@ namespace SyncManager.Helper
 
                             break;
 
-                            // Despite the name, the Bidirectional branch compares against this
-                            // job's left folder, not its right folder, so the result overlaps
-                            // GetForbiddenLeftSource.
+                            // A bidirectional job writes on both sides, so sharing this right
+                            // folder with either of its folders is refused.
                             case SyncDirection.Bidirectional:
-                                if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
-                                    job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location, StringComparison.OrdinalIgnoreCase))
+                                if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase) ||
+                                    job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
                                 {
                                     returnValue.Add(job);
                                 }
