@@ -34,6 +34,16 @@ namespace SyncManager.App.Tests
         }
 
         [Fact]
+        public void ForbiddenSources_ListAOneWayJobWritingIntoAFolderOfABidirectionalJob()
+        {
+            var job = Job("a", "b", SyncDirection.Bidirectional);
+            var intoLeft = Job("c", "a", SyncDirection.LeftToRight);
+            var intoRight = Job("b", "d", SyncDirection.RightToLeft);
+            Assert.Equal(new[] { intoLeft }, Forbidden("Left", job, intoLeft));
+            Assert.Equal(new[] { intoRight }, Forbidden("Right", job, intoRight));
+        }
+
+        [Fact]
         public void IsSubDirectory_MatchesTheSameFolderOrAParentOfTheCandidate()
         {
             var folder = Path.Combine(Root, "a", "b");

@@ -132,6 +132,16 @@ namespace SyncManager.Helper
                                         returnValue.Add(job);
                                     }
                                 }
+                                // This job being bidirectional writes into its left folder, so the
+                                // other job writing into the same folder is refused.
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.Bidirectional)
+                                {
+                                    if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
+                                        StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        returnValue.Add(job);
+                                    }
+                                }
 
                             break;
 
@@ -140,6 +150,14 @@ namespace SyncManager.Helper
                                     syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
+                                        StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        returnValue.Add(job);
+                                    }
+                                }
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.Bidirectional)
+                                {
+                                    if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.LeftSyncSource.Location,
                                         StringComparison.OrdinalIgnoreCase))
                                     {
                                         returnValue.Add(job);
@@ -265,6 +283,15 @@ namespace SyncManager.Helper
                                 {
                                     // nix rein; ist kein hindernis
                                 }
+                                // This job being bidirectional writes into its right folder, so the
+                                // other job writing into the same folder is refused.
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.Bidirectional)
+                                {
+                                    if (job.SyncSourceConnection.LeftSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        returnValue.Add(job);
+                                    }
+                                }
 
                             break;
 
@@ -281,6 +308,13 @@ namespace SyncManager.Helper
                                 else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.LeftToRight)
                                 {
                                     // nix rein; ist kein hindernis
+                                }
+                                else if (syncJob.SyncSourceConnection.SyncDirection == SyncDirection.Bidirectional)
+                                {
+                                    if (job.SyncSourceConnection.RightSyncSource.Location.Equals(syncJob.SyncSourceConnection.RightSyncSource.Location, StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        returnValue.Add(job);
+                                    }
                                 }
 
                             break;
