@@ -44,13 +44,13 @@ namespace SyncManager.App.Tests
         }
 
         [Fact]
-        public void IsSubDirectory_MatchesTheSameFolderOrAParentOfTheCandidate()
+        public void IsSubDirectory_MatchesTheSameFolderOrAParentOfEitherPath()
         {
             var folder = Path.Combine(Root, "a", "b");
             Assert.True(SourceValidationHelper.IsSubDirectory(Source(folder), folder.ToUpperInvariant()));
             Assert.True(SourceValidationHelper.IsSubDirectory(Source(folder), Path.Combine(folder, "c", "d")));
-            // A deeper source, a sibling with the same prefix and blanks do not count.
-            Assert.False(SourceValidationHelper.IsSubDirectory(Source(Path.Combine(folder, "c")), folder));
+            Assert.True(SourceValidationHelper.IsSubDirectory(Source(Path.Combine(folder, "c")), folder));
+            // A sibling with the same prefix and blanks do not count.
             Assert.False(SourceValidationHelper.IsSubDirectory(Source(folder), folder + "c"));
             Assert.False(SourceValidationHelper.IsSubDirectory(null, folder));
             Assert.False(SourceValidationHelper.IsSubDirectory(Source(folder), " "));

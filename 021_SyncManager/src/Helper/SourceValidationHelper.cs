@@ -749,22 +749,21 @@ namespace SyncManager.Helper
             if (otherSource.Location.StartsWith(folderCandidate, StringComparison.OrdinalIgnoreCase) ||
                 folderCandidate.StartsWith(otherSource.Location, StringComparison.OrdinalIgnoreCase))
             {
-                // Only the candidate is walked upward, so the source counts as a match only if it
-                // is the candidate or one of its parents. When the source is the deeper folder,
-                // the walk never reaches it and false comes back.
                 if (otherSource.Location.Equals(folderCandidate, StringComparison.OrdinalIgnoreCase))
                     return true;
 
                 //
-                // right is parent
+                // the longer path is walked upward, so either one may be the parent
                 //
-                var check1 = folderCandidate;
+                var deeper = otherSource.Location.Length > folderCandidate.Length;
+                var check1 = deeper ? otherSource.Location : folderCandidate;
+                var parent = deeper ? folderCandidate : otherSource.Location;
                 // The loop ends at the drive root, where GetParent returns null and the property
                 // access throws, which the catch turns into a break. Invalid path characters also
                 // end in the catch.
                 while (!string.IsNullOrWhiteSpace(check1))
                 {
-                    if (otherSource.Location.Equals(check1, StringComparison.OrdinalIgnoreCase))
+                    if (parent.Equals(check1, StringComparison.OrdinalIgnoreCase))
                         return true;
 
                     try

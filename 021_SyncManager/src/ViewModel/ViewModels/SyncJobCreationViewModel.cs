@@ -499,9 +499,9 @@ namespace SyncManager.ViewModel.ViewModels
         private async void RightLocationCheckAndSet(string folder, SyncSourceType syncSourceType)
         {
             #region Set Sync Source
-            // A folder that is the left source or lies inside it is refused. The dialog's accept
-            // callback is null, so only cancel completes tcs. The location is not set in either
-            // case.
+            // A folder that is the left source, lies inside it or holds it is refused. The dialog's
+            // accept callback is null, so only cancel completes tcs. The location is not set in
+            // either case.
             if (SourceValidationHelper.IsSubDirectory(SyncJob.SyncSourceConnection.LeftSyncSource, folder))
             {
                 var tcs = new TaskCompletionSource<bool>();
