@@ -311,8 +311,11 @@ public sealed class HomeViewModel : ObservableObject
                 HasLastExecution = false;
             }
         }
-        catch
+        catch (Exception ex)
         {
+            // Skips the message box when no WPF application is running, as the FTP lists do.
+            if (System.Windows.Application.Current != null)
+                System.Windows.MessageBox.Show($"Falha ao carregar o painel: {ex.Message}", "Erro", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
         }
         finally
         {
