@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Xaml;
 using Language = WellaNia.Model.Language;
 
 namespace WellaNia.ViewModel.ViewModels
@@ -481,28 +480,8 @@ namespace WellaNia.ViewModel.ViewModels
                     {
                         try
                         {
-                            ResourceDictionary dictionary = null;
-                            bool isOldLangFile = false;
-                            try
-                            {
-                                // Read as plain XML, not as XAML: files from others could make any object.
-                                dictionary = LegacyLanguageSerializationHelper.ConvertOldLanguageFile(file);
-                            }
-                            catch (System.Windows.Markup.XamlParseException ex)
-                            {
-                                App.Log.Error($"{file} could not be loaded as new language file.{Environment.NewLine}Exception: {ex}");
-                                // if this continually fails we seem to have an old lang file!
-                                try
-                                {
-                                    dictionary = LegacyLanguageSerializationHelper.ConvertOldLanguageFile((file));
-                                    isOldLangFile = true;
-                                }
-                                catch (Exception e)
-                                {
-                                    App.Log.Error($"{file} could not be loaded as old language file.{Environment.NewLine}Exception: {e}");
-                                    hasError = true;
-                                }
-                            }
+                            // Read as plain XML, not as XAML: files from others could make any object.
+                            ResourceDictionary dictionary = LegacyLanguageSerializationHelper.ConvertOldLanguageFile(file);
 
                             if (dictionary != null)
                             {
@@ -514,8 +493,7 @@ namespace WellaNia.ViewModel.ViewModels
                                     if ((string.IsNullOrEmpty(selectedFilePath) && meta.LanguageName.Equals("en")) || (!string.IsNullOrEmpty(selectedFilePath) && file.Equals(selectedFilePath, StringComparison.InvariantCultureIgnoreCase)))
                                         selected = meta;
 
-                                    if (!isOldLangFile)
-                                        meta.FilePath = file;
+                                    meta.FilePath = file;
 
                                     if (_languages.ContainsKey(meta.AssemblyName))
                                     {
